@@ -1,0 +1,9 @@
+using System;
+
+namespace JpgTool 
+{
+	public class JpgToolException : Exception
+	{
+		public JpgToolException(String message) : base(message) { }
+	}
+}

@@ -1,0 +1,17 @@
+using System.Runtime.Serialization;
+
+namespace SollaDex.Common
+{
+    [DataContract]
+    public class PrepareDownloadParam3
+    {
+        [DataMember]
+        public DownloadType Type { get; set; }
+
+        [DataMember]
+        public string Model { set; get; }
+
+        [DataMember]
+        public System.Version Version { set; get; }
+    }
+}

@@ -1,0 +1,11 @@
+using System.Runtime.Serialization;
+
+namespace SollaDex.Common
+{
+    [DataContract]
+    public class ReturnCheck : ReturnMsg
+    {
+        [DataMember]
+        public double total { get; set; }
+    }
+}

@@ -1,0 +1,19 @@
+using System.Windows;
+
+namespace SollaDex.Tool
+{
+    /// <summary>
+    /// App.xaml 的交互逻辑
+    /// </summary>
+    public partial class App : Application
+    {
+        /// <summary>
+        /// App.xaml sets no StartupUri, so this handler is what opens the main window.
+        /// </summary>
+        private void Application_Startup(object sender, StartupEventArgs e)
+        {
+            var wnd = new MainWindow();
+            wnd.Show();
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace SollaDex.CloudPPK
+{
+    class APIPPK
+    {
+    }
+}
