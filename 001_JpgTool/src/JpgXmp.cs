@@ -134,7 +134,7 @@ namespace JpgTool
 			using (MemoryStream ms = new MemoryStream())
 			{
 				XDocument tmpDoc = new XDocument(xdoc);
-				XmlWriterSettings xws = new XmlWriterSettings() { Indent = true };
+				XmlWriterSettings xws = new XmlWriterSettings() { Indent = true, NewLineChars = "\r\n" };
 
 				XmlWriter writer = XmlWriter.Create(ms, xws);
 				tmpDoc.Save(writer);

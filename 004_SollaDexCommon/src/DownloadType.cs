@@ -18,6 +18,18 @@ namespace SollaDex.Common
         CameraInfo= 2,
 
 		[EnumMember]
-        RepairResource = 3
+        RepairResource = 3,
+
+        [EnumMember]
+        Update = 4,
+
+        [EnumMember]
+        Software = 5,
+
+        [EnumMember]
+        Lense = 6,
+
+        [EnumMember]
+        控制箱AD校准参数 = 7
     }
 }

@@ -1,0 +1,11 @@
+using System.ServiceModel;
+
+namespace SollaDex.Common
+{
+    [ServiceContract]
+    public interface IShareAPI
+    {
+        [OperationContract]
+        void Test();
+    }
+}

@@ -1,0 +1,9 @@
+using System.Runtime.Serialization;
+
+namespace SollaDex.Common
+{
+    [DataContract]
+    public class ReturnMsg
+    {
+    }
+}
