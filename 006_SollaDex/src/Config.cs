@@ -23,6 +23,7 @@ namespace SollaDex
         public static List<string> LstIP { get; private set; }
         public static int portA { get; private set; }
         public static int portB { get; private set; }
+        public static string PublicIPUrl { get; private set; }
 
         public static bool AutoUpdate { get; private set; }
         public static bool ConnectServer { get; private set; }
@@ -67,6 +68,7 @@ namespace SollaDex
             //server
             XElement server = root.Element("Server");
             LstIP = server.Elements("IP").Select(x => x.Value).ToList();
+            PublicIPUrl = server.Element("PublicIP")?.Value;
             XElement portEle = server.Element("Port").Element(VersionLine);
             portA = int.Parse(portEle.Attribute("a").Value);
             portB = int.Parse(portEle.Attribute("b").Value);

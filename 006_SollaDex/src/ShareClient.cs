@@ -302,7 +302,7 @@ namespace SollaDex
             {
                 WebClient webClient = new WebClient();
                 webClient.Credentials = CredentialCache.DefaultCredentials;//获取或设置用于向Internet资源的请求进行身份验证的网络凭据
-                Byte[] pageData = webClient.DownloadData("http://www.net.cn/static/customercare/yourip.asp"); //从指定网站下载数据  
+                Byte[] pageData = webClient.DownloadData(Config.PublicIPUrl); //从指定网站下载数据  
                 // Encoding.Default is the system ANSI code page, which matches the page only if
                 // the page's encoding is the same.
                 string pageHtml = System.Text.Encoding.Default.GetString(pageData);  //如果获取网站页面采用的是GB2312，则使用这句  

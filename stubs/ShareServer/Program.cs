@@ -3,6 +3,7 @@
 //   http://<ip>:<portA>/ShareService     IShareService (BasicHttp)
 //   net.tcp://<ip>:<portB>/DownloadService IDownloadService (NetTcp, one download per session)
 //   http://<ip>:<qxPort>/ShareAPI2       IShareAPI (BasicHttp)
+//   http://<ip>:<portA>/yourip/          the public-IP page ShareClient.GetPublicIP reads (Config.xml Server/PublicIP)
 // Data folder: a served file lies alone in its folder <DownloadType>/<model or Bits>/<version or SN>/
 //   Update/<v>/, Update/32/<v>/   GetLatestVersion; PrepareDownload (Bits "" or "32"): the update zip
 //   Software/<v>/                 GetLatestSoftwareVersion (new-version prompt)
@@ -18,9 +19,10 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Security.Cryptography;
 using System.ServiceModel;
-using System.Threading;
+using System.Text;
 using System.Xml.Serialization;
 
 namespace SollaDex.ShareServer
@@ -36,15 +38,28 @@ namespace SollaDex.ShareServer
             Data = Path.GetFullPath(Arg(0, "data"));
             string ip = Arg(4, "127.0.0.1");
             Directory.CreateDirectory(Data);
+            var http = (BasicHttpBinding)ServiceSetting.GetBinding();
+            http.HostNameComparisonMode = HostNameComparisonMode.Exact; // else Mono listens on every address
             var share = new ServiceHost(typeof(ShareService));
-            share.AddServiceEndpoint(typeof(IShareService), ServiceSetting.GetBinding(), $"http://{ip}:{Arg(1, "8881")}/ShareService");
-            share.AddServiceEndpoint(typeof(IShareAPI), ServiceSetting.GetBinding(), $"http://{ip}:{Arg(3, "8882")}/ShareAPI2");
+            share.AddServiceEndpoint(typeof(IShareService), http, $"http://{ip}:{Arg(1, "8881")}/ShareService");
+            var api = new ServiceHost(typeof(ShareService));
+            api.AddServiceEndpoint(typeof(IShareAPI), http, $"http://{ip}:{Arg(3, "8882")}/ShareAPI2");
             var download = new ServiceHost(typeof(DownloadService));
             download.AddServiceEndpoint(typeof(IDownloadService), ServiceSetting.GetBinding2(), $"net.tcp://{ip}:{Arg(2, "8883")}/DownloadService");
+            var ipPage = new HttpListener();
+            ipPage.Prefixes.Add($"http://{ip}:{Arg(1, "8881")}/yourip/");
+            ipPage.Start();
             share.Open();
+            api.Open();
             download.Open();
             Console.WriteLine("ready " + Data);
-            Thread.Sleep(Timeout.Infinite);
+            while (true)
+            {
+                var context = ipPage.GetContext();
+                var page = Encoding.Default.GetBytes($"<h2>{context.Request.RemoteEndPoint.Address}</h2>");
+                context.Response.OutputStream.Write(page, 0, page.Length);
+                context.Response.Close();
+            }
         }
 
         public static string PathOf(params string[] parts) => Path.Combine(new[] { Data }.Concat(parts.Select(p => p ?? "")).ToArray());

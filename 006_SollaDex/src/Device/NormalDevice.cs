@@ -382,7 +382,7 @@ namespace SollaDex.Device
             }
 
             //之后读取相机曝参并上传
-            var service = ShareClient.NewService();
+            var service = ShareClient.Available ? ShareClient.NewService() : null;
             // Model 0 counts as this family too, so an unread or unknown model is treated like the
             // listed ones when parsing image status.
             bool is5100 = this.BasicInfo.Model == DeviceModel.DEFAULT || this.BasicInfo.Model == DeviceModel.PSDK101S || this.BasicInfo.Model == DeviceModel.PSDK102S || this.BasicInfo.Model == DeviceModel.PSDK102S单卡口 || this.BasicInfo.Model == DeviceModel.PSDK102S_O2 || this.BasicInfo.Model == DeviceModel.PSDK102S双卡口 || this.BasicInfo.Model == DeviceModel.PSDK102S_V2 || this.BasicInfo.Model == DeviceModel.PSDK103S || this.BasicInfo.Model == DeviceModel.SHARE101S || this.BasicInfo.Model == DeviceModel.SHARE102S || this.BasicInfo.Model == DeviceModel.SHARE102SV3 || this.BasicInfo.Model == DeviceModel.SHARE102SPRO || this.BasicInfo.Model == DeviceModel.SHARE104S_A || this.BasicInfo.Model == DeviceModel.SHARE104S_B || this.BasicInfo.Model == DeviceModel.QX1PLUS || this.BasicInfo.Model == 0 || this.BasicInfo.Model == DeviceModel.PSDK102SV3 || this.BasicInfo.Model == DeviceModel.SHARE100MPRO || this.BasicInfo.Model == DeviceModel.SHARE102SSDK;
