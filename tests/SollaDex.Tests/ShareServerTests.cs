@@ -14,7 +14,7 @@ namespace SollaDex.Tests
     /// <summary>Starts stubs/ShareServer on free 127.0.0.1 ports over a temp data folder and points ShareClient at it.</summary>
     public class ShareServerFixture : IDisposable
     {
-        public string Data { get; } = Path.Combine(Path.GetTempPath(), "shareserver-" + Guid.NewGuid().ToString("N"));
+        public string Data { get; } = TestData.NewFolder();
         readonly Process server;
 
         public ShareServerFixture()
