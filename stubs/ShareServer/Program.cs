@@ -68,8 +68,8 @@ namespace SollaDex.ShareServer
         public static Version Latest(params string[] parts)
         {
             var dir = PathOf(parts);
-            var versions = Directory.Exists(dir) ? Directory.GetDirectories(dir).Select(d => Version.TryParse(Path.GetFileName(d), out var v) ? v : null).Where(v => v != null) : null;
-            return versions?.DefaultIfEmpty(new Version(0, 0)).Max() ?? new Version(0, 0);
+            var versions = Directory.Exists(dir) ? Directory.GetDirectories(dir).Select(d => Version.TryParse(Path.GetFileName(d), out var v) ? v : null).Where(v => v != null) : Enumerable.Empty<Version>();
+            return versions.DefaultIfEmpty(new Version(0, 0)).Max();
         }
 
         public static T Load<T>(string name) where T : new()
