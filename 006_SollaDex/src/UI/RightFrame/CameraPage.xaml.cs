@@ -60,7 +60,7 @@ namespace SollaDex.UI.RightFrame
                          DBT_DEVICEARRIVAL = 0x8000, //新设备接入
                          DBT_DEVICEREMOVECOMPLETE = 0x8004; //设备移除
 
-        private List<DiskStatusControl> stateControls;
+        private List<DiskStateControl> stateControls;
 
         public CameraPage()
         {
@@ -739,7 +739,7 @@ namespace SollaDex.UI.RightFrame
                         stateRight.Device = Device.RightCamera;
                         stateDown.Device = Device.DownCamera;
                         stateGps.Device = Device.GPS;
-                        stateControls = new List<DiskStatusControl> { stateFront, stateBack, stateLeft, stateRight, stateDown, stateGps };
+                        stateControls = new List<DiskStateControl> { stateFront, stateBack, stateLeft, stateRight, stateDown, stateGps };
                         break;
                     }
                 case DeviceType.SingleCamera:
@@ -749,7 +749,7 @@ namespace SollaDex.UI.RightFrame
                         grdNoGPSState.Visibility = Visibility.Hidden;
                         stateDown2.Device = Device.DownCamera;
                         stateGps2.Device = Device.GPS;
-                        stateControls = new List<DiskStatusControl> { stateDown2, stateGps2 };
+                        stateControls = new List<DiskStateControl> { stateDown2, stateGps2 };
                         break;
                     }
                 case DeviceType.NoGPS:
@@ -762,7 +762,7 @@ namespace SollaDex.UI.RightFrame
                         stateLeft3.Device = Device.LeftCamera;
                         stateRight3.Device = Device.RightCamera;
                         stateDown3.Device = Device.DownCamera;
-                        stateControls = new List<DiskStatusControl> { stateFront3, stateBack3, stateLeft3, stateRight3, stateDown3 };
+                        stateControls = new List<DiskStateControl> { stateFront3, stateBack3, stateLeft3, stateRight3, stateDown3 };
                         break;
                     }
                 default:

@@ -43,7 +43,7 @@ namespace SollaDex.UI.LeftFrame.DataManagement
 
         private void btnSelectOutputDir_Click(object sender, RoutedEventArgs e)
         {
-            var dialog = new SollaDex.Common.FolderSelectDialog
+            var dialog = new FolderSelectDialog
             {
                 Title = (string)this.FindResource("selectFolder"),
             };
@@ -348,7 +348,7 @@ namespace SollaDex.UI.LeftFrame.DataManagement
 
         private void btnAddDir_Click(object sender, RoutedEventArgs e)
         {
-            var dialog = new SollaDex.Common.FolderSelectDialog();
+            var dialog = new FolderSelectDialog();
             if (!(bool)dialog.ShowDialog()) { return; }
 
             var newImages = Directory.GetFiles(dialog.FileName, "*.JPG", System.IO.SearchOption.AllDirectories)

@@ -72,7 +72,7 @@ namespace SollaDex.UI.LeftFrame.Mivalia.DownLoad
                 // Only elements deriving from Control can match by Name. A T that is not a
                 // Control, or has another name, is skipped, but its subtree is still searched.
                 if (child != null)
-                    if (childVisual is Control control && control.Name == controlName)
+                    if (childVisual is System.Windows.Controls.Control control && control.Name == controlName)
                         return child;
 
                 var childItem = FindVisualChild<T>(childVisual,controlName);
