@@ -6,6 +6,7 @@ using SollaDex.ProjectManageEntities;
 
 namespace SollaDex
 {
+    [DbConfigurationType(typeof(ProjectManageDbConfiguration))]
     public class ProjectManageDataContext : DbContext
     {
         public ProjectManageDataContext(string connString = "data source=other\\ShareManage.db")

@@ -1,0 +1,7 @@
+namespace SollaDex.ProjectManageEntities
+{
+    public class ProjectUserEntity
+    {
+        public int Id { get; set; }
+    }
+}
