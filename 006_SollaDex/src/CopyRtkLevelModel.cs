@@ -1,5 +1,3 @@
-using static SollaDex.UIDataProvider;
-
 namespace SollaDex
 {
     /// <summary>
@@ -21,13 +19,13 @@ namespace SollaDex
             {
                 switch (Value)
                 {
-                    case UIDataProvider.CopyRtkLevel.CopyAll:
+                    case CopyRtkLevel.CopyAll:
                         return "拷贝所有照片";
-                    case UIDataProvider.CopyRtkLevel.CopyOnlySingleFloatAndFix:
+                    case CopyRtkLevel.CopyOnlySingleFloatAndFix:
                         return "仅拷贝有定位的照片";
-                    case UIDataProvider.CopyRtkLevel.CopyOnlyFloatAndFix:
+                    case CopyRtkLevel.CopyOnlyFloatAndFix:
                         return "仅拷贝浮点解和固定解照片";
-                    case UIDataProvider.CopyRtkLevel.CopyOnlyFix:
+                    case CopyRtkLevel.CopyOnlyFix:
                         return "仅拷贝固定解照片";
                     default:
                         // Any CopyRtkLevel member without a case here throws while the list is

@@ -1,7 +1,6 @@
 using SollaDex.Device;
 using System.Collections.Generic;
 using System.Linq;
-using static SollaDex.UIDataProvider;
 
 
 namespace SollaDex

@@ -78,7 +78,7 @@ namespace SollaDex.KML
         public bool CreateByPOS(List<POSInfo> lstPOS, out string msg)
         {
             Log.Info("由POS生成测区");
-            FilePath = Config.Language == LANGUAGE.CHINESE ? "自动测区" : "Auto Region";
+            FilePath = Config.Language == Language.Chinese ? "自动测区" : "Auto Region";
 
             // Keeps only positions with coordinates and a relative altitude above 10. A null
             // altitude compares as false and is dropped.

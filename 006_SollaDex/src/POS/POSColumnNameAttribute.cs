@@ -1,5 +1,4 @@
 using System;
-using SollaDex.Common.Exceptions;
 using System.Windows;
 
 namespace SollaDex.POS

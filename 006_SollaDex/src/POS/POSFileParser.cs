@@ -6,8 +6,6 @@ using System.Reflection;
 using SollaDex.Device;
 using RoutePlanningLib;
 using System.Windows;
-using ProjNet.CoordinateSystems;
-using RoutePlanningLib.GpxLib;
 using System.Xml.Linq;
 using System.Xml.XPath;
 using SollaDex.Common;

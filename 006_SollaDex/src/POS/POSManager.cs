@@ -1,9 +1,5 @@
-using ICSharpCode.SharpZipLib.Zip.Compression;
 using RoutePlanningLib;
 using SollaDex.Device;
-using SollaDex.ROUTE.Shape;
-using SollaDex.ROUTE.Shape.Domian;
-using SollaDex.USER;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.IO;
 using System.Text;
-using System.Data.SQLite;
 namespace SollaDex.MivaLia.Project
 {
     /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Data.SQLite;
 using System.IO;
 using SollaDex.Helper;
 using SollaDex.MivaLia.RoutePlanning;

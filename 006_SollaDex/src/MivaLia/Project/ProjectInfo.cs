@@ -1,7 +1,6 @@
 using SollaDex.Helper;
 using System;
 using System.Collections.Generic;
-using System.Data.SQLite;
 using System.Linq;
 
 namespace SollaDex.MivaLia.Project
