@@ -4,9 +4,9 @@ using SollaDex.Model;
 namespace SollaDex.POS
 {
     /// <summary>
-    /// WGS84 geodetic (degrees) and earth-centred coordinates. LLA2ECEF works in metres (ConvertMarkHelper writes them
-    /// into .mrk frames); ECEF2LLA works in kilometres, as MarkFileParser passes the frame values / 1000 and
-    /// multiplies the altitude by 1000.
+    /// WGS84 geodetic (degrees, altitude in metres) and earth-centred coordinates, in the units of the .mrk frames:
+    /// LLA2ECEF gives millimetres (ConvertMarkHelper writes them as they are); ECEF2LLA takes metres and gives the
+    /// altitude in kilometres (MarkFileParser passes the frame values / 1000 and multiplies the altitude by 1000).
     /// </summary>
     public static class ECEFProjection
     {
@@ -20,26 +20,25 @@ namespace SollaDex.POS
             double n = A / Math.Sqrt(1 - E2 * Math.Sin(b) * Math.Sin(b));
             return new PosLocation
             {
-                X = (n + alt) * Math.Cos(b) * Math.Cos(l),
-                Y = (n + alt) * Math.Cos(b) * Math.Sin(l),
-                Z = (n * (1 - E2) + alt) * Math.Sin(b)
+                X = (n + alt) * Math.Cos(b) * Math.Cos(l) * 1000,
+                Y = (n + alt) * Math.Cos(b) * Math.Sin(l) * 1000,
+                Z = (n * (1 - E2) + alt) * Math.Sin(b) * 1000
             };
         }
 
         public static void ECEF2LLA(double x, double y, double z, out double lat, out double lon, out double alt)
         {
-            const double a = A / 1000;
             double p = Math.Sqrt(x * x + y * y);
-            double b = Math.Atan2(z, p * (1 - E2)), n = a;
-            alt = 0;
+            double b = Math.Atan2(z, p * (1 - E2)), h = 0;
             for (int i = 0; i < 10; i++)
             {
-                n = a / Math.Sqrt(1 - E2 * Math.Sin(b) * Math.Sin(b));
-                alt = p / Math.Cos(b) - n;
-                b = Math.Atan2(z, p * (1 - E2 * n / (n + alt)));
+                double n = A / Math.Sqrt(1 - E2 * Math.Sin(b) * Math.Sin(b));
+                h = p / Math.Cos(b) - n;
+                b = Math.Atan2(z, p * (1 - E2 * n / (n + h)));
             }
             lat = b * 180 / Math.PI;
             lon = Math.Atan2(y, x) * 180 / Math.PI;
+            alt = h / 1000;
         }
     }
 }

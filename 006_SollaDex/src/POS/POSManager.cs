@@ -499,7 +499,7 @@ namespace SollaDex.POS
                 double toTranX, toTranY;
 
                 // Each point looks ahead to the next one; the last point looks back to the one
-                // before it.
+                // before it and takes the heading from that point to itself.
                 int toPOS = i + 1;
                 if (toPOS >= lstPOS.Count)
                     toPOS = i - 1;
@@ -529,7 +529,7 @@ namespace SollaDex.POS
 
                 // Atan2(dY, dX) gives the angle in plane coordinates, measured from the X axis.
                 // For example, dX 1 and dY 1 give 45.0.
-                double? yawAngle = Math.Atan2(toTranY - fromTranY, toTranX - fromTranX);
+                double? yawAngle = toPOS > i ? Math.Atan2(toTranY - fromTranY, toTranX - fromTranX) : Math.Atan2(fromTranY - toTranY, fromTranX - toTranX);
                 yawAngle = (yawAngle * 180) / Math.PI;  // 回旋
                 yawAngle = Math.Round((double)yawAngle, 1); // 保留1位小数
                 fromPos.Yaw = yawAngle;
@@ -688,9 +688,7 @@ namespace SollaDex.POS
             {
                 using (StreamWriter sw = new StreamWriter(path))
                 {
-                    // The header puts Longitude before Latitude, but each line writes Latitude
-                    // first.
-                    string strHeader = "Name,Longitude,Latitude,AbsAlt";
+                    string strHeader = "Name,Latitude,Longitude,AbsAlt";
                     if (containAlt)
                     {
                         strHeader += ",RltAlt";
