@@ -330,7 +330,7 @@ namespace SollaDex
         {
             // Settings open only when the device is idle, connecting or connected. In any other
             // state the click is ignored.
-            if (Device.State == DeviceState.Normal || Device.State == DeviceState.Connecting || Device.State == DeviceState.Connected)
+            if (Device.State == DeviceState.Disconnected || Device.State == DeviceState.Connecting || Device.State == DeviceState.Connected)
             {
                 ResetSetting();
             }
@@ -666,7 +666,7 @@ namespace SollaDex
 
             // Upgrade needs a connected device. Idle and connecting states explain why with a
             // message, and other states do nothing.
-            if (Device.State == DeviceState.Normal)
+            if (Device.State == DeviceState.Disconnected)
             {
                 MessageBox.Show((string)FindResource("connectDeviceFirstly"));
                 return;
@@ -698,7 +698,7 @@ namespace SollaDex
                 return;
             }
 
-            if (Device.State == DeviceState.Normal)
+            if (Device.State == DeviceState.Disconnected)
             {
                 MessageBox.Show((string)FindResource("connectDeviceFirstly"));
                 return;
@@ -803,7 +803,7 @@ namespace SollaDex
             {
                 // The idle state is the disconnected one, so it gets no message. Busy states are
                 // refused.
-                if (Device.State != DeviceState.Normal)
+                if (Device.State != DeviceState.Disconnected)
                 {
                     MessageBox.Show((string)FindResource("cannotDisconnect"));
                 }

@@ -269,7 +269,7 @@ namespace SollaDex.Device
 
                 if (!locked)
                 {
-                    if (Config.Language == Language.Zh)
+                    if (Config.Language == Language.Chinese)
                     {
                         errMsg = "断开连接超时，可能是因为目标盘" + Path + "中有正在使用的文件";
                     }

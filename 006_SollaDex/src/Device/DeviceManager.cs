@@ -1,5 +1,4 @@
 using SollaDex.Device;
-using SollaDex.Drone;
 using SollaDex.POS;
 using System;
 using System.Collections.Generic;
@@ -99,7 +98,7 @@ namespace SollaDex.Device
             System.Threading.Thread.Sleep(200);//防止读取不完数据
             lock (connectLock)
             {
-                Helper.Log.Info("尝试连接设备");
+                Log.Info("尝试连接设备");
                 SubDevices.ForEach(x => x.TryConnect());
                 //如果所有设备连接完成，断开或者连接中
                 if (SubDevices.Any(x => x.StateChanged))
@@ -125,14 +124,14 @@ namespace SollaDex.Device
 
         public override void GetDeviceDetail()
         {
-            Helper.Log.Info("读取相机基本信息");
+            Log.Info("读取相机基本信息");
             // 读取相机参数文件
             var infoDir = Path.Combine(GPS.Path, "cameraInfo");
             // A missing cameraInfo folder is created empty, so calibration stays at defaults until
             // one .opt file per direction abbreviation is placed there.
             if (!Directory.Exists(infoDir))
             {
-                Helper.Log.Warn("相机信息不存在");
+                Log.Warn("相机信息不存在");
                 Directory.CreateDirectory(infoDir);
             }
             else
@@ -146,7 +145,7 @@ namespace SollaDex.Device
                     }
                     else
                     {
-                        Helper.Log.Warn(Camera.DirectionName[x]
+                        Log.Warn(Camera.DirectionName[x]
                             + "畸变参数文件不存在");
                     }
                 });
@@ -175,7 +174,7 @@ namespace SollaDex.Device
                 }
                 catch (Exception ee)
                 {
-                    Helper.Log.Exception(ee);
+                    Log.Exception(ee);
                 }
             });
         }

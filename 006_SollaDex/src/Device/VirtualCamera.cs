@@ -1,6 +1,5 @@
 using SollaDex.Device.SubDevice;
 using SollaDex.Flight;
-using SollaDex.Media;
 using SollaDex.Util;
 using System;
 using System.Collections.Generic;

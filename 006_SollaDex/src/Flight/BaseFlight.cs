@@ -1,14 +1,8 @@
-using ProjNet.CoordinateSystems;
-using ProjNet.CoordinateSystems.Transformations;
-using ProjNet.IO.CoordinateSystems;
 using SollaDex.Device;
 using SollaDex.Imaging;
 using SollaDex.KML;
 using SollaDex.POS;
-using SollaDex.POS.Accord;
 using SollaDex.Util;
-using SollaDex.View;
-using SollaDex.Weather;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -75,7 +69,7 @@ namespace SollaDex.Flight
             get
             {
                 String info = "";
-                if (Config.Language == Language.CHN) //中文
+                if (Config.Language == Language.Chinese) //中文
                 {
                     foreach (var item in DicPOS)
                     {
@@ -100,7 +94,7 @@ namespace SollaDex.Flight
             get
             {
                 String info = "";
-                if (Config.Language == Language.CHN) //中文
+                if (Config.Language == Language.Chinese) //中文
                 {
                     foreach (var item in DicImage)
                     {
@@ -123,7 +117,7 @@ namespace SollaDex.Flight
             get
             {
                 String info = "";
-                if (Config.Language == Language.CHN) //中文
+                if (Config.Language == Language.Chinese) //中文
                 {
                     foreach (var item in DicPOS)
                     {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using SollaDex.Common.Helper;
 using SollaDex.Device;
 
 namespace SollaDex.Flight

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Collections.Generic;
 using SollaDex.Device;
-using SollaDex.SE9000;
 
 namespace SollaDex.Flight
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using SollaDex.Device;
 using SollaDex.Imaging;
 using SollaDex.POS;
-using SollaDex.Project;
 
 namespace SollaDex.Flight
 {
@@ -21,8 +20,8 @@ namespace SollaDex.Flight
         {
             get
             {
-                // Only CN gets the Chinese text; every other language uses English.
-                if (Config.Language == LanguageType.CN)
+                // Only Chinese gets the Chinese text; every other language uses English.
+                if (Config.Language == Language.Chinese)
                     return string.Format("POS：{0}，照片：{1}。", DownPOS.Count, DownImage.Count);
                 else
                     return string.Format("POS:{0},Photo:{1}.", DownPOS.Count, DownImage.Count);
@@ -88,7 +87,7 @@ namespace SollaDex.Flight
             }
             else
             {
-                FlightDate = Project.BaseFlightManager.MinDate;
+                FlightDate = BaseFlightManager.MinDate;
             }
 
             //架次内部可能还有分割，这里不能Copy

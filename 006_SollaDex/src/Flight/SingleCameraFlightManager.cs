@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using SollaDex.Device;
 using SollaDex.Imaging;
 using SollaDex.POS;
-using SollaDex.Project;
 
 namespace SollaDex.Flight
 {

@@ -1,7 +1,6 @@
 using System.Linq;
 using SollaDex.Device;
 using SollaDex.POS;
-using SollaDex.Project;
 
 
 namespace SollaDex.Flight

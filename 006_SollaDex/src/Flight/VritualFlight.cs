@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using SollaDex.Device;
 using SollaDex.POS;
-using SollaDex.Project;
 
 namespace SollaDex.Flight
 {
@@ -67,7 +66,7 @@ namespace SollaDex.Flight
             else
             {
                 // A flight with no records is dated with the manager's MinDate.
-                FlightDate = Project.BaseFlightManager.MinDate;
+                FlightDate = BaseFlightManager.MinDate;
             }
         }
     }

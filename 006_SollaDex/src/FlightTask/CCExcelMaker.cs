@@ -124,7 +124,7 @@ namespace SollaDex.FlightTask
             {
                 // One group per direction, named by its abbreviation, which must match the group
                 // name written on each photo row.
-                foreach (CameraDirection camera in Enum.GetValues(typeof(CameraDirection)))
+                foreach (CameraDirection camera in Camera.Directions)
                 {
                     var str = Camera.DirectionNameAbbr[camera];
                     var camera1 = device.Cameras[camera];
@@ -141,7 +141,7 @@ namespace SollaDex.FlightTask
                 var maxIndex = flight.DicImage.Values.Max(x => x.Count);
                 for (int i = 0; i < maxIndex; i++)
                 {
-                    foreach (CameraDirection camera in Enum.GetValues(typeof(CameraDirection)))
+                    foreach (CameraDirection camera in Camera.Directions)
                     {
                         var images = flight.DicImage[camera];
                         if (i < images.Count)

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Data.SqlTypes;
 using System.Threading.Tasks;
-using SollaDex.SE9000;
 
 namespace SollaDex.FlightTask
 {

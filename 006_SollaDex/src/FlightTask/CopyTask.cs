@@ -179,7 +179,7 @@ namespace SollaDex.FlightTask
             if (!(string.IsNullOrEmpty(exitFolders)) && !ContinueCopy)
             {
                 string transMsg = "";
-                if (Config.Language == SollaDex.Common.Language.Chinese)
+                if (Config.Language == Language.Chinese)
                 {
                     transMsg = "文件夹(" + exitFolders + ")已存在，是否覆盖？";
                 }
@@ -339,7 +339,7 @@ namespace SollaDex.FlightTask
                             try
                             {
                                 //中文版拷贝《POS文件使用说明.txt》
-                                if (Config.Language == SollaDex.Common.Language.Chinese)
+                                if (Config.Language == Language.Chinese)
                                 {
                                     var posInstructions = Path.Combine(Directory.GetCurrentDirectory(), "other\\POS_Instructions.txt");
                                     if (File.Exists(posInstructions))
@@ -543,7 +543,7 @@ namespace SollaDex.FlightTask
                         {
                             // Ignored photos that are still copied go under a separate top-level
                             // folder, named by language and split by flight and lens abbreviation.
-                            string title = (Config.Language == Common.Language.Chinese) ? "拷贝忽略照片" : "Copy Ignored Photos";
+                            string title = (Config.Language == Language.Chinese) ? "拷贝忽略照片" : "Copy Ignored Photos";
                             var allPath = Path.Combine(CopyPath, title + "\\" + flight.FlightName + "\\" + Camera.DirectionNameAbbr[direction]);
                             newFilePath = Path.Combine(allPath, newName);
                             // 新型号设备照片是唯一ID命名
@@ -647,9 +647,9 @@ namespace SollaDex.FlightTask
                         AbortFlag = true;
                         if (Device is VirtualDevice)
                         {
-                            throw new Exception((Config.Language == Common.Language.Chinese ? "无法拷贝图片：" : "Unable to copy the image: ") + image.FilePath + ("\r\n请检查照片是否被占用。"));
+                            throw new Exception((Config.Language == Language.Chinese ? "无法拷贝图片：" : "Unable to copy the image: ") + image.FilePath + ("\r\n请检查照片是否被占用。"));
                         }
-                        throw new Exception((Config.Language == Common.Language.Chinese ? "无法拷贝图片：" : "Unable to copy the image: ") + image.FilePath + ("\r\n请检查相机连接是否稳定或照片是否被占用。"));
+                        throw new Exception((Config.Language == Language.Chinese ? "无法拷贝图片：" : "Unable to copy the image: ") + image.FilePath + ("\r\n请检查相机连接是否稳定或照片是否被占用。"));
                     }
                     Thread.Sleep(1000);
                     continue;

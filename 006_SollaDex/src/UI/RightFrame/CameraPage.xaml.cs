@@ -85,7 +85,7 @@ namespace SollaDex.UI.RightFrame
         }
         private void Page_Loaded(object sender, RoutedEventArgs e)
         {
-            if (Device == null || Device.State == DeviceState.NotConnected)
+            if (Device == null || Device.State == DeviceState.Disconnected)
             {
                 this.btnConnect_MouseDown(null, null);
             }
@@ -466,7 +466,7 @@ namespace SollaDex.UI.RightFrame
                         {
                             Task.Run(() =>
                             {
-                                if (Device == null || Device.State == DeviceState.NotConnected)
+                                if (Device == null || Device.State == DeviceState.Disconnected)
                                 {
                                     Config.ReadConfig();
                                     //对设备重新进行识别
@@ -501,7 +501,7 @@ namespace SollaDex.UI.RightFrame
                                 if (Device != null && Device.State == DeviceState.Connected)
                                 {
                                     Device.TryConnect();
-                                    if (Device.State == DeviceState.NotConnected)
+                                    if (Device.State == DeviceState.Disconnected)
                                     {
                                         this.Dispatcher.Invoke(() =>
                                         {
@@ -577,7 +577,7 @@ namespace SollaDex.UI.RightFrame
                 }
                 Reset();
             }
-            else if (Device.State != DeviceState.NotConnected)
+            else if (Device.State != DeviceState.Disconnected)
             {
                 MyMessageBox.Show(this.FindResource("cannotDisconnect") as string, "提示");
             }
