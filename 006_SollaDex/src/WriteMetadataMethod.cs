@@ -1,7 +1,7 @@
 namespace SollaDex
 {
     /// <summary>
-    /// The tag set written into copied photos (Config.xml Copy/WriteMetadata/Method, as its number).
+    /// Config.xml's Copy/WriteMetadata/Method number; BRIREREL is its only sub-block.
     /// </summary>
     public enum WriteMetadataMethod
     {
