@@ -73,6 +73,10 @@ namespace SollaDex
                 case DeviceModel.SHARELYM1: { if (Config.Language == Language.Chinese) { return "SHARE LY M1"; } else if (Config.Language == Language.English) { return "SHARE LY M1"; } throw new System.Exception("share exception 05190119"); }
                 case DeviceModel.SHARE203SPRO: { return "SHARE 203S PRO"; }
                 case DeviceModel.SHARE304SPRO: { return "SHARE 304S PRO"; }
+                case DeviceModel.SHARE303S: { return "SHARE 303S"; }
+                case DeviceModel.SHARE306S: { return "SHARE 306S"; }
+                case DeviceModel.SHAHRE4500M: { return "SHARE 4500M"; }
+                case DeviceModel.矩阵3: { return "矩阵3"; }
                 default: { throw new System.Exception ("share exception 05190078"); }
             }
         }
@@ -145,6 +149,10 @@ namespace SollaDex
                 case DeviceModel.SHARELYA1: { if (Config.Language == Language.Chinese) { return "SHARE 孪影 A1"; } else if (Config.Language == Language.English) { return "SHARE Twin-imagery A1"; } throw new System.Exception("share exception 05190119"); }
                 case DeviceModel.SHARELYF2: { if (Config.Language == Language.Chinese) { return "SHARE 孪影 F2"; } else if (Config.Language == Language.English) { return "SHARE Twin-imagery F2"; } throw new System.Exception("share exception 05190119"); }
                 case DeviceModel.SHARELYM1: { if (Config.Language == Language.Chinese) { return "SHARE 孪影 M1"; } else if (Config.Language == Language.English) { return "SHARE Twin-imagery M1"; } throw new System.Exception("share exception 05190119"); }
+                case DeviceModel.SHARE303S: { return "SHARE 303S"; }
+                case DeviceModel.SHARE306S: { return "SHARE 306S"; }
+                case DeviceModel.SHAHRE4500M: { return "SHARE 4500M"; }
+                case DeviceModel.矩阵3: { return "矩阵3"; }
                 default: { throw new System.Exception("share exception 05190078"); }
             }
         }
@@ -264,6 +272,8 @@ namespace SollaDex
                 case DroneModel.DJIM300双云台: { if (Config.Language == Language.Chinese) { return "BRIREREL M300 双云台"; } else if (Config.Language == Language.English) { return "BRIREREL M300 Double Port"; } throw new System.Exception("share exception 09380039"); }
                 case DroneModel.DJIM300: { return "BRIREREL M300"; }
                 case DroneModel.M300双云台: { if (Config.Language == Language.Chinese) { return "M300 双云台"; } else if (Config.Language == Language.English) { return "M300 Double Port"; } throw new System.Exception("share exception 09380039"); }
+                case DroneModel.Unknown: { return "Unknown"; }
+                case DroneModel.NotUsed: { return "Not Used"; }
                 default: { throw new System.Exception("share exception 05190026"); }
             }
         }
