@@ -8,7 +8,7 @@ using SollaDex.Flight;
 using System.IO;
 using System.Windows;
 using SollaDex.FlightTask;
-using SollaDex.Helper.EnumHelper;
+using static SollaDex.Helper.EnumHelper;
 using System.Windows.Media;
 using SollaDex.UI.Control;
 using SollaDex.UI.LeftFrame.DataManagement.Process;
