@@ -1,8 +1,7 @@
 namespace SollaDex.Device
 {
     /// <summary>
-    /// support_device.xml's Series number; 0 hides a device. None (0) is a SupportDevice's series
-    /// before one is read, which the copy database serializes.
+    /// support_device.xml's Series number; 0 (None: no Series given, or a hidden device) must stay valid, as SupportDevice is XML-serialised.
     /// </summary>
     public enum CameraSeries
     {
