@@ -47,23 +47,31 @@ namespace SollaDex.MivaLia.API
                 return new QXUserGet { code = 400, msg = "loginName不能为空" };
             }
             QxAccount account;
-            lock (CloudStore.Gate)
+            try
             {
-                List<QxAccount> accounts = CloudStore.Load<QxAccount>("qxaccounts.json");
-                account = accounts.FirstOrDefault(o => o.loginName == user.loginName);
-                if (account == null)
+                lock (CloudStore.Gate)
                 {
-                    account = new QxAccount
+                    List<QxAccount> accounts = CloudStore.Load<QxAccount>("qxaccounts.json");
+                    account = accounts.FirstOrDefault(o => o.loginName == user.loginName);
+                    if (account == null)
                     {
-                        loginName = user.loginName,
-                        subUserId = accounts.Count == 0 ? 1 : accounts.Max(o => o.subUserId) + 1,
-                        token = Guid.NewGuid().ToString("N"),
-                        subUserName = user.loginName,
-                        subUserSuffix = user.masterUserName
-                    };
-                    accounts.Add(account);
-                    CloudStore.Save("qxaccounts.json", accounts);
+                        account = new QxAccount
+                        {
+                            loginName = user.loginName,
+                            subUserId = accounts.Count == 0 ? 1 : accounts.Max(o => o.subUserId) + 1,
+                            token = Guid.NewGuid().ToString("N"),
+                            subUserName = user.loginName,
+                            subUserSuffix = user.masterUserName
+                        };
+                        accounts.Add(account);
+                        CloudStore.Save("qxaccounts.json", accounts);
+                    }
                 }
+            }
+            catch (Exception ex)
+            {
+                Log.Error("MivaLia：" + ex.Message);
+                return null;
             }
             cookies = new CookieContainer();
             cookies.Add(new Uri(questUrl), new Cookie("token", account.token));
