@@ -3,10 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
-using System.Reflection;
-using System.ServiceModel;
-using SollaDex.Common;
 using SollaDex.Helper;
 using SollaDex.MivaLia.API;
 using SollaDex.MivaLia.Project;
@@ -98,36 +94,21 @@ namespace SollaDex.Tests
             Assert.Equal(30.51, points[1].x0);
             Assert.Equal(22.0, points[1].z0);
         }
+    }
+
+    [Collection("ShareServer")]
+    public class SignInTests
+    {
+        public SignInTests(ShareServerFixture fx) { }
 
         [Fact]
         public void SignInRefusesAWrongPassword()
         {
-            SollaDex.ShareServer.Program.Data = Path.Combine(dir, "server");
-            Directory.CreateDirectory(SollaDex.ShareServer.Program.Data);
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            string url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/ShareService";
-            listener.Stop();
-            var binding = (BasicHttpBinding)ServiceSetting.GetBinding();
-            binding.HostNameComparisonMode = HostNameComparisonMode.Exact;
-            var host = new ServiceHost(typeof(SollaDex.ShareServer.ShareService));
-            host.AddServiceEndpoint(typeof(IShareService), binding, url);
-            host.Open();
-            try
-            {
-                // What ShareClient.TryConnect leaves behind for this server, without its other endpoints.
-                typeof(ShareClient).GetField("factory", BindingFlags.NonPublic | BindingFlags.Static)
-                    .SetValue(null, new ChannelFactory<IShareService>(ServiceSetting.GetBinding(), new EndpointAddress(url)));
-                Assert.True(ShareDBHelper.RegisterUser("13800000001", "abc123"));
+            Assert.True(ShareDBHelper.RegisterUser("13800000001", "abc123"));
 
-                Assert.False(ShareDBHelper.LoginUser("13800000001", "abc124", out string res));
-                Assert.Equal("密码错误", res);
-                Assert.True(ShareDBHelper.LoginUser("13800000001", "abc123", out res));
-            }
-            finally
-            {
-                host.Close();
-            }
+            Assert.False(ShareDBHelper.LoginUser("13800000001", "abc124", out string res));
+            Assert.Equal("密码错误", res);
+            Assert.True(ShareDBHelper.LoginUser("13800000001", "abc123", out res));
         }
     }
 }

@@ -46,7 +46,12 @@ namespace SollaDex.Tests
         }
     }
 
-    public class ShareServerTests : IClassFixture<ShareServerFixture>
+    /// <summary>One server for every test class that uses ShareClient, whose state is static.</summary>
+    [CollectionDefinition("ShareServer")]
+    public class ShareServerCollection : ICollectionFixture<ShareServerFixture> { }
+
+    [Collection("ShareServer")]
+    public class ShareServerTests
     {
         readonly ShareServerFixture fx;
         public ShareServerTests(ShareServerFixture fx) { this.fx = fx; }
