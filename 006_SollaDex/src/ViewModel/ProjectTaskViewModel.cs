@@ -2,7 +2,6 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using SollaDex.KML;
 using SollaDex.Model;
-using SollaDex.Model.Common;
 using SollaDex.Model.Mvvm;
 using SollaDex.POS;
 using SollaDex.UI.Control;
@@ -455,10 +454,8 @@ namespace SollaDex.ViewModel
             {
                 return drawControlPointCommand ?? (drawControlPointCommand = new RelayCommand<object>((s) =>
                 {
-                    int id;
-                    // A non-integer id is ignored; a null parameter throws, because ToString is
-                    // called before any check.
-                    if (int.TryParse(s.ToString(), out id))
+                    string id = s?.ToString();
+                    if (id != null)
                     {
                         LeftVisibility = Visibility.Collapsed;
                         RightVisibility = Visibility.Collapsed;
@@ -476,8 +473,8 @@ namespace SollaDex.ViewModel
             {
                 return drawPolylineCommand ?? (drawPolylineCommand = new RelayCommand<object>((s) =>
                 {
-                    int id;
-                    if (int.TryParse(s.ToString(), out id))
+                    string id = s?.ToString();
+                    if (id != null)
                     {
                         LeftVisibility = Visibility.Collapsed;
                         RightVisibility = Visibility.Collapsed;

@@ -24,6 +24,12 @@ namespace SollaDex.UI.LeftFrame.ProjectManagement
             this.InitializeComponent();
         }
 
+        public enum WindowTypeEnum
+        {
+            NewRegion = 1, RenameRegion, AddRegionFlightArea, RenameRegionFlightArea, AddRegionRoute1,
+            RenameRegionRoute1, NewControlPoint, RenameControlPoint, AddRegionRoute2, RenameRegionRoute2
+        }
+
         /// <summary>
         /// 窗口类型
         /// 1:新建测区

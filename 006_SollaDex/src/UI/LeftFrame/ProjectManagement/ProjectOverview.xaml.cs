@@ -10,11 +10,13 @@ namespace SollaDex.UI.LeftFrame.ProjectManagement
     public partial class ProjectOverview : UserControl
     {
         /// <summary>
-        /// This panel has no logic of its own.
+        /// Workers and devices of the project management, each panel on its own view model.
         /// </summary>
         public ProjectOverview()
         {
             this.InitializeComponent();
+            this.workerPanel.DataContext = ViewModelLocator.LocatorInstance().ProjectWorkerManage;
+            this.devicePanel.DataContext = ViewModelLocator.LocatorInstance().ProjectDeviceManage;
         }
     }
 }

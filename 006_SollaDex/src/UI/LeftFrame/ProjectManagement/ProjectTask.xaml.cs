@@ -17,6 +17,7 @@ namespace SollaDex.UI.LeftFrame.ProjectManagement
         public ProjectTask()
         {
             this.InitializeComponent();
+            this.DataContext = ViewModelLocator.LocatorInstance().ProjectTask;
         }
 
         /// <summary>

@@ -17,6 +17,7 @@ namespace SollaDex.UI.LeftFrame.ProjectManagement
         public ProjectsList()
         {
             this.InitializeComponent();
+            this.DataContext = ViewModelLocator.LocatorInstance().ProjectsList;
         }
 
         /// <summary>
@@ -65,6 +66,7 @@ namespace SollaDex.UI.LeftFrame.ProjectManagement
         private void TextBox_MouseEnter(object sender, MouseEventArgs e)
         {
             TextBox tbx = sender as TextBox;
+            tbx.Focusable = true;
             //屏蔽选择功能
             tbx.Focus();
             // The caret moves to the end with nothing selected, so the hover does not select the
@@ -75,8 +77,7 @@ namespace SollaDex.UI.LeftFrame.ProjectManagement
         private void TextBox_MouseLeave(object sender, MouseEventArgs e)
         {
             TextBox tbx = sender as TextBox;
-            // Focusable is set to false when the mouse leaves. Nothing shown sets it back to true,
-            // so later Focus calls from MouseEnter may fail.
+            // Focusable is set to false when the mouse leaves; MouseEnter sets it back.
             tbx.Focusable = false;
         }
     }
