@@ -65,6 +65,7 @@ namespace SollaDex
                     ShareClient.TryConnect().Wait();
                 }
 
+                InitProjectManageDb();
                 Register();
                 RunAppNew(e);
                 // Settings are saved only after the windows close normally; an exception skips

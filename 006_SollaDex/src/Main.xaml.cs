@@ -715,6 +715,7 @@ namespace SollaDex
                 MyMessageBox.Show("数据库不存在，无法使用该功能", "提示");
                 return;
             }
+            MiddleFrame.Navigate(new UI.LeftFrame.ProjectManagement.ProjectManageMainPage());
         }
     }
 }

@@ -1,17 +1,8 @@
 using Newtonsoft.Json;
-using SollaDex.Annotations;
-using SollaDex.Common.MyException;
 using SollaDex.Device;
-using SollaDex.Device.Flight;
-using SollaDex.DeviceCommManager.Sockets;
-using SollaDex.DeviceCommManager.Sockets.MavSdk;
-using SollaDex.DeviceManager;
-using SollaDex.DeviceMemoryCard;
-using SollaDex.FileSearch;
 using SollaDex.Helper;
 using SollaDex.Model.Mvvm;
 using SollaDex.ProjectManageEntities;
-using SollaDex.Setting;
 using SollaDex.UI.Control;
 using SollaDex.ViewModel;
 using System;
