@@ -11,7 +11,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using SollaDex.GIS.Source;
-using SollaDex.GIS.Source.EnumHelper;
+using static SollaDex.GIS.Source.EnumHelper;
 using SollaDex.GIS.Utilities;
 using SollaDex.GIS.Controls;
 using GMap.NET;

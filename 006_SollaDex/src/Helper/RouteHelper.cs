@@ -4,7 +4,6 @@ using Newtonsoft.Json;
 using RoutePlanningLib;
 using SollaDex.GIS.UI;
 using SollaDex.GIS.UI.CommonWindows;
-using SollaDex.IOProj;
 using SollaDex.ViewModel;
 using System;
 using System.Collections.Generic;

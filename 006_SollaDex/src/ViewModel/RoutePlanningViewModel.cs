@@ -1,29 +1,17 @@
 using CefSharp;
-using Common.CommonItem;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using GeoUtility;
 using RoutePlanningLib;
-using SollaDex.Common.CommonModel;
-using SollaDex.EF;
 using SollaDex.GIS.UI;
 using SollaDex.GIS.UI.CommonWindows;
 using SollaDex.Helper;
 using SollaDex.Model;
-using SollaDex.Model.Base;
 using SollaDex.UI.Control;
-using SollaDex.UI.Controls;
-using SollaDex.UI.Window;
-using SollaDex.View;
-using SollaDex.V3Browser;
-using SollaDex.ViewModel.Common;
-using SollaDex.WebService;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows;
@@ -31,7 +19,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 using System.Xml.Linq;
-using Winista.HtmlParser;
 
 namespace SollaDex.ViewModel
 {

@@ -15,7 +15,6 @@ using SollaDex.Helper;
 using System.Windows;
 using SollaDex.Util;
 using Newtonsoft.Json;
-using NPOI.HSSF.Util;
 
 namespace SollaDex.ViewModel
 {

@@ -1,9 +1,18 @@
 using SollaDex.Model;
-using SollaDex.Model.Flight;
 using System.Collections.Generic;
 
 namespace SollaDex.ViewModel
 {
+    /// <summary>
+    /// 航线类型; the order is NewTaskWindow's list.
+    /// </summary>
+    public enum RouteType
+    {
+        GroundRoute,
+        FacadeRoute,
+        AroundRoute
+    }
+
     /// <summary>
     /// Extension methods that give readable names for route types.
     /// </summary>

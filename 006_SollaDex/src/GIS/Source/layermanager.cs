@@ -1,5 +1,4 @@
 using GMap.NET.WindowsPresentation;
-using SollaDex.Utils;
 using System;
 using System.Collections.Generic;
 

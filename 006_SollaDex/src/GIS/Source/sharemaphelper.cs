@@ -1,7 +1,6 @@
 using GMap.NET;
 using SollaDex.GIS.CustomMarkers;
 using SollaDex.Model.Mvvm;
-using SollaDex.Service;
 using SollaDex.UI.LeftFrame.ProjectManagement;
 using System;
 using System.Threading;

@@ -2,7 +2,6 @@ using SollaDex.GIS.Source;
 using System;
 using System.IO;
 using System.Threading.Tasks;
-using SollaDex.Utils.SyntacticSugar;
 using Newtonsoft.Json;
 
 namespace SollaDex.GIS.Source

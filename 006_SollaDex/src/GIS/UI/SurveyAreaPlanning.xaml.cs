@@ -12,7 +12,6 @@ using SollaDex.GIS.UI.CommonWindows;
 using SollaDex.GIS.Utilities;
 using SollaDex.Helper;
 using SollaDex.UI.Control;
-using SollaDex.UI.CreateMission;
 using GalaSoft.MvvmLight.Messaging;
 
 namespace SollaDex.GIS.UI
@@ -458,7 +457,7 @@ namespace SollaDex.GIS.UI
             TreeViewNode copy = new TreeViewNode();
             copy = copy.CloneNode(tvTemp) as TreeViewNode;
             copy.NodeIndexMark = maxID;
-            copy.NodeName = string.Format(TreeViewNode.newLayerName, ++TreeViewNode.SurveyAreaIndex);
+            copy.NodeName = TreeViewNode.newLayerName + ++TreeViewNode.SurveyAreaIndex;
             collection.Add(copy);
             
             // Selection is moved from the source layer to the copy. ContainerFromItem returns null
@@ -871,7 +870,7 @@ namespace SollaDex.GIS.UI
             }
             // The name's number comes from the shared SurveyAreaIndex counter, which is only ever
             // incremented, so names are not reused after deletion.
-            TreeViewNode new_node = new TreeViewNode(null, string.Format(TreeViewNode.newLayerName,++TreeViewNode.SurveyAreaIndex), level.LevelParent, -1);
+            TreeViewNode new_node = new TreeViewNode(null, TreeViewNode.newLayerName + ++TreeViewNode.SurveyAreaIndex, level.LevelParent, -1);
             collection.Add(new_node);
 
             TreeViewItem curNodeItem = tvMenu.ItemContainerGenerator.ContainerFromItem(collection[collection.Count - 1]) as TreeViewItem;

@@ -2,7 +2,7 @@ using GMap.NET;
 using GMap.NET.WindowsPresentation;
 using SollaDex.GIS.CustomMarkers;
 using SollaDex.GIS.Source;
-using SollaDex.GIS.Source.EnumHelper;
+using static SollaDex.GIS.Source.EnumHelper;
 using System;
 using System.Collections.Generic;
 using System.Linq;

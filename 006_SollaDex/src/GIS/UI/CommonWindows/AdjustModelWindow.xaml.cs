@@ -1,8 +1,6 @@
 using Microsoft.Win32;
 using SollaDex.UI.Control;
-using SollaDex.UI.Control.File;
 using SollaDex.UI.DefaultWindows;
-using SollaDex.Utils;
 using System;
 using System.Windows;
 using System.Windows.Input;

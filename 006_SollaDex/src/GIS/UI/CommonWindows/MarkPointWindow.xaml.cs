@@ -1,9 +1,7 @@
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using SollaDex.UI.Control;
-using SollaDex.UI.Control.File;
 using SollaDex.UI.DefaultWindows;
-using SollaDex.Utils;
 using System;
 using System.Collections.Generic;
 using System.Windows;

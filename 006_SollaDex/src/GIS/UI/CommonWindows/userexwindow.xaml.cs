@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Newtonsoft.Json;
-using SollaDex.Utils;
 
 #pragma warning disable 649
 namespace SollaDex.GIS.UI.CommonWindows
@@ -36,7 +35,7 @@ namespace SollaDex.GIS.UI.CommonWindows
             try
             {
                 #region 各种信息检查
-                string enCompany = Config.Language == Language.English ? "The company information cannot be empty" : "公司信息不能为空";
+                string enCompany = Config.Language == SollaDex.Language.English ? "The company information cannot be empty" : "公司信息不能为空";
                 // Whitespace-only text passes this check.
                 if (string.IsNullOrEmpty(txtCompany.Text))
                 {
@@ -44,7 +43,7 @@ namespace SollaDex.GIS.UI.CommonWindows
                     Log.Error("公司信息不能为空：返回");
                     return;
                 }
-                string enCompanyLong = Config.Language == Language.English ? "The company information is too long" : "公司信息太长";
+                string enCompanyLong = Config.Language == SollaDex.Language.English ? "The company information is too long" : "公司信息太长";
                 // Limits are in UTF-8 bytes, not characters. A Chinese character takes 3 bytes, so
                 // 13 fit (39 bytes) and 14 (42 bytes) are rejected.
                 if (Encoding.UTF8.GetBytes(txtCompany.Text).Length >= 40)
@@ -52,34 +51,34 @@ namespace SollaDex.GIS.UI.CommonWindows
                     txtTip.Text = enCompanyLong;
                     return;
                 }
-                string enContact = Config.Language == Language.English ? "The contact cannot be empty" : "联系人不能为空";
+                string enContact = Config.Language == SollaDex.Language.English ? "The contact cannot be empty" : "联系人不能为空";
                 if (string.IsNullOrEmpty(txtContact.Text))
                 {
                     txtTip.Text = enContact;
                     Log.Error("联系人不能为空：返回");
                     return;
                 }
-                string enContactlong = Config.Language == Language.English ? "The contact information is too long" : "联系人信息太长";
+                string enContactlong = Config.Language == SollaDex.Language.English ? "The contact information is too long" : "联系人信息太长";
                 if (Encoding.UTF8.GetBytes(txtContact.Text).Length >= 40)
                 {
                     txtTip.Text = enContactlong;
                     return;
                 }
-                string enTelephone = Config.Language == Language.English ? "The telephone cannot be empty" : "联系电话不能为空";
+                string enTelephone = Config.Language == SollaDex.Language.English ? "The telephone cannot be empty" : "联系电话不能为空";
                 if (string.IsNullOrEmpty(txtTelphone.Text))
                 {
                     txtTip.Text = enTelephone;
                     Log.Error("联系电话不能为空：返回");
                     return;
                 }
-                string enTelephonelong = Config.Language == Language.English ? "The telephone information is too long" : "联系电话信息太长";
+                string enTelephonelong = Config.Language == SollaDex.Language.English ? "The telephone information is too long" : "联系电话信息太长";
                 // At most 19 bytes, which is 19 ASCII digits.
                 if (Encoding.UTF8.GetBytes(txtTelphone.Text).Length >= 20)
                 {
                     txtTip.Text = enTelephonelong;
                     return;
                 }
-                string enSupplier = Config.Language == Language.English ? "The supplier cannot be empty" : "供应商不能为空";
+                string enSupplier = Config.Language == SollaDex.Language.English ? "The supplier cannot be empty" : "供应商不能为空";
                 if (string.IsNullOrEmpty(txtSupplier.Text))
                 {
                     txtTip.Text = enSupplier;
