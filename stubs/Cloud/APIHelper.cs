@@ -1,6 +1,7 @@
 // Stand-in for the MivaLia (QX FindPixel) cloud API client: sign-in of the sub-account, projects,
 // upload of photos and POS. Accounts and projects are JSON files in CloudStore.Folder; uploaded
-// photos land in CloudStore.Folder/projects/<id>/photos/<flight>/<camera>/, POS in .../pos/.
+// photos land in CloudStore.Folder/projects/<id>/photos/<flight>/<camera>/, POS in .../pos/,
+// control points in .../gcp.json.
 using SollaDex.Helper;
 using SollaDex.MivaLia.Project;
 using Newtonsoft.Json;
@@ -168,6 +169,23 @@ namespace SollaDex.MivaLia.API
                 string folder = Path.Combine(dir, "pos");
                 Directory.CreateDirectory(folder);
                 File.WriteAllText(Path.Combine(folder, (Directory.GetFiles(folder).Length + 1) + ".json"), JsonConvert.SerializeObject(pos, Formatting.Indented));
+                return new BaseReturn { code = 200 };
+            });
+        }
+
+        /// <summary>
+        /// Keeps the project's control points in its folder as gcp.json; a new upload replaces them.
+        /// </summary>
+        public BaseReturn GCPUpload(GCPInfo gcp)
+        {
+            return Project<BaseReturn>(gcp.projectId, (p, dir) =>
+            {
+                if (gcp.gcpList == null || gcp.gcpList.Length == 0)
+                {
+                    return new BaseReturn { code = 400, msg = "控制点为空" };
+                }
+                Directory.CreateDirectory(dir);
+                File.WriteAllText(Path.Combine(dir, "gcp.json"), JsonConvert.SerializeObject(gcp, Formatting.Indented));
                 return new BaseReturn { code = 200 };
             });
         }

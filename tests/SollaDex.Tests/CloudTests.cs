@@ -8,6 +8,7 @@ using SollaDex.MivaLia.API;
 using SollaDex.MivaLia.Project;
 using SollaDex.MivaLia.RoutePlanning;
 using SollaDex.UserManagement;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace SollaDex.Tests
@@ -93,6 +94,24 @@ namespace SollaDex.Tests
             Assert.Equal(114.31, points[1].y0);
             Assert.Equal(30.51, points[1].x0);
             Assert.Equal(22.0, points[1].z0);
+        }
+
+        [Fact]
+        public void UploadedControlPointsAreKeptWithTheProject()
+        {
+            APIHelper api = SignIn();
+            string projectId = api.CreateProject("G").data;
+            string path = Path.Combine(dir, "gcp.txt");
+            File.WriteAllLines(path, new[] { "G1 114.30 30.50 21.5", "G2 114.31 30.51 22.0" });
+            // As UploadPage sends them: its default separator (space) and coordinate system (CGCS2000).
+            var parser = new PointFileParser(path) { IgnoreLineCount = 0, Coordinate = EnumHelper.Coordinate.CGCS2000 };
+            parser.ParseFile();
+            Assert.Equal(200, api.GCPUpload(new GCPInfo(projectId, (int)parser.Coordinate) { gcpList = parser.GetPointInfos().ToArray() }).code);
+
+            JObject kept = JObject.Parse(File.ReadAllText(Path.Combine(CloudStore.Folder, "projects", projectId, "gcp.json")));
+            Assert.Equal("4490", (string)kept["crsId"]);
+            Assert.Equal(new[] { "G1", "G2" }, kept["gcpList"].Select(o => (string)o["name"]));
+            Assert.Equal(30.51, (double)kept["gcpList"][1]["x0"]);
         }
     }
 

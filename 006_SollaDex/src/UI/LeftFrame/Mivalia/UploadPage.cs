@@ -15,6 +15,7 @@ using SollaDex.Helper;
 using SollaDex.MivaLia;
 using SollaDex.MivaLia.API;
 using SollaDex.MivaLia.Project;
+using SollaDex.MivaLia.RoutePlanning;
 using SollaDex.UI.Control;
 using static SollaDex.MivaLia.API.APIHelper;
 
@@ -881,7 +882,19 @@ namespace SollaDex.UI.LeftFrame.Mivalia
 
         private void btnUploadPoint_Click(object sender, RoutedEventArgs e)
         {
-
+            if (PointInfos == null || PointInfos.Count == 0)
+            {
+                MyMessageBox.Show("请添加控制点文件", "提示");
+                return;
+            }
+            BaseReturn result = APIHelper.Instance.GCPUpload(new GCPInfo(_projectInfo.projectId, (int)pointParser.Coordinate) { gcpList = PointInfos.ToArray() });
+            if (result == null || !result.code.Equals(200))
+            {
+                Log.Error("上传控制点失败：" + result?.msg);
+                MyMessageBox.Show("上传控制点失败：" + (result == null ? "连接服务器出错" : result.msg), "提示");
+                return;
+            }
+            MyMessageBox.Show("上传控制点完成", "提示");
         }
         private void lblDeletePointPaht_MouseDown(object sender, MouseButtonEventArgs e)
         {

@@ -19,7 +19,7 @@ namespace SollaDex.UI.LeftFrame.Mivalia.Control
 
         private void OpenFile_OnClick(object sender, RoutedEventArgs e)
         {
-
+            Process.Start(new ProcessStartInfo { FileName = ((DownloadItemInfo)DataContext).FilePath, UseShellExecute = true });
         }
 
         public static class KnownFolderHelper

@@ -1,0 +1,9 @@
+namespace SollaDex.UI.LeftFrame.Mivalia.Control
+{
+    /// <summary>
+    /// 收藏夹节点
+    /// </summary>
+    public class TreeNode
+    {
+    }
+}
