@@ -9,6 +9,8 @@ namespace SollaDex
         public static Main Instance { get; private set; }
         public bool IsWorking { get; set; }
         public IDevice Device { get; set; }
+        public static System.Windows.Controls.Frame MiddleFrame { get; set; }
+        public event System.Action Tool_V;
     }
 
     public partial class MainWindow

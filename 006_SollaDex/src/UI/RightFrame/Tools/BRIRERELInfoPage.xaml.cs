@@ -77,7 +77,7 @@ namespace SollaDex.UI.RightFrame.Tools
       // The extension check ignores case, so ".jpg" passes, but ".jpeg" is rejected.
       if (Path.GetExtension(file).ToUpper() != ".JPG")
       {
-        Control.MyMessageBox.Show("只支持JPG图片格式", "提示");
+        UI.Control.MyMessageBox.Show("只支持JPG图片格式", "提示");
         return;
       }
       //读取图片，并更新图象框
@@ -193,7 +193,7 @@ namespace SollaDex.UI.RightFrame.Tools
       // Exporting needs a DewarpInfo; Reset sets it back to null for each new drop.
       if (dewarp == null)
       {
-        Control.MyMessageBox.Show("没有能导出的畸变参数", "提示");
+        UI.Control.MyMessageBox.Show("没有能导出的畸变参数", "提示");
         return;
       }
       var dlg = new System.Windows.Forms.SaveFileDialog();

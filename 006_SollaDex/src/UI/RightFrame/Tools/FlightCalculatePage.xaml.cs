@@ -1,4 +1,3 @@
-using Peltavia.UI.UIHelper;
 using Microsoft.Win32;
 using SollaDex.KML;
 using SollaDex.UI.Control;

@@ -88,7 +88,7 @@ namespace SollaDex.UI.RightFrame.Tools
                     new System.Xml.Linq.XAttribute("version", "1.0"),
                     new System.Xml.Linq.XElement("qxBefore",qb.ToString()),
                     new System.Xml.Linq.XElement("qxAfter", qa.ToString()),
-                    new System.Xml.Linq.XElement("qxHeight", qa.ToString()),
+                    new System.Xml.Linq.XElement("qxHeight", qxHeight.ToString()),
                     new System.Xml.Linq.XElement("qxX", qx.ToString()),
                     new System.Xml.Linq.XElement("qxY", qy.ToString()),
                     new System.Xml.Linq.XElement("qxZ", qz.ToString()),

@@ -352,6 +352,7 @@ namespace SollaDex.UI.RightFrame.Tools
             }
             
             // 保存参数
+            _QXPOSHelper.qxHeight = qxHeight;
             _QXPOSHelper.SaveFile(qxBefore, qxAfter, qxX, qxY, qxZ, qAngle);
 
             string dir = dialog.FileName;
@@ -567,7 +568,7 @@ namespace SollaDex.UI.RightFrame.Tools
                 MyMessageBox.Show("未选择POS文件", "提示");
                 return;
             }
-            else if (!(dgOrigin.ItemsSource is List<POSInfo> list))
+            if (!(dgOrigin.ItemsSource is List<POSInfo> list))
             {
                 return;
             }

@@ -71,28 +71,28 @@ namespace SollaDex.UI.RightFrame.Tools
 
         #region 00度偏直北的方向拍摄
         /// <summary>
-        /// These three buttons differ only in rType: 270, 90 or NotRotating_Flip.
+        /// These three buttons differ only in rType: 270, 90 or None (upright).
         /// </summary>
         private void btnRotate_Click(object sender, RoutedEventArgs e)
         {
-            RotateImg(JpgTool.RotateType.Rotated270);
+            RotateImg(JpgTool.RotateType.Rotate270);
         }
 
         private void btnrotatePictureCorrecting_Click(object sender, RoutedEventArgs e)
         {
-            RotateImg(JpgTool.RotateType.Rotated90);
+            RotateImg(JpgTool.RotateType.Rotate90);
         }
 
         private void btnRotatePositive_Click(object sender, RoutedEventArgs e)
         {
-            RotateImg(JpgTool.RotateType.NotRotating_Flip);
+            RotateImg(JpgTool.RotateType.None);
         }
 
         /// <summary>
         /// Turns every listed photo in place by rType and reports n/total after each one. It runs
         /// on a task that is not awaited, so the buttons are re-enabled from inside that task.
         /// </summary>
-        private void RotateImg(JpgTool.RotateType rType = JpgTool.RotateType.Rotated90)
+        private void RotateImg(JpgTool.RotateType rType = JpgTool.RotateType.Rotate90)
         {
             txtMsg.Text = "开始旋转照片";
             btnAddDir.IsEnabled = false;
@@ -112,7 +112,7 @@ namespace SollaDex.UI.RightFrame.Tools
                             {
                                 // JpgTool loads, rotates and saves back to the same path in one
                                 // chain; any exception from it leads to the fallback below.
-                                JpgTool.JpgFile.LoadFile(viewModel.FilePath).Rotate(rType).Save(viewModel.FilePath);
+                                JpgTool.JpgFile.LoadFile(viewModel.FilePath).RotateImage(rType).Save(viewModel.FilePath);
                             }
                             catch (Exception)
                             {

@@ -4,17 +4,18 @@ using SollaDex.Device;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Xml;
 using System.Xml.Linq;
-using Winista.Text.HtmlParser;
-using Winista.Text.HtmlParser.Tags;
 
 namespace SollaDex.UI.RightFrame.Tools
 {
@@ -61,6 +62,30 @@ namespace SollaDex.UI.RightFrame.Tools
                 cboLeft.Visibility = Visibility.Visible;
                 cboRight.Visibility = Visibility.Visible;
             }
+        }
+
+        private void btnSelect_Click(object sender, RoutedEventArgs e)
+        {
+            var dialog = new Microsoft.Win32.OpenFileDialog { Title = "选择Terra报告", Filter = "Terra报告|*.html;*.htm" };
+            if (dialog.ShowDialog() != true)
+            {
+                return;
+            }
+            txtReportPath.Text = dialog.FileName;
+            try
+            {
+                lstDewarp = DewarpViewModel.ReadReport(dialog.FileName);
+            }
+            catch (Exception ex)
+            {
+                ShowMsg("读取报告失败：" + ex.Message);
+                return;
+            }
+            foreach (var cbo in new[] { cboFront, cboBack, cboLeft, cboRight, cboDown })
+            {
+                cbo.ItemsSource = lstDewarp;
+            }
+            ShowMsg($"读取镜头参数：{lstDewarp.Count}个");
         }
 
         private void btnStart_Click(object sender, RoutedEventArgs e)
@@ -312,6 +337,51 @@ namespace SollaDex.UI.RightFrame.Tools
         public override string ToString()
         {
             return Model;
+        }
+
+        /// <summary>
+        /// Reads the lenses of a Terra report (HTML). A table row whose cells hold "Camera" names the
+        /// columns: Camera, Serial, Width, Height (pixels), Sensor (width, mm), F, Cx, Cy (pixels),
+        /// K1, K2, K3, P1, P2; every later row with as many cells is one lens.
+        /// </summary>
+        public static List<DewarpViewModel> ReadReport(string path)
+        {
+            var list = new List<DewarpViewModel>();
+            string[] head = null;
+            var opt = RegexOptions.Singleline | RegexOptions.IgnoreCase;
+            foreach (Match row in Regex.Matches(File.ReadAllText(path), "<tr[^>]*>(.*?)</tr>", opt))
+            {
+                var cells = Regex.Matches(row.Groups[1].Value, "<t[hd][^>]*>(.*?)</t[hd]>", opt).Cast<Match>()
+                    .Select(c => WebUtility.HtmlDecode(Regex.Replace(c.Groups[1].Value, "<[^>]*>", "")).Trim()).ToArray();
+                if (cells.Contains("Camera", StringComparer.OrdinalIgnoreCase))
+                {
+                    head = cells;
+                    continue;
+                }
+                if (head == null || cells.Length != head.Length)
+                {
+                    continue;
+                }
+                var v = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+                for (int i = 0; i < head.Length; i++)
+                {
+                    v[head[i]] = cells[i];
+                }
+                double D(string key) => double.Parse(v[key], CultureInfo.InvariantCulture);
+                var info = new DewarpInfo { CameraSerial = v.TryGetValue("Serial", out var sn) ? sn : "", SensorSize = D("Sensor") };
+                info.ImageDimensions.Width = D("Width");
+                info.ImageDimensions.Height = D("Height");
+                info.FocalLength = D("F") * info.UnitSize;
+                info.PrincipalPoint.X = D("Cx");
+                info.PrincipalPoint.Y = D("Cy");
+                info.Distortion.K1 = D("K1");
+                info.Distortion.K2 = D("K2");
+                info.Distortion.K3 = D("K3");
+                info.Distortion.P1 = D("P1");
+                info.Distortion.P2 = D("P2");
+                list.Add(new DewarpViewModel { Model = v["Camera"], Info = info });
+            }
+            return list;
         }
     }
 }
