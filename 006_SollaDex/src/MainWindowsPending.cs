@@ -1,4 +1,5 @@
 using SollaDex.Device;
+using System;
 
 namespace SollaDex
 {
@@ -9,6 +10,8 @@ namespace SollaDex
         public static Main Instance { get; private set; }
         public bool IsWorking { get; set; }
         public IDevice Device { get; set; }
+        public UI.RightFrame.CameraPage cameraPage { get; set; }
+        public event Action CopyDataSpeed_S;
     }
 
     public partial class MainWindow
@@ -16,5 +19,17 @@ namespace SollaDex
         public static MainWindow Instance { get; private set; }
         public static IDevice Device { get; set; }
         public bool IsWorking { get; set; }
+    }
+
+    namespace UI.RightFrame
+    {
+        // Temporary, until CameraPage.xaml.cs is in the build: the members the data pages name.
+        public partial class CameraPage : System.Windows.Controls.Page
+        {
+            public static CameraPage Instance;
+            public Action<IDevice> FlightResetAcion;
+            public Action FlightRefreshAcion;
+            public void RefreshDiskState() { }
+        }
     }
 }

@@ -32,6 +32,7 @@ namespace SollaDex.Device
         IFlight RemainImageFlight { get; }
         List<IFlight> Flights { get; }
         Dictionary<CameraDirection, int> ShutterDic { get; }
+        bool? IsMainTainDevice { get; }
         DeviceState TryConnect();
         bool Disconnect(out string errMsg);
         void InitDisk(out string errMsg);

@@ -4,8 +4,6 @@ using SollaDex.Device;
 using SollaDex.FlightTask;
 using SollaDex.Helper;
 using SollaDex.KML;
-using SollaDex.Mav;
-using SollaDex.DataBase;
 using SollaDex.Imaging;
 using SollaDex.POS;
 using System;

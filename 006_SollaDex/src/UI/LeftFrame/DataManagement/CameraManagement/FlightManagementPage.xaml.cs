@@ -69,16 +69,16 @@ namespace SollaDex.UI.LeftFrame.DataManagement.CameraManagement
                 // image in total, e.g. two empty lists give a sum of 0 and no entry.
                 if (Device.RemainImageFlight.DicImage.Values.Sum(x => x.Count) != 0)
                 {
-                    ViewModels.Add(new FlightViewModel(Device.RemainImageFlight));
+                    ViewModels.Add(new FlightViewModel(Device.RemainImageFlight, 0));
                 }
                 // The survey parent node is always added while connected, even with no flights, so
                 // the tree keeps one root to hang child flights on.
-                ViewModels.Add(new FlightViewModel(FlightViewModel.ViewModelType.ParentFlight) { Name = (string)FindResource("surveyFlight"), Date = null });
+                ViewModels.Add(new FlightViewModel(0) { Name = (string)FindResource("surveyFlight"), Date = null });
                 if (Device.Flights.Count() != 0)
                 {
                     // Each child keeps a back reference to this parent so CheckChanged can roll a
                     // child's tick up to it.
-                    ViewModels.Last().Children = Device.Flights.Select(x => new FlightViewModel(x, FlightViewModel.ViewModelType.ChildFlight) { Parent = ViewModels.Last() }).ToArray();
+                    ViewModels.Last().Children = Device.Flights.Select(x => new FlightViewModel(x, 1) { Parent = ViewModels.Last() }).ToArray();
                 }
                 else
                 {
@@ -218,7 +218,7 @@ namespace SollaDex.UI.LeftFrame.DataManagement.CameraManagement
                 MyMessageBox.Show((string)FindResource("notSelectFlight2"), "提示");
                 return;
             }
-            var writePOSProcessPage = new DataWritePOSProcessPage(Device) { WriteTask = new DataWritePOSTask(Device) { SelectedFlights = flights } };
+            var writePOSProcessPage = new DataWritePOSProcessPage(Device) { ParentPage = this, WriteTask = new DataWritePOSTask(Device) { SelectedFlights = flights } };
             writePOSProcessPage.WriteTask.Init();
             writePOSProcessPage.Reset();
             NavigationService.Navigate(writePOSProcessPage);
@@ -463,7 +463,7 @@ namespace SollaDex.UI.LeftFrame.DataManagement.CameraManagement
             Log.Info("继续拷贝");
             // The page is navigated to before the task reloads its state from the database, and
             // only then is the process started.
-            var copyProcessPageEx = new DataCopyProcessPage(Device, isContinue: true);
+            var copyProcessPageEx = new DataCopyProcessPage(Device, continueCopy: true);
             copyProcessPageEx.Reset();
             copyProcessPageEx.ParentPage = this;
             copyProcessPageEx.CopyTask = task;

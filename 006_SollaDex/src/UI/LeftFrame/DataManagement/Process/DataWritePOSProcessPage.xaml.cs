@@ -18,7 +18,7 @@ namespace SollaDex.UI.LeftFrame.DataManagement.Process
 
         public DataWritePOSTask WriteTask { get; set; }
 
-        public LocalManagementPage ParentPage { get; set; }
+        public BaseCopyPage ParentPage { get; set; }
 
         private bool exceptionFlag = false;
 
