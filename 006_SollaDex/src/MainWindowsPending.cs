@@ -1,4 +1,5 @@
 using SollaDex.Device;
+using System;
 
 namespace SollaDex
 {
@@ -11,6 +12,8 @@ namespace SollaDex
         public IDevice Device { get; set; }
         public static System.Windows.Controls.Frame MiddleFrame { get; set; }
         public event System.Action Tool_V;
+        public UI.RightFrame.CameraPage cameraPage { get; set; }
+        public event Action CopyDataSpeed_S;
     }
 
     public partial class MainWindow
@@ -18,5 +21,17 @@ namespace SollaDex
         public static MainWindow Instance { get; private set; }
         public static IDevice Device { get; set; }
         public bool IsWorking { get; set; }
+    }
+
+    namespace UI.RightFrame
+    {
+        // Temporary, until CameraPage.xaml.cs is in the build: the members the data pages name.
+        public partial class CameraPage : System.Windows.Controls.Page
+        {
+            public static CameraPage Instance;
+            public Action<IDevice> FlightResetAcion;
+            public Action FlightRefreshAcion;
+            public void RefreshDiskState() { }
+        }
     }
 }
