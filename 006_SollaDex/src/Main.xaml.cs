@@ -262,6 +262,8 @@ namespace SollaDex
             _toolsPage = new ToolsPage();
             _functionPage = new FunctionPage();
             _feedbackPage = new FeedbackPage();
+            surveyAreaPlanning = new SurveyAreaPlanning();
+            earthMapPage = new EarthMapPage();
             // The MiddleFrame getter makes the middle frame visible as a side effect of being
             // read, so every caller that only wants the frame also shows it.
             MiddleFrame.NavigationUIVisibility = NavigationUIVisibility.Hidden;

@@ -167,7 +167,7 @@ namespace SollaDex.Helper
         }
         public static void HandleExportKml(string taskId)
         {
-            JsSend.EvaluateScriptAsync("handleExportKml");
+            JsSend.EvaluateScriptAsync("handleExportKml", taskId);
         }
         /// <summary>
         /// Reads the whole file and decodes it with the system default code page before sending the

@@ -35,13 +35,14 @@ namespace SollaDex.GIS.Source
         
         public static SurveyTask GetSurveyTask(int projectId)
         {
-            // A missing data.json gives null.
+            // A missing or unreadable data.json gives null.
             var path = System.IO.Path.Combine(System.IO.Path.Combine(TaskPath, projectId.ToString()), "data.json");
             if (System.IO.File.Exists(path))
             {
                 try
                 {
                     var result = System.IO.File.ReadAllText(path);
+                    return JsonConvert.DeserializeObject<SurveyTask>(result);
                 }
                 catch (Exception ex)
                 {

@@ -24,6 +24,16 @@ namespace SollaDex.GIS.UI
             // The static sender holds this browser; only the most recently constructed page
             // receives script calls sent through it.
             Helper.JsSend.wbrMap = wbrMap;
+
+            // The task list and the settings panel are the route planning view model's.
+            var routePlanning = ViewModel.ViewModelLocator.LocatorInstance().RoutePlanning;
+            DataContext = routePlanning;
+            routePlanning.BindRouteTaskCommand.Execute(pnlTasks);
+        }
+
+        private void Camera_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            ((ViewModel.RoutePlanningViewModel)DataContext).RouteSetterVM.ChangeCameraCommand.Execute(null);
         }
 
         private void Image_MouseDown(object sender, MouseButtonEventArgs e)

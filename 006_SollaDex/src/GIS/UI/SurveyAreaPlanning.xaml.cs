@@ -717,12 +717,8 @@ namespace SollaDex.GIS.UI
             openFile.Filter = "kml文件(*.kml)|*.kml";
             if (openFile.ShowDialog() == true)
             {
-                // Serializing the file text as a JSON string escapes quotes, backslashes and
-                // newlines; the surrounding quote characters are then stripped (Substring(1) here,
-                // the trailing one next line) so the escaped body can be passed as a script
-                // argument.
-                var jsonKmlStr = JsonConvert.SerializeObject(System.IO.File.ReadAllText(openFile.FileName)).Substring(1);
-                var str = jsonKmlStr.Substring(0, jsonKmlStr.Length - 1);
+                // The script call escapes the text as a JS string literal.
+                var str = System.IO.File.ReadAllText(openFile.FileName);
                 var treeNode = tvMenu.SelectedItem as TreeViewNode;
 
                 JsSend.SurveyAreaPlanningScriptAsync("daoru", str);
