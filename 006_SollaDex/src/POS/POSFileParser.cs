@@ -517,13 +517,14 @@ namespace SollaDex.POS
                 {
                     // The header and the cell values are both written in the order of the
                     // DicColumn entries, so they stay aligned.
+                    // A column mapped by hand has no header text and goes under its first name.
                     foreach (var col in DicColumn.Values)
                     {
                         if (col.Index != -1)
                         {
                             if (line != "")
                                 line += ",";
-                            line += col.Name;
+                            line += col.Name ?? col.NameSelections[0];
                         }
                     }
                     writer.WriteLine(line);
