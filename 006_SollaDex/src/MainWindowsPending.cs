@@ -10,6 +10,8 @@ namespace SollaDex
         public static Main Instance { get; private set; }
         public bool IsWorking { get; set; }
         public IDevice Device { get; set; }
+        public static System.Windows.Controls.Frame MiddleFrame { get; set; }
+        public event System.Action Tool_V;
         public UI.RightFrame.CameraPage cameraPage { get; set; }
         public event Action CopyDataSpeed_S;
     }
