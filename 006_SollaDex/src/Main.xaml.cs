@@ -1,22 +1,11 @@
 using Newtonsoft.Json.Linq;
-using SaveHealthData;
-using SollaDex.AppUpgrade;
-using SollaDex.CameraDevice;
 using SollaDex.Device;
 using SollaDex.GIS.UI;
-using SollaDex.SqliteDb;
 using SollaDex.UI.Control;
 using SollaDex.UI.LeftFrame;
 using SollaDex.UI.LeftFrame.Other;
-using SollaDex.UI.MiddleFrame;
-using SollaDex.UI.MiddleFrame.Selection;
-using SollaDex.UI.MiddleFrame.Selection.BoundarySelection;
-using SollaDex.UI.MiddleFrame.Selection.DeleteImage;
-using SollaDex.UI.MiddleFrame.Selection.FollowShooting;
 using SollaDex.UI.RightFrame;
 using SollaDex.UserManagement;
-using SollaDex.UserOSS;
-using SollaDex.Utilities;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -348,6 +337,7 @@ namespace SollaDex
             // Subscribes each time DeviceInit fires; if the same device raises init twice, the
             // handler is attached twice and runs twice per state change.
             DeviceManager.Device.CameraStateChangedEvent += CameraStateRefresh;
+            DeviceManager.Device.GPS.StateChangedEvent += _cameraPage.CheckDeviceModel;
         }
         private void btnMin_Click(object sender, RoutedEventArgs e)
         {

@@ -27,7 +27,7 @@ namespace SollaDex.UI
             // Must run before the language is selected, because that selection fires
             // cboLanguage_SelectionChanged, which calls ResetDevice and reads CameraName.
             AutoGetCamera();
-            cboLanguage.ItemsSource = new List<Language>() { SollaDex.Language.中文, SollaDex.Language.English };
+            cboLanguage.ItemsSource = new List<Language>() { SollaDex.Language.Chinese, SollaDex.Language.English };
             cboLanguage.SelectedItem = Config.Language;
 
             // Fills the lists even if the saved language is not in the list and no selection event

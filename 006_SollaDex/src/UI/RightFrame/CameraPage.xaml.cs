@@ -105,8 +105,8 @@ namespace SollaDex.UI.RightFrame
                 if (Device.IsBackupDevice && !Device.AllowDecrept)
                 {
                     if (ShareClient.Available)
-                        MyMessageBox.Show(Config.Language == SollaDex.Common.Language.Chinese ? "此售后备用机未注册或已超过使用期限" : "The after-sale backup camera is not registered or has expired", "提示");
-                    else MyMessageBox.Show(Config.Language == SollaDex.Common.Language.Chinese ? "连接不到服务器，无法正常使用售后备用机" : "Unable to connect to the server, unable to use the after-sale backup camera normally", "提示");
+                        MyMessageBox.Show(Config.Language == SollaDex.Language.Chinese ? "此售后备用机未注册或已超过使用期限" : "The after-sale backup camera is not registered or has expired", "提示");
+                    else MyMessageBox.Show(Config.Language == SollaDex.Language.Chinese ? "连接不到服务器，无法正常使用售后备用机" : "Unable to connect to the server, unable to use the after-sale backup camera normally", "提示");
                 }
                 this.FirmwareInit();
                 this.CameraInit();
@@ -236,7 +236,7 @@ namespace SollaDex.UI.RightFrame
                             sw.Flush();
                             sw.Close();
                             fs.Close();
-                            MyMessageBox.Show(Config.Language == SollaDex.Common.Language.English ? "Please disconnect the data cable, install the camera on the UAV and start the machine to activate your camera!" : "请断开数据线，将相机安装在无人机上开机，激活您的相机！", "提示");
+                            MyMessageBox.Show(Config.Language == SollaDex.Language.English ? "Please disconnect the data cable, install the camera on the UAV and start the machine to activate your camera!" : "请断开数据线，将相机安装在无人机上开机，激活您的相机！", "提示");
                         }
                     }
                 }
@@ -650,7 +650,7 @@ namespace SollaDex.UI.RightFrame
                                 string LeftName = "z.opt";
                                 string RightName = "y.opt";
                                 string DownName = "x.opt";
-                                if (Config.Language == SollaDex.Common.Language.English)
+                                if (Config.Language == SollaDex.Language.English)
                                 {
                                     FrontName = "Front.opt";
                                     BackName = "Back.opt";
@@ -1353,7 +1353,7 @@ namespace SollaDex.UI.RightFrame
                     info = string.Format(info, "【主控固件】");
                     infoEn = infoEn + $" \"Master Firmware\" is detected, please click  corresponding \"Download\" button to upgrade";
                 }
-                MyMessageBox.Show(Config.Language == SollaDex.Common.Language.Chinese ? info : infoEn, "提示");
+                MyMessageBox.Show(Config.Language == SollaDex.Language.Chinese ? info : infoEn, "提示");
             }
         }
         private void UpgradeFail(string msg)
@@ -1385,7 +1385,7 @@ namespace SollaDex.UI.RightFrame
                 imgDoing.Visibility = Visibility.Hidden;
                 imgDone.Visibility = Visibility.Visible;
                 txtStatus.Content = this.FindResource("upgradeFinished") as string;
-                MyMessageBox.Show(Config.Language == SollaDex.Common.Language.English ? "Please install all storage devices to the camera, power on, and the firmware upgrade is possible" : "请将所有存储设备安装至相机，相机通电开机，相机即可进行固件升级。", "提示");
+                MyMessageBox.Show(Config.Language == SollaDex.Language.English ? "Please install all storage devices to the camera, power on, and the firmware upgrade is possible" : "请将所有存储设备安装至相机，相机通电开机，相机即可进行固件升级。", "提示");
             });
             Log.Info("升级固件完成");
         }
@@ -1448,7 +1448,7 @@ namespace SollaDex.UI.RightFrame
             var resultModels = new List<string> { "a7r4", "share100","share200","share201","share202","a6000" };
             if (!resultModels.Contains(Device.Offset.RepairSource))
             {
-                MyMessageBox.Show(Config.Language == SollaDex.Common.Language.Chinese ? "不需要修复" : "No-need  Fix", "提示");
+                MyMessageBox.Show(Config.Language == SollaDex.Language.Chinese ? "不需要修复" : "No-need  Fix", "提示");
 
                 return;
             }
@@ -1477,7 +1477,7 @@ namespace SollaDex.UI.RightFrame
             }
             else
             {
-                MyMessageBox.Show(Config.Language == SollaDex.Common.Language.Chinese ? "修复完成" : "Repair Completed", "提示");
+                MyMessageBox.Show(Config.Language == SollaDex.Language.Chinese ? "修复完成" : "Repair Completed", "提示");
             }
         }
         /// <summary>
@@ -1609,11 +1609,11 @@ namespace SollaDex.UI.RightFrame
             {
                 try
                 {
-                    string FrontName = Config.Language == SollaDex.Common.Language.English ? "Front.opt" : "q.opt";
-                    string RightName = Config.Language == SollaDex.Common.Language.English ? "Right.opt" : "y.opt";
-                    string DownName = Config.Language == SollaDex.Common.Language.English ? "Down.opt" : "x.opt";
-                    string BackName = Config.Language == SollaDex.Common.Language.English ? "Back.opt" : "h.opt";
-                    string LeftName = Config.Language == SollaDex.Common.Language.English ? "Left.opt" : "z.opt";
+                    string FrontName = Config.Language == SollaDex.Language.English ? "Front.opt" : "q.opt";
+                    string RightName = Config.Language == SollaDex.Language.English ? "Right.opt" : "y.opt";
+                    string DownName = Config.Language == SollaDex.Language.English ? "Down.opt" : "x.opt";
+                    string BackName = Config.Language == SollaDex.Language.English ? "Back.opt" : "h.opt";
+                    string LeftName = Config.Language == SollaDex.Language.English ? "Left.opt" : "z.opt";
                     if (File.Exists(unzipDir + "\\" + FrontName))
                     {
                         string _name = Path.Combine(Device.FrontCamera.DriveInfo.Name, "app");

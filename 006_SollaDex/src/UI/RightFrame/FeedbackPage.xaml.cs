@@ -24,17 +24,17 @@ namespace SollaDex.UI.RightFrame
         /// </summary>
         private void btnSubmit_Click(object sender, RoutedEventArgs e)
         {
-            if (string.IsNullOrWhiteSpace(txtContact.Text) || string.IsNullOrWhiteSpace(txtAdvice.ShowText))
+            if (string.IsNullOrWhiteSpace(txtContact.Text) || string.IsNullOrWhiteSpace(txtAdvice.Text))
             {
-                MyMessageBox.Show(Config.Language == SollaDex.Common.Language.English
+                MyMessageBox.Show(Config.Language == SollaDex.Language.English
                   ? "Please fill in the complete contents"
                   : "请完整填写内容", "提示");
                 return;
             }
             // The contact text and the comments go to the vendor service unchanged. The success
             // message follows right after, without checking anything returned from this call.
-            ShareClient.NewService().Feedback(this.txtContact.Text, this.txtAdvice.ShowText);
-            MyMessageBox.Show(Config.Language == SollaDex.Common.Language.English ? "Submitted successfully" : "已提交成功", "提示");
+            ShareClient.NewService().Feedback(this.txtContact.Text, this.txtAdvice.Text);
+            MyMessageBox.Show(Config.Language == SollaDex.Language.English ? "Submitted successfully" : "已提交成功", "提示");
         }
 
         private void SendMail(string contack, string advice)

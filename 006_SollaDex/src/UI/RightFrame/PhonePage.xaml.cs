@@ -13,7 +13,7 @@ namespace SollaDex.UI.RightFrame
             InitializeComponent();
             // Only Chinese shows the Chinese QR codes. Every other language gets the English codes
             // and also hides the phone grid.
-            if (Config.Language == Language.Chinese)
+            if (Config.Language == SollaDex.Language.Chinese)
             {
                 imgCode1En.Visibility = Visibility.Hidden;
                 imgCode2En.Visibility = Visibility.Hidden;

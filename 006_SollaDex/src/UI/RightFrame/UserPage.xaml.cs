@@ -82,7 +82,7 @@ namespace SollaDex.UI.RightFrame
             this.txtRegister_Captcha.btnCaptcha.Click += BtnRegister_Captcha_Click;
             this.txtForgot_Captcha.btnCaptcha.Click += BtnForgot_Captcha_Click;
 
-            if (Config.Language == Common.Language.中文)
+            if (Config.Language == SollaDex.Language.Chinese)
             {
                 gdPolicy.Visibility = Visibility.Visible;
             }
@@ -459,7 +459,7 @@ namespace SollaDex.UI.RightFrame
         {
             if (string.IsNullOrWhiteSpace(UserName))
             {
-                MyMessageBox.Show(Config.Language == Common.Language.中文 ? "请输入手机号码" : "Please enter your mobile phone number", "提示");
+                MyMessageBox.Show(Config.Language == SollaDex.Language.Chinese ? "请输入手机号码" : "Please enter your mobile phone number", "提示");
                 return false;
             }
 
@@ -467,7 +467,7 @@ namespace SollaDex.UI.RightFrame
             Regex regex_num = new Regex("^1[3456789]\\d{9}$");
             if (!regex_num.IsMatch(UserName))
             {
-                MyMessageBox.Show(Config.Language == Common.Language.中文 ? "手机号码格式不正确" : "The format of the mobile phone number is incorrect", "提示");
+                MyMessageBox.Show(Config.Language == SollaDex.Language.Chinese ? "手机号码格式不正确" : "The format of the mobile phone number is incorrect", "提示");
                 return false;
             }
 
@@ -479,7 +479,7 @@ namespace SollaDex.UI.RightFrame
         {
             if (string.IsNullOrWhiteSpace(PassWord))
             {
-                MyMessageBox.Show(Config.Language == Common.Language.中文 ? "请输入密码" : "Please enter your passwork", "提示");
+                MyMessageBox.Show(Config.Language == SollaDex.Language.Chinese ? "请输入密码" : "Please enter your passwork", "提示");
                 return false;
             }
 
