@@ -1,4 +1,3 @@
-using log4net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using RoutePlanningLib;
@@ -153,7 +152,7 @@ namespace SollaDex
                 }
             });
 
-            if (Config.Language == SollaDex.Language.ChineseSimplified)
+            if (Config.Language == SollaDex.Language.Chinese)
             {
                 Task.Run(() =>
                 {

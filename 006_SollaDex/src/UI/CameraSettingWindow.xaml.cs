@@ -1,4 +1,3 @@
-using SollaDex.Config;
 using SollaDex.Device;
 using SollaDex.UI.Control;
 using System;

@@ -1,6 +1,5 @@
 using SollaDex.Device;
 using SollaDex.FlightTask;
-using SollaDex.Update;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;

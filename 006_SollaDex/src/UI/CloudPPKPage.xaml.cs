@@ -3,11 +3,8 @@ using System.Windows.Controls;
 using SollaDex.Device;
 using GMap.NET;
 using SollaDex.UI.Control;
-using SollaDex.Post;
 using GMap.NET.MapProviders;
-using SollaDex.Utils;
 using Newtonsoft.Json;
-using SollaDex.Update;
 using SollaDex.Model;
  
 namespace SollaDex.UI

@@ -25,13 +25,13 @@ namespace SollaDex.UI
             if (string.IsNullOrWhiteSpace(this.txtContact.Text) || string.IsNullOrWhiteSpace(this.txtAdvice.Text))
             {
                 // Message text follows the configured language: English or Chinese.
-                MessageBox.Show(Config.Language == Language.English ? "Please fill in the complete contents" : "请完整填写内容");
+                MessageBox.Show(Config.Language == SollaDex.Language.English ? "Please fill in the complete contents" : "请完整填写内容");
                 return;
             }
             // The success message appears once Feedback returns; this handler does not check the
             // reply.
             ShareClient.NewService().Feedback(txtContact.Text, txtAdvice.Text);
-            MessageBox.Show(Config.Language == Language.English ? "Submitted successfully" : "已提交成功");
+            MessageBox.Show(Config.Language == SollaDex.Language.English ? "Submitted successfully" : "已提交成功");
             this.Close();
         }
     }

@@ -6,8 +6,6 @@ using SollaDex.Imaging;
 using SollaDex.KML;
 using SollaDex.Model;
 using SollaDex.POS;
-using SollaDex.Projection;
-using SollaDex.Radar;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -25,7 +23,6 @@ using SaveFileDialog = System.Windows.Forms.SaveFileDialog;
 using System.Windows;
 using System.Windows.Media.Animation;
 using System.Text.RegularExpressions;
-using SollaDex.UC;
 
 namespace SollaDex.UI
 {
