@@ -114,20 +114,4 @@ namespace SollaDex.Tests
             Assert.Equal(30.51, (double)kept["gcpList"][1]["x0"]);
         }
     }
-
-    [Collection("ShareServer")]
-    public class SignInTests
-    {
-        public SignInTests(ShareServerFixture fx) { }
-
-        [Fact]
-        public void SignInRefusesAWrongPassword()
-        {
-            Assert.True(ShareDBHelper.RegisterUser("13800000001", "abc123"));
-
-            Assert.False(ShareDBHelper.LoginUser("13800000001", "abc124", out string res));
-            Assert.Equal("密码错误", res);
-            Assert.True(ShareDBHelper.LoginUser("13800000001", "abc123", out res));
-        }
-    }
 }

@@ -52,6 +52,7 @@ namespace SollaDex.Tests
             Assert.Equal(new[] { true, false, false }, flight.DownImage.Select(x => task.KMLFilter.CheckInKML(x.TransferedPOS)));
             ShareDB.AbandonCopyTask();
             task.DB.Disconnect();
+            ShareDB.Disconnect();
         }
 
         [Fact]

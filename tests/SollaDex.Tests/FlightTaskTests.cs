@@ -93,6 +93,7 @@ namespace SollaDex.Tests
             ShareDB.AbandonCopyTask();
             task.DB.Disconnect();
             Assert.False(ShareDB.HasUncompleteCopyTask(device));
+            ShareDB.Disconnect();
         }
 
         [Fact]

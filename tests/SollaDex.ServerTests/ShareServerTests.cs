@@ -1,4 +1,5 @@
 using SollaDex.Common;
+using SollaDex.UserManagement;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -116,6 +117,22 @@ namespace SollaDex.Tests
             var prepared = service.PrepareDownload2(new PrepareDownloadParam2 { Type = DownloadType.Lense, Model = "SHARE102S", SN = "SN7" });
             Assert.Equal(File.ReadAllBytes(file), Fetch(service, prepared));
             Assert.False(service.PrepareDownload2(new PrepareDownloadParam2 { Type = DownloadType.Lense, Model = "SHARE102S", SN = "nope" }).Result);
+        }
+    }
+
+    [Collection("ShareServer")]
+    public class SignInTests
+    {
+        public SignInTests(ShareServerFixture fx) { }
+
+        [Fact]
+        public void SignInRefusesAWrongPassword()
+        {
+            Assert.True(ShareDBHelper.RegisterUser("13800000001", "abc123"));
+
+            Assert.False(ShareDBHelper.LoginUser("13800000001", "abc124", out string res));
+            Assert.Equal("密码错误", res);
+            Assert.True(ShareDBHelper.LoginUser("13800000001", "abc123", out res));
         }
     }
 }
