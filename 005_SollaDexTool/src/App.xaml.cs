@@ -8,10 +8,12 @@ namespace SollaDex.Tool
     public partial class App : Application
     {
         /// <summary>
-        /// App.xaml sets no StartupUri, so this handler is what opens the main window.
+        /// App.xaml sets no StartupUri, so this handler is what opens the main window. The pages
+        /// read 006's Config (VersionLine, Language), so it is loaded first.
         /// </summary>
         private void Application_Startup(object sender, StartupEventArgs e)
         {
+            Config.ReadConfig();
             var wnd = new MainWindow();
             wnd.Show();
         }

@@ -111,7 +111,9 @@ namespace SollaDex.Tool
 			try
 			{
 				txtLat.Text = xmp.Get(JpgTool.JpgXmp.nsBrirerel, "GpsLatitude");
-				txtLon.Text = xmp.Get(JpgTool.JpgXmp.nsBrirerel, "GpsLongtitude");
+				txtLon.Text = xmp.Get(JpgTool.JpgXmp.nsBrirerel, "GpsLongitude");
+				if (string.IsNullOrEmpty(txtLon.Text))
+					txtLon.Text = xmp.Get(JpgTool.JpgXmp.nsBrirerel, "GpsLongtitude");
 				txtAlt.Text = xmp.Get(JpgTool.JpgXmp.nsBrirerel, "AbsoluteAltitude");
 				var flag = xmp.Get(JpgTool.JpgXmp.nsBrirerel, "RtkFlag");
 				// Any flag value other than these four leaves the RTK field showing "-".
@@ -132,10 +134,10 @@ namespace SollaDex.Tool
 				}
 
 				var brirerel = xmp.Get(JpgTool.JpgXmp.nsBrirerel, "DewarpData");
-				var share = xmp.Get(JpgTool.JpgXmp.nsShare, "DewarpData");
+				var share = xmp.Get(JpgTool.JpgXmp.nsShare, "ShareData");
 				var model = xmp.Get(JpgTool.JpgXmp.nsTiff, "Model");
 				dewarp = new DewarpInfo();
-				// A full DewarpData record in the share namespace takes priority. Otherwise, image
+				// A full ShareData record in the share namespace takes priority. Otherwise, image
 				// size and sensor size come from a table keyed on the camera model, because the
 				// BRIREREL string below does not carry them.
 				if (share != null)

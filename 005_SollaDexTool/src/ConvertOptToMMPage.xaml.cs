@@ -148,7 +148,7 @@ namespace SollaDex.Tool
 			{
 				return System.Diagnostics.Process.Start("explorer.exe", saveDir);
 			});
-			System.Windows.MessageBox.Show(Config.Language == SollaDex.Tool.Language.En ?"The conversion is complete, the save folder will be opened automatically" : "转换完成，即将自动打开保存文件夹");
+			System.Windows.MessageBox.Show(Config.Language == SollaDex.Language.English ?"The conversion is complete, the save folder will be opened automatically" : "转换完成，即将自动打开保存文件夹");
 		}
 	}
 }

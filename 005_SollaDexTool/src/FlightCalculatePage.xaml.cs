@@ -1,3 +1,4 @@
+using SollaDex.UI.RightFrame.Tools;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -148,7 +148,7 @@ namespace SollaDex.Tool
                 }
 
                 // Overwrites the source file in place with no backup.
-                parser.WriteToFile(str, false);
+                parser.WriteToFile(str, false, false);
             }
 
             ResetDataGrid();

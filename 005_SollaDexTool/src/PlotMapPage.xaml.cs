@@ -1,3 +1,4 @@
+using SollaDex.Device;
 using SollaDex.KML;
 using SollaDex.POS;
 using System;
@@ -50,9 +51,9 @@ namespace SollaDex.Tool
                     POSFileParser _posFileParser = new POSFileParser();
                     _posFileParser.ParseFile(filePath);
                     var posList = _posFileParser.GetAllPOS();
-                    // Tracks are converted only when no position is already WGS84; a mixed file is
-                    // plotted as read.
-                    if (posList.All(x => x.Direction != POSManager.Format.WGS84))
+                    // Tracks are converted only when every position has a direction; otherwise the
+                    // file is plotted as read.
+                    if (posList.All(x => x.Direction != CameraDirection.None))
                     {
                         // Each position is converted from its own format using the current flight
                         // offset.
@@ -109,7 +110,7 @@ namespace SollaDex.Tool
                     POSFileParser _posFileParser = new POSFileParser();
                     _posFileParser.ParseFile(filePath);
                     var posList = _posFileParser.GetAllPOS();
-                    if (posList.All(x => x.Direction != POSManager.Format.WGS84))
+                    if (posList.All(x => x.Direction != CameraDirection.None))
                     {
                         posList = posList.Select(x => POSManager.Transfer(x, x.Direction, Device.DeviceManager.VirtualDevice.FlightManager.Offset)).ToList();
                     }

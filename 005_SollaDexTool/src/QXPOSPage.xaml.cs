@@ -8,6 +8,7 @@ using System.Windows.Input;
 using SollaDex.Device;
 using SollaDex.POS;
 using SollaDex.UI;
+using SollaDex.UI.RightFrame.Tools;
 using Microsoft.Win32;
 
 namespace SollaDex.Tool
@@ -258,13 +259,13 @@ namespace SollaDex.Tool
                         else if (qAngle == 1)
                         {
                             // On the five-lens camera, the group's reference time is the time of
-                            // its CameraB record. If no record in the group is CameraB, cTime
+                            // its Down record. If no record in the group is Down, cTime
                             // stays null.
                             for (int j = 0; j < offset; j++)
                             {
                                 if (cIndex >= leftPOS.Count)
                                     break;
-                                if (leftPOS[cIndex].Direction == CameraDirection.CameraB)
+                                if (leftPOS[cIndex].Direction == CameraDirection.Down)
                                 {
                                     cTime = leftPOS[cIndex].Time;
                                 }
@@ -290,9 +291,9 @@ namespace SollaDex.Tool
                             resultPOS.Yaw = rightPOS[i].Yaw;
                             resultPOS.RtkFlag = 50;
                             resultPOS.HasIMU = true;
-                            if (resultPOS.Direction != CameraDirection.CameraB)
+                            if (resultPOS.Direction != CameraDirection.Down)
                             {
-                                // Non-CameraB records keep their time gap from the group's CameraB
+                                // Non-Down records keep their time gap from the group's Down
                                 // record, moved onto the plane time. A null cTime makes the result
                                 // null.
                                 resultPOS.Time = rightPOS[i].Time + (leftPOS[index1].Time - cTime);
@@ -368,7 +369,7 @@ namespace SollaDex.Tool
                     //保存文件
                     try
                     {
-                        POSManager.SaveQXPOSToFile(mergeResult[i], savePath, ref error);
+                        POSManager.SaveQXPOSToFile(mergeResult[i], savePath, out error);
                     }
                     catch (Exception)
                     {
@@ -387,7 +388,7 @@ namespace SollaDex.Tool
                     //保存文件
                     try
                     {
-                        POSManager.SaveQXPOSToFile(mergeResult[i], savePath, ref error);
+                        POSManager.SaveQXPOSToFile(mergeResult[i], savePath, out error);
                     }
                     catch (Exception)
                     {
@@ -413,7 +414,7 @@ namespace SollaDex.Tool
 
         private void cboDrone_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (cboDrone.SelectedItem is SupportDrone selectedDrone && selectedDrone.Model == DroneModel.H8Pro)
+            if (cboDrone.SelectedItem is SupportDrone selectedDrone && selectedDrone.Model == DroneModel.OTHER)
             {
                 OtherGrid.Visibility = System.Windows.Visibility.Visible;
             }
@@ -467,9 +468,9 @@ namespace SollaDex.Tool
 
             SupportDevice supportDevice = cboCamera.SelectedItem as SupportDevice;
             supportDevice.SelectedDrone = cboDrone.SelectedItem as SupportDrone;
-            // Only the H8Pro drone takes the X/Y/Z offsets typed in by hand. It is written into
+            // Only the OTHER drone takes the X/Y/Z offsets typed in by hand. It is written into
             // the selected drone before the transfer.
-            if (supportDevice.SelectedDrone.Model == DroneModel.H8Pro)
+            if (supportDevice.SelectedDrone.Model == DroneModel.OTHER)
             {
                 CreateXYZ(supportDevice.SelectedDrone);
             }
@@ -544,7 +545,7 @@ namespace SollaDex.Tool
             //转换
             SupportDevice device = cboCamera.SelectedItem as SupportDevice;
             device.SelectedDrone = cboDrone.SelectedItem as SupportDrone;
-            if (device.SelectedDrone.Model == DroneModel.H8Pro)
+            if (device.SelectedDrone.Model == DroneModel.OTHER)
             {
                 CreateXYZ(device.SelectedDrone);
             }

@@ -110,7 +110,7 @@ namespace SollaDex.Tool
             dewarps.Clear();
             foreach (var item in fs)
             {
-                var dw = new DewarpInfo2(CameraDirection.q);
+                var dw = new DewarpInfo2(CameraDirection.None);
                 // The direction is the file name without its extension (for example "h.opt" gives
                 // "h"). Images are matched to it by exact string comparison, so a file named
                 // "H.opt" matches no image.
@@ -204,7 +204,7 @@ namespace SollaDex.Tool
 
     /// <summary>
     /// Adds a string direction taken from the .opt file name. The enum given to the base is always
-    /// q here.
+    /// None here.
     /// </summary>
     public class DewarpInfo2 : DewarpInfo
     {

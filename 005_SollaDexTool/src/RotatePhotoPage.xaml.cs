@@ -56,27 +56,27 @@ namespace SollaDex.Tool
             }).ToList();
             dgImages.ItemsSource = null;
             dgImages.ItemsSource = lstImage;
-            txtMsg.Text = (Config.Language == Tool.Language.English ? $"Find {lstImage.Count} images" : $"找到图片{lstImage.Count}张");
+            txtMsg.Text = (Config.Language == SollaDex.Language.English ? $"Find {lstImage.Count} images" : $"找到图片{lstImage.Count}张");
         }
 
         private void btnRotate_Click(object sender, RoutedEventArgs e)
         {
-            RotateImg(JpgTool.RotateType.Rotate270FlipNone);
+            RotateImg(JpgTool.RotateType.Rotate270);
         }
 
         private void btnrotatePictureCorrecting_Click(object sender, RoutedEventArgs e)
         {
-            RotateImg(JpgTool.RotateType.Rotate90FlipX);
+            RotateImg(JpgTool.RotateType.Rotate90);
         }
         private void btnRotatePositive_Click(object sender, RoutedEventArgs e)
         {
-            RotateImg(JpgTool.RotateType.RotateNoneFlipNone);
+            RotateImg(JpgTool.RotateType.None);
         }
         /// <summary>
         /// Rotates every listed file in place on a background thread, one at a time. The buttons
         /// stay disabled until the run ends or fails.
         /// </summary>
-        private void RotateImg(JpgTool.RotateType rType = JpgTool.RotateType.Rotate90FlipX)
+        private void RotateImg(JpgTool.RotateType rType = JpgTool.RotateType.Rotate90)
         {
             txtMsg.Text = "开始旋转照片";
             btnAddDir.IsEnabled = false;
@@ -99,7 +99,7 @@ namespace SollaDex.Tool
                         {
                             // First attempt: JpgTool rotates with the requested rType and
                             // overwrites the original file.
-                            JpgFile.LoadFile(item.FilePath).Rotate(rType).Save(item.FilePath);
+                            JpgFile.LoadFile(item.FilePath).RotateImage(rType).Save(item.FilePath);
                         }
                         catch (Exception)
                         {

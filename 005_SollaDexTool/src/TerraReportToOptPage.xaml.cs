@@ -8,10 +8,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Xml.Linq;
-using Winista.Text.HtmlParser;
-using Winista.Text.HtmlParser.Lex;
-using Winista.Text.HtmlParser.Tags;
-using Winista.Text.HtmlParser.Util;
 
 namespace SollaDex.Tool
 {
@@ -19,8 +15,7 @@ namespace SollaDex.Tool
     {
         #region MyRegion
         /// <summary>
-        /// This list is never filled or bound in this file, so the lens combo boxes start with no
-        /// items here.
+        /// Filled from the chosen report by btnSelect_Click; the lens combo boxes show it.
         /// </summary>
         List<DewarpViewModel> lstDewarp = new List<DewarpViewModel>();
         #endregion
@@ -39,9 +34,9 @@ namespace SollaDex.Tool
             SupportDevice sd = cboModel.SelectedItem as SupportDevice;
             if (sd == null)
                 return;
-            // Orn is the single-lens device, so only the Down selector stays visible. The hidden
-            // combo boxes keep their selections, but btnStart_Click ignores them for Orn.
-            if (sd.Type == DeviceType.Orn)
+            // SingleCamera is the single-lens device, so only the Down selector stays visible. The hidden
+            // combo boxes keep their selections, but btnStart_Click ignores them for SingleCamera.
+            if (sd.Type == DeviceType.SingleCamera)
             {
                 this.cboFront.Visibility = Visibility.Hidden;
                 this.cboBack.Visibility = Visibility.Hidden;
@@ -57,15 +52,35 @@ namespace SollaDex.Tool
             }
         }
 
+        private void btnSelect_Click(object sender, System.Windows.RoutedEventArgs e)
+        {
+            var dialog = new Microsoft.Win32.OpenFileDialog { Title = "选择Terra报告", Filter = "Terra报告|*.html;*.htm" };
+            if (dialog.ShowDialog() != true)
+                return;
+            txtReportPath.Text = dialog.FileName;
+            try
+            {
+                lstDewarp = UI.RightFrame.Tools.DewarpViewModel.ReadReport(dialog.FileName).Select(x => new DewarpViewModel { Model = x.Model, Info = x.Info }).ToList();
+            }
+            catch (Exception ex)
+            {
+                ShowMsg("读取报告失败：" + ex.Message);
+                return;
+            }
+            foreach (var cbo in new[] { cboFront, cboBack, cboLeft, cboRight, cboDown })
+                cbo.ItemsSource = lstDewarp;
+            ShowMsg($"读取镜头参数：{lstDewarp.Count}个");
+        }
+
         private void btnStart_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             SupportDevice sd = cboModel.SelectedItem as SupportDevice;
             if (sd == null)
                 return;
-            // The keys present depend on the device type. Orn gets only Down, and other types get
+            // The keys present depend on the device type. SingleCamera gets only Down, and other types get
             // all five directions.
             Dictionary<CameraDirection, DewarpViewModel> dicDewarp = new Dictionary<CameraDirection, DewarpViewModel>();
-            if (sd.Type == DeviceType.Orn)
+            if (sd.Type == DeviceType.SingleCamera)
             {
                 dicDewarp[CameraDirection.Down] = cboDown.SelectedItem as DewarpViewModel;
             }
@@ -155,7 +170,7 @@ namespace SollaDex.Tool
                 string tempPath = Path.Combine(Directory.GetCurrentDirectory(), "Resource", "Other", "cdr");
                 // The single-lens device uses the template file "cdrs", and other devices use
                 // "cdr".
-                if (sd.Type == DeviceType.Orn)
+                if (sd.Type == DeviceType.SingleCamera)
                     tempPath += "s";
                 // The template is copied to cdr.docx next to it and opened from there. The copy is
                 // deleted after the report is written.
@@ -180,7 +195,7 @@ namespace SollaDex.Tool
                     doc.Paragraphs[5].ReplaceText("3.9", (dicDewarp[CameraDirection.Down].Info.UnitSize * 1000).ToString("F1"));
 
                     Dictionary<int, CameraDirection> dicTable = new Dictionary<int, CameraDirection>();//模板表格位置，对应相对方位
-                    if (sd.Type == DeviceType.Orn)
+                    if (sd.Type == DeviceType.SingleCamera)
                     {
                         dicTable[0] = CameraDirection.Down;//单相机配置
                     }

@@ -127,7 +127,7 @@ namespace SollaDex.Tool
                 return;
 
             //验证所选的POS文件是否所有都包含角度信息
-            if (lst.Any(x => x.Direction == CameraDirection.UnKnow))
+            if (lst.Any(x => x.Direction == CameraDirection.None))
             {
                 MessageBox.Show("POS文件包含没有视角信息的POS，无法进行转换");
                 return;
@@ -170,7 +170,7 @@ namespace SollaDex.Tool
                 var lst = GetPOS(x);
 
                 //验证是否所有POS都包含角度信息
-                if (lst.Any(y => y.Direction == CameraDirection.UnKnow))
+                if (lst.Any(y => y.Direction == CameraDirection.None))
                 {
                     MessageBox.Show($"POS文件({x})包含没有视角信息的POS，无法进行转换");
                     // This return leaves only the lambda for this file, so the remaining files are
