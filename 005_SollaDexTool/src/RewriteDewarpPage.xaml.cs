@@ -1,6 +1,7 @@
 using Microsoft.Win32;
 using SollaDex.Device;
 using SollaDex.UI;
+using SollaDex.UI.RightFrame.Tools;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -193,26 +194,6 @@ namespace SollaDex.Tool
                     txtStatus.Text = $"{ writed}/{ total }";
                 });
             });
-        }
-    }
-
-    public class ImageInfo2
-    {
-        public string Direction { get; set; }
-        public string Path { get; set; }
-    }
-
-    /// <summary>
-    /// Adds a string direction taken from the .opt file name. The enum given to the base is always
-    /// None here.
-    /// </summary>
-    public class DewarpInfo2 : DewarpInfo
-    {
-        public string Direction { get; set; }
-
-        public DewarpInfo2(CameraDirection direction) : base(direction)
-        {
-
         }
     }
 }

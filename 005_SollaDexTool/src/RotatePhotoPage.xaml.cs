@@ -12,6 +12,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using JpgTool;
+using SollaDex.UI.RightFrame.Tools;
 
 namespace SollaDex.Tool
 {
@@ -176,29 +177,5 @@ namespace SollaDex.Tool
                 }
             });
         }
-    }
-
-    /// <summary>
-    /// Only Status raises change notifications. FileName and FilePath are set once when the list is
-    /// built.
-    /// </summary>
-    public class ImageFileViewModel : INotifyPropertyChanged
-    {
-        public string FileName { get; set; }
-        public string FilePath { get; set; }
-        string status = "";
-        public string Status
-        {
-            get { return status; }
-            set
-            {
-                status = value;
-                if (PropertyChanged != null)
-                {
-                    PropertyChanged(this, new PropertyChangedEventArgs("Status"));
-                }
-            }
-        }
-        public event PropertyChangedEventHandler PropertyChanged;
     }
 }

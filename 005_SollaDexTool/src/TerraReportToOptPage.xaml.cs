@@ -1,4 +1,5 @@
 using SollaDex.Device;
+using SollaDex.UI.RightFrame.Tools;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -60,7 +61,7 @@ namespace SollaDex.Tool
             txtReportPath.Text = dialog.FileName;
             try
             {
-                lstDewarp = UI.RightFrame.Tools.DewarpViewModel.ReadReport(dialog.FileName).Select(x => new DewarpViewModel { Model = x.Model, Info = x.Info }).ToList();
+                lstDewarp = DewarpViewModel.ReadReport(dialog.FileName);
             }
             catch (Exception ex)
             {
@@ -257,20 +258,6 @@ namespace SollaDex.Tool
             msg = $"{DateTime.Now:HH:mm:ss}  {msg}\r\n";
             txtMsg.AppendText(msg);
             txtMsg.ScrollToEnd();
-        }
-    }
-
-    /// <summary>
-    /// Item type for the lens combo boxes. ToString returns Model, so the combo box shows the model
-    /// name and the Pix4D camera element is named after it.
-    /// </summary>
-    public class DewarpViewModel
-    {
-        public string Model { get; set; }
-        public DewarpInfo Info { get; set; }
-        public override string ToString()
-        {
-            return Model;
         }
     }
 }
