@@ -25,7 +25,6 @@ namespace CefSharp
         readonly Dictionary<string, object> objects = new Dictionary<string, object>();
 
         public JavascriptBindingSettings Settings { get; } = new JavascriptBindingSettings();
-        public IReadOnlyDictionary<string, object> Objects => objects;
 
         /// <summary>Throws when the name is taken already.</summary>
         public void Register(string name, object objectToBind, bool isAsync = false, BindingOptions options = null)
@@ -41,9 +40,6 @@ namespace CefSharp
 
     public interface IFrame
     {
-        /// <summary>Every script passed to EvaluateScriptAsync, in order.</summary>
-        IReadOnlyList<string> Scripts { get; }
-
         Task<JavascriptResponse> EvaluateScriptAsync(string script);
     }
 
@@ -53,7 +49,6 @@ namespace CefSharp
         readonly List<string> scripts = new List<string>();
 
         public IFrame MainFrame => this;
-        public IReadOnlyList<string> Scripts => scripts;
 
         public Task<JavascriptResponse> EvaluateScriptAsync(string script)
         {
