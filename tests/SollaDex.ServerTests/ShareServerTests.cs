@@ -86,9 +86,13 @@ namespace SollaDex.Tests
         }
 
         [Fact]
-        public void CheckUpdate_SeesNewerVersion_AndDownloadIsWhole()
+        public void CheckUpdate_OffersOnlyANewerVersion_AndDownloadIsWhole()
         {
             var local = typeof(ShareClient).Assembly.GetName().Version;
+            Assert.NotEqual(new Version(0, 0, 0, 0), local);
+            Place(Path.Combine("Update", local.ToString()), "update.zip", 100);
+            Assert.False(ShareClient.CheckUpdate(out _));
+
             var newer = new Version(local.Major + 1, 0, 0, 0);
             var file = Place(Path.Combine("Update", newer.ToString()), "update.zip", 100000);
 
