@@ -2,6 +2,8 @@ using SollaDex.Device;
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Xml.Linq;
 using Xunit;
 
 namespace SollaDex.Tests
@@ -36,6 +38,36 @@ namespace SollaDex.Tests
             finally
             {
                 Config.Language = old;
+            }
+        }
+
+        /// <summary>The shipped Config.xml on the Mivalia and Inside lines: ReadConfig reads that line's ports (it goes as far as
+        /// SetLanguage, which needs WPF), and the device list, as the QX POS page loads it, has that line's cameras and drones.</summary>
+        [Theory]
+        [InlineData("Mivalia")]
+        [InlineData("Inside")]
+        public void OtherVersionLinesReadTheirPortsAndDevices(string line)
+        {
+            Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
+            var config = XDocument.Load("Config.xml");
+            config.Root.Element("VersionLine").Value = line;
+            string path = Path.Combine(TestData.NewFolder(), "Config.xml");
+            config.Save(path);
+            var filePath = typeof(Config).GetField("filePath", BindingFlags.NonPublic | BindingFlags.Static);
+            filePath.SetValue(null, path);
+            typeof(Config).GetProperty("portA").SetValue(null, 0);
+            try
+            {
+                Record.Exception(() => Config.ReadConfig());
+                Assert.Equal((line, 8881, 8883), (Config.VersionLine, Config.portA, Config.portB));
+                var devices = SupportDevice.GetSupportDeviceList();
+                Assert.NotEmpty(devices);
+                Assert.All(devices, d => Assert.NotEmpty(d.Drones));
+            }
+            finally
+            {
+                filePath.SetValue(null, "Config.xml");
+                typeof(Config).GetProperty("VersionLine").SetValue(null, "Common");
             }
         }
     }

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
+using System.Xml.Linq;
 using JpgTool;
 using NPOI.XWPF.UserModel;
 using SollaDex.Device;
@@ -27,6 +29,21 @@ namespace SollaDex.Tests
             new QXPOSHelper { qxHeight = 120.5 }.SaveFile(3, 2, 0.1, -0.2, 0.3, 1);
             var back = new QXPOSHelper();
             Assert.Equal((3, 2, 120.5, 0.1, -0.2, 0.3, 1), (back.qxBefore, back.qxAfter, back.qxHeight, back.qxX, back.qxY, back.qxZ, back.qxAngle));
+        }
+
+        /// <summary>Every camera the flight calculators (006's, and 005's started from SollaDex.exe's folder) look up by
+        /// name stands in the table they read; a missing one leaves the previous camera's figures on screen.</summary>
+        [Theory]
+        [InlineData("006_SollaDex/src/UI/RightFrame/Tools/FlightCalculatePage.xaml.cs", "other/tools/cameras.xml")]
+        [InlineData("005_SollaDexTool/src/FlightCalculatePage.xaml.cs", "other/cameras.xml")]
+        public void FlightCalculatorFindsEveryCameraItOffers(string page, string table)
+        {
+            string bin = AppDomain.CurrentDomain.BaseDirectory;
+            var source = File.ReadAllText(Path.Combine(bin, "..", "..", "..", "..", "..", page));
+            var asked = Regex.Matches(source, "\\.Name == \"([^\"]+)\"").Cast<Match>().Select(m => m.Groups[1].Value).Distinct().ToList();
+            var held = XDocument.Load(Path.Combine(bin, table)).Root.Elements("Camera").Select(c => c.Attribute("name").Value);
+            Assert.NotEmpty(asked);
+            Assert.Empty(asked.Except(held));
         }
 
         [Fact]
