@@ -1,6 +1,7 @@
 // Stand-in for the SollaDex user database of MivaLia (QX) accounts and balances, which the real
-// QXDBHelper reached on the vendor's server. Each entity list is a JSON file in CloudStore.Folder/qxdb.
-// Billing: balances are only what was inserted (FunctionPage inserts 0); nothing here adds credit.
+// QXDBHelper reached on the vendor's server. Each account list is a JSON file in CloudStore.Folder/qxdb.
+// Billing: balances are kept in memory, only what was inserted in this run (FunctionPage inserts 0);
+// no file is read for them and nothing here adds credit.
 using SollaDex.Common.QXData;
 using SollaDex.MivaLia.API;
 using System.Collections.Generic;
@@ -12,6 +13,8 @@ namespace SollaDex.UserManagement
 {
     public static class QXDBHelper
     {
+        private static readonly List<FiguresEntity> figuresList = new List<FiguresEntity>();
+
         public static bool IsExistUsers(string loginName, long subUserId)
         {
             lock (CloudStore.Gate)
@@ -26,7 +29,15 @@ namespace SollaDex.UserManagement
 
         public static bool InsertShareUsers(ShareUsersEntity entity) { return Insert("ShareUsers", entity); }
 
-        public static bool InserFigures(FiguresEntity entity) { return Insert("Figures", entity); }
+        public static bool InserFigures(FiguresEntity entity)
+        {
+            lock (CloudStore.Gate)
+            {
+                entity.ID = figuresList.Count + 1;
+                figuresList.Add(entity);
+                return true;
+            }
+        }
 
         /// <summary>
         /// The latest balance of the QX user linked to this SollaDex user; false when there is none.
@@ -37,7 +48,7 @@ namespace SollaDex.UserManagement
             lock (CloudStore.Gate)
             {
                 UsersEntity user = CloudStore.Load<UsersEntity>(Path.Combine("qxdb", "Users.json")).LastOrDefault(o => o.ShareUserName == userName);
-                FiguresEntity figures = user == null ? null : CloudStore.Load<FiguresEntity>(Path.Combine("qxdb", "Figures.json")).LastOrDefault(o => o.QXUserId == user.QXUserID);
+                FiguresEntity figures = user == null ? null : figuresList.LastOrDefault(o => o.QXUserId == user.QXUserID);
                 if (figures == null)
                 {
                     return false;

@@ -11,7 +11,7 @@
 //   Firmware/<model>/<v>/         GetLatestVersionByModel; PrepareDownload3: camera firmware zip (model-<type>)
 //   Lense/<model>/<sn>/, 控制箱AD校准参数/<model>/<sn>/   PrepareDownload2: lens / camera info zip
 //   Uploads: Log/<sn>/, POS/<sn>/, Feedback/, CameraStatus/<sn>.csv, report.txt
-//   devices.xml (DeviceEntity list), users.xml (UserEntity list), backup.txt (one "SN[,yyyy-MM-dd expiry]" a line)
+//   devices.xml (DeviceEntity list), users.xml (UserEntity list); CheckBackupDevice refuses every camera
 // Usage: mono SollaDex.ShareServer.exe [data=data] [portA=8881] [portB=8883] [qxPort=8882] [ip=127.0.0.1]
 using SollaDex.Common;
 using System;
@@ -22,6 +22,7 @@ using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
 using System.ServiceModel;
+using System.ServiceModel.Description;
 using System.Text;
 using System.Xml.Serialization;
 
@@ -46,6 +47,8 @@ namespace SollaDex.ShareServer
             api.AddServiceEndpoint(typeof(IShareAPI), http, $"http://{ip}:{Arg(3, "8882")}/ShareAPI2");
             var download = new ServiceHost(typeof(DownloadService));
             download.AddServiceEndpoint(typeof(IDownloadService), ServiceSetting.GetBinding2(), $"net.tcp://{ip}:{Arg(2, "8883")}/DownloadService");
+            // The program opens a download channel for each download and never closes it
+            download.Description.Behaviors.Add(new ServiceThrottlingBehavior { MaxConcurrentSessions = int.MaxValue });
             var ipPage = new HttpListener();
             ipPage.Prefixes.Add($"http://{ip}:{Arg(1, "8881")}/yourip/");
             ipPage.Start();
@@ -124,11 +127,10 @@ namespace SollaDex.ShareServer
             => Program.Append((string.IsNullOrEmpty(sn) ? "_" : sn) + ".csv", string.Join(",", DateTime.Now.ToString("s"), guid, model, direction, exposureTime,
                 ISOSpeedRatings, contrast, saturation, sharpness, whiteBalanceMode, shutterCount), "CameraStatus");
 
+        // The maker's register of backup cameras can't be had: every camera is refused.
         public bool CheckBackupDevice(string sn)
         {
-            var path = Program.PathOf("backup.txt");
-            return File.Exists(path) && File.ReadAllLines(path).Select(l => l.Split(',')).Any(f => f[0].Trim() == sn
-                && (f.Length < 2 || DateTime.Parse(f[1]) >= DateTime.Today));
+            return false;
         }
 
         public bool InsertUser(UserEntity entity) => Program.Locked(() =>

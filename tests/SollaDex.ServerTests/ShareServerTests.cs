@@ -122,6 +122,19 @@ namespace SollaDex.Tests
             Assert.Equal(File.ReadAllBytes(file), Fetch(service, prepared));
             Assert.False(service.PrepareDownload2(new PrepareDownloadParam2 { Type = DownloadType.Lense, Model = "SHARE102S", SN = "nope" }).Result);
         }
+
+        [Fact]
+        public void DownloadsWhoseChannelsStayOpenAreAllAnswered()
+        {
+            // As the program's download callers do: a new channel each time, never closed.
+            var file = Place(Path.Combine("Lense", "SHARE102S", "SN8"), "SN8.zip", 1000);
+            for (int i = 0; i < 14; i++)
+            {
+                var service = ShareClient.NewDownloadService();
+                var prepared = service.PrepareDownload2(new PrepareDownloadParam2 { Type = DownloadType.Lense, Model = "SHARE102S", SN = "SN8" });
+                Assert.Equal(File.ReadAllBytes(file), Fetch(service, prepared));
+            }
+        }
     }
 
     [Collection("ShareServer")]
