@@ -102,7 +102,7 @@ namespace RoutePlanningLib
         }
         /// <summary>
         /// Returns the longitude where segment p1-p2 crosses latitude y, or null if the segment is
-        /// horizontal or the crossing falls outside the segment's longitude range.
+        /// horizontal or the crossing falls outside the segment's latitude or longitude range.
         /// </summary>
         public static double? calcPointInLineWithY(PointLatLngEx p1, PointLatLngEx p2, double y)
         {
@@ -121,6 +121,10 @@ namespace RoutePlanningLib
                 return null;
             }
             if (x < p1.Lng && x < p2.Lng)
+            {
+                return null;
+            }
+            if ((y > p1.Lat && y > p2.Lat) || (y < p1.Lat && y < p2.Lat))
             {
                 return null;
             }

@@ -589,6 +589,7 @@ namespace SollaDex.FlightTask
                     {
                         NOPOSCopy(image, newFilePath);
                     }
+                    image.TransferedPOS.TransferedId = image.FileName;
                     AddCopiedImage(flight, direction, image, false, false);
                 }
                 catch (IOException ex)
