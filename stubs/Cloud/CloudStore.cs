@@ -1,5 +1,5 @@
 // Stand-in support: the local folder that takes the place of the cloud services (the MivaLia
-// platform, the SollaDex user database and the SMS gateway). Tests point Folder at a temp folder.
+// platform, the SollaDex user database and the SMS gateway).
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -9,7 +9,7 @@ namespace SollaDex.MivaLia.API
 {
     public static class CloudStore
     {
-        public static string Folder { get; set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "SollaDex", "Cloud");
+        public static string Folder { get; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "SollaDex", "Cloud");
 
         internal static readonly object Gate = new object();
 

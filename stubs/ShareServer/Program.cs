@@ -31,26 +31,29 @@ namespace SollaDex.ShareServer
     public static class Program
     {
         public static string Data;
-        static readonly object fileLock = new object();
+
+        // Taken around every read-modify-write of users.xml and devices.xml, and every append.
+        public static readonly object FileLock = new object();
 
         public static void Main(string[] args)
         {
-            string Arg(int i, string d) => args.Length > i ? args[i] : d;
-            Data = Path.GetFullPath(Arg(0, "data"));
-            string ip = Arg(4, "127.0.0.1");
+            Data = Path.GetFullPath(Arg(args, 0, "data"));
+            string ip = Arg(args, 4, "127.0.0.1");
+            string portA = Arg(args, 1, "8881");
             Directory.CreateDirectory(Data);
-            var http = (BasicHttpBinding)ServiceSetting.GetBinding();
-            http.HostNameComparisonMode = HostNameComparisonMode.Exact; // else Mono listens on every address
-            var share = new ServiceHost(typeof(ShareService));
-            share.AddServiceEndpoint(typeof(IShareService), http, $"http://{ip}:{Arg(1, "8881")}/ShareService");
-            var api = new ServiceHost(typeof(ShareService));
-            api.AddServiceEndpoint(typeof(IShareAPI), http, $"http://{ip}:{Arg(3, "8882")}/ShareAPI2");
-            var download = new ServiceHost(typeof(DownloadService));
-            download.AddServiceEndpoint(typeof(IDownloadService), ServiceSetting.GetBinding2(), $"net.tcp://{ip}:{Arg(2, "8883")}/DownloadService");
+            BasicHttpBinding http = (BasicHttpBinding)ServiceSetting.GetBinding();
+            // else Mono listens on every address
+            http.HostNameComparisonMode = HostNameComparisonMode.Exact;
+            ServiceHost share = new ServiceHost(typeof(ShareService));
+            share.AddServiceEndpoint(typeof(IShareService), http, $"http://{ip}:{portA}/ShareService");
+            ServiceHost api = new ServiceHost(typeof(ShareService));
+            api.AddServiceEndpoint(typeof(IShareAPI), http, $"http://{ip}:{Arg(args, 3, "8882")}/ShareAPI2");
+            ServiceHost download = new ServiceHost(typeof(DownloadService));
+            download.AddServiceEndpoint(typeof(IDownloadService), ServiceSetting.GetBinding2(), $"net.tcp://{ip}:{Arg(args, 2, "8883")}/DownloadService");
             // The program opens a download channel for each download and never closes it
             download.Description.Behaviors.Add(new ServiceThrottlingBehavior { MaxConcurrentSessions = int.MaxValue });
-            var ipPage = new HttpListener();
-            ipPage.Prefixes.Add($"http://{ip}:{Arg(1, "8881")}/yourip/");
+            HttpListener ipPage = new HttpListener();
+            ipPage.Prefixes.Add($"http://{ip}:{portA}/yourip/");
             ipPage.Start();
             share.Open();
             api.Open();
@@ -58,62 +61,133 @@ namespace SollaDex.ShareServer
             Console.WriteLine("ready " + Data);
             while (true)
             {
-                var context = ipPage.GetContext();
-                var page = Encoding.Default.GetBytes($"<h2>{context.Request.RemoteEndPoint.Address}</h2>");
+                HttpListenerContext context = ipPage.GetContext();
+                byte[] page = Encoding.Default.GetBytes($"<h2>{context.Request.RemoteEndPoint.Address}</h2>");
                 context.Response.OutputStream.Write(page, 0, page.Length);
                 context.Response.Close();
             }
         }
 
-        public static string PathOf(params string[] parts) => Path.Combine(new[] { Data }.Concat(parts.Select(p => p ?? "")).ToArray());
+        private static string Arg(string[] args, int i, string defaultValue)
+        {
+            if (args.Length > i)
+            {
+                return args[i];
+            }
+            return defaultValue;
+        }
+
+        public static string PathOf(params string[] parts)
+        {
+            string path = Data;
+            foreach (string part in parts)
+            {
+                path = Path.Combine(path, part ?? "");
+            }
+            return path;
+        }
 
         /// <summary>Highest version named by a subfolder of the folder, 0.0 when there is none.</summary>
         public static Version Latest(params string[] parts)
         {
-            var dir = PathOf(parts);
-            var versions = Directory.Exists(dir) ? Directory.GetDirectories(dir).Select(d => Version.TryParse(Path.GetFileName(d), out var v) ? v : null).Where(v => v != null) : Enumerable.Empty<Version>();
-            return versions.DefaultIfEmpty(new Version(0, 0)).Max();
+            Version latest = new Version(0, 0);
+            string dir = PathOf(parts);
+            if (!Directory.Exists(dir))
+            {
+                return latest;
+            }
+            foreach (string sub in Directory.GetDirectories(dir))
+            {
+                Version version;
+                if (Version.TryParse(Path.GetFileName(sub), out version) && version > latest)
+                {
+                    latest = version;
+                }
+            }
+            return latest;
         }
 
         public static T Load<T>(string name) where T : new()
         {
-            var path = PathOf(name);
-            if (!File.Exists(path)) return new T();
-            using (var fs = File.OpenRead(path)) return (T)new XmlSerializer(typeof(T)).Deserialize(fs);
+            string path = PathOf(name);
+            if (!File.Exists(path))
+            {
+                return new T();
+            }
+            using (FileStream fs = File.OpenRead(path))
+            {
+                return (T)new XmlSerializer(typeof(T)).Deserialize(fs);
+            }
         }
 
         public static void Save<T>(string name, T value)
         {
-            using (var fs = File.Create(PathOf(name))) new XmlSerializer(typeof(T)).Serialize(fs, value);
+            using (FileStream fs = File.Create(PathOf(name)))
+            {
+                new XmlSerializer(typeof(T)).Serialize(fs, value);
+            }
         }
-
-        public static void Locked(Action action) { lock (fileLock) action(); }
-        public static T Locked<T>(Func<T> func) { lock (fileLock) return func(); }
 
         public static void Append(string file, string line, params string[] folder)
         {
-            var dir = PathOf(folder);
+            string dir = PathOf(folder);
             Directory.CreateDirectory(dir);
-            Locked(() => File.AppendAllText(Path.Combine(dir, file), line + Environment.NewLine));
+            lock (FileLock)
+            {
+                File.AppendAllText(Path.Combine(dir, file), line + Environment.NewLine);
+            }
         }
     }
 
     public class ShareService : IShareService, IShareAPI
     {
-        public void Test() { }
-        public Version GetLatestSoftwareVersion() => Program.Latest(nameof(DownloadType.Software));
-        public Version GetLatestVersion() => Program.Latest(nameof(DownloadType.Update));
-        public Version GetLatestVersionByModel(string model) => Program.Latest(nameof(DownloadType.Firmware), model);
-        public Version GetLatestFirmwareByModel(string model) => Program.Latest(nameof(DownloadType.Software), model);
-        public void Report(string ip, string mac) => Program.Append("report.txt", $"{DateTime.Now:s}\t{ip}\t{mac}");
-        public void UploadLog(UploadParam param) => Store("Log", param);
-        public void UploadPOS(UploadParam param) => Store("POS", param);
-
-        static void Store(string kind, UploadParam param)
+        public void Test()
         {
-            var dir = Program.PathOf(kind, param.SerialNumber);
+        }
+
+        public Version GetLatestSoftwareVersion()
+        {
+            return Program.Latest(nameof(DownloadType.Software));
+        }
+
+        public Version GetLatestVersion()
+        {
+            return Program.Latest(nameof(DownloadType.Update));
+        }
+
+        public Version GetLatestVersionByModel(string model)
+        {
+            return Program.Latest(nameof(DownloadType.Firmware), model);
+        }
+
+        public Version GetLatestFirmwareByModel(string model)
+        {
+            return Program.Latest(nameof(DownloadType.Software), model);
+        }
+
+        public void Report(string ip, string mac)
+        {
+            Program.Append("report.txt", $"{DateTime.Now:s}\t{ip}\t{mac}");
+        }
+
+        public void UploadLog(UploadParam param)
+        {
+            Store("Log", param);
+        }
+
+        public void UploadPOS(UploadParam param)
+        {
+            Store("POS", param);
+        }
+
+        private static void Store(string kind, UploadParam param)
+        {
+            string dir = Program.PathOf(kind, param.SerialNumber);
             Directory.CreateDirectory(dir);
-            using (var fs = File.Create(Path.Combine(dir, $"{DateTime.Now:yyyyMMddHHmmssfff}_{Path.GetFileName(param.FileName)}"))) param.Stream.CopyTo(fs);
+            using (FileStream fs = File.Create(Path.Combine(dir, $"{DateTime.Now:yyyyMMddHHmmssfff}_{Path.GetFileName(param.FileName)}")))
+            {
+                param.Stream.CopyTo(fs);
+            }
         }
 
         public void Feedback(string contact, string msg)
@@ -124,8 +198,12 @@ namespace SollaDex.ShareServer
 
         public void UploadCameraStatus(string guid, string sn, string model, int direction, string exposureTime, string ISOSpeedRatings, string contrast,
             string saturation, string sharpness, string whiteBalanceMode, int? shutterCount)
-            => Program.Append((string.IsNullOrEmpty(sn) ? "_" : sn) + ".csv", string.Join(",", DateTime.Now.ToString("s"), guid, model, direction, exposureTime,
-                ISOSpeedRatings, contrast, saturation, sharpness, whiteBalanceMode, shutterCount), "CameraStatus");
+        {
+            string file = (string.IsNullOrEmpty(sn) ? "_" : sn) + ".csv";
+            string line = string.Join(",", DateTime.Now.ToString("s"), guid, model, direction, exposureTime, ISOSpeedRatings, contrast,
+                saturation, sharpness, whiteBalanceMode, shutterCount);
+            Program.Append(file, line, "CameraStatus");
+        }
 
         // The maker's register of backup cameras can't be had: every camera is refused.
         public bool CheckBackupDevice(string sn)
@@ -133,100 +211,196 @@ namespace SollaDex.ShareServer
             return false;
         }
 
-        public bool InsertUser(UserEntity entity) => Program.Locked(() =>
+        public bool InsertUser(UserEntity entity)
         {
-            var users = Program.Load<List<UserEntity>>("users.xml");
-            if (users.Any(u => u.UserName == entity.UserName)) return false;
-            users.Add(entity);
-            Program.Save("users.xml", users);
-            return true;
-        });
+            lock (Program.FileLock)
+            {
+                List<UserEntity> users = Program.Load<List<UserEntity>>("users.xml");
+                if (users.Any(u => u.UserName == entity.UserName))
+                {
+                    return false;
+                }
+                users.Add(entity);
+                Program.Save("users.xml", users);
+                return true;
+            }
+        }
 
-        public UserEntity SelectUser(string username) => Program.Locked(() => Program.Load<List<UserEntity>>("users.xml").FirstOrDefault(u => u.UserName == username));
-
-        public bool UpdateUser(UserEntity entity) => Program.Locked(() =>
+        public UserEntity SelectUser(string username)
         {
-            var users = Program.Load<List<UserEntity>>("users.xml");
-            var i = users.FindIndex(u => u.UserName == entity.UserName);
-            if (i < 0) return false;
-            users[i] = entity;
-            Program.Save("users.xml", users);
-            return true;
-        });
+            lock (Program.FileLock)
+            {
+                return Program.Load<List<UserEntity>>("users.xml").FirstOrDefault(u => u.UserName == username);
+            }
+        }
 
-        public DeviceEntity SelectDevice(string sn) => Program.Locked(() => Program.Load<List<DeviceEntity>>("devices.xml").FirstOrDefault(d => d.SN == sn));
-
-        public bool UpdateDevice(DeviceEntity entity) => Program.Locked(() =>
+        public bool UpdateUser(UserEntity entity)
         {
-            var devices = Program.Load<List<DeviceEntity>>("devices.xml");
-            var i = devices.FindIndex(d => d.SN == entity.SN);
-            if (i < 0) return false;
-            devices[i] = entity;
-            Program.Save("devices.xml", devices);
-            return true;
-        });
+            lock (Program.FileLock)
+            {
+                List<UserEntity> users = Program.Load<List<UserEntity>>("users.xml");
+                int i = users.FindIndex(u => u.UserName == entity.UserName);
+                if (i < 0)
+                {
+                    return false;
+                }
+                users[i] = entity;
+                Program.Save("users.xml", users);
+                return true;
+            }
+        }
 
-        public bool IsSNExist(string sn) => SelectDevice(sn) != null;
+        public DeviceEntity SelectDevice(string sn)
+        {
+            lock (Program.FileLock)
+            {
+                return Program.Load<List<DeviceEntity>>("devices.xml").FirstOrDefault(d => d.SN == sn);
+            }
+        }
+
+        public bool UpdateDevice(DeviceEntity entity)
+        {
+            lock (Program.FileLock)
+            {
+                List<DeviceEntity> devices = Program.Load<List<DeviceEntity>>("devices.xml");
+                int i = devices.FindIndex(d => d.SN == entity.SN);
+                if (i < 0)
+                {
+                    return false;
+                }
+                devices[i] = entity;
+                Program.Save("devices.xml", devices);
+                return true;
+            }
+        }
+
+        public bool IsSNExist(string sn)
+        {
+            return SelectDevice(sn) != null;
+        }
 
         // Not called by SollaDex.
-        public Version GetLatestFirmware() => throw new NotSupportedException();
-        public DownloadResult DownloadLatestVersion(DownloadParam param) => throw new NotSupportedException();
-        public DownloadResult DownloadLatestFirmware(DownloadParam param) => throw new NotSupportedException();
-        public bool GetTable(ref DataTable dataTable) => throw new NotSupportedException();
-        public bool GetDateTime(string sn, ref DateTime dateTime) => throw new NotSupportedException();
-        public bool InsertDateTime(string sn, DateTime dateTime) => throw new NotSupportedException();
-        public bool UpdateDateTime(string sn, DateTime dateTime) => throw new NotSupportedException();
+        public Version GetLatestFirmware()
+        {
+            throw new NotSupportedException();
+        }
+
+        public DownloadResult DownloadLatestVersion(DownloadParam param)
+        {
+            throw new NotSupportedException();
+        }
+
+        public DownloadResult DownloadLatestFirmware(DownloadParam param)
+        {
+            throw new NotSupportedException();
+        }
+
+        public bool GetTable(ref DataTable dataTable)
+        {
+            throw new NotSupportedException();
+        }
+
+        public bool GetDateTime(string sn, ref DateTime dateTime)
+        {
+            throw new NotSupportedException();
+        }
+
+        public bool InsertDateTime(string sn, DateTime dateTime)
+        {
+            throw new NotSupportedException();
+        }
+
+        public bool UpdateDateTime(string sn, DateTime dateTime)
+        {
+            throw new NotSupportedException();
+        }
     }
 
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
     public class DownloadService : IDownloadService, IDisposable
     {
-        FileStream stream;
-        readonly byte[] buffer = new byte[16384]; // the callers' NetTcp binding keeps the default MaxArrayLength quota
+        private FileStream stream;
 
-        PrepareDownloadResult Prepare(DownloadType type, string folder, Version version) => Prepare(type, folder, version?.ToString());
+        // the callers' NetTcp binding keeps the default MaxArrayLength quota
+        private readonly byte[] buffer = new byte[16384];
 
-        PrepareDownloadResult Prepare(DownloadType type, string folder, string leaf)
+        private PrepareDownloadResult Prepare(DownloadType type, string folder, string leaf)
         {
             FinishDownload();
-            var dir = Program.PathOf(type.ToString(), folder, leaf);
-            var file = Directory.Exists(dir) ? Directory.GetFiles(dir).OrderBy(f => f).FirstOrDefault() : null;
-            if (file == null)
-                return new PrepareDownloadResult { Result = false, Message = "no file in " + dir.Substring(Program.Data.Length) };
-            stream = File.OpenRead(file);
-            using (var md5 = MD5.Create())
+            string dir = Program.PathOf(type.ToString(), folder, leaf);
+            string file = null;
+            if (Directory.Exists(dir))
             {
-                var hash = md5.ComputeHash(stream);
+                file = Directory.GetFiles(dir).OrderBy(f => f).FirstOrDefault();
+            }
+            if (file == null)
+            {
+                return new PrepareDownloadResult { Result = false, Message = "no file in " + dir.Substring(Program.Data.Length) };
+            }
+            stream = File.OpenRead(file);
+            using (MD5 md5 = MD5.Create())
+            {
+                byte[] hash = md5.ComputeHash(stream);
                 stream.Position = 0;
                 return new PrepareDownloadResult { Result = true, Message = Path.GetFileName(file), Length = stream.Length, Hash = hash };
             }
         }
 
-        public PrepareDownloadResult PrepareDownload(PrepareDownloadParam param) => Prepare(param.Type, param.Bits, param.Version);
-        public PrepareDownloadResult PrepareDownload2(PrepareDownloadParam2 param) => Prepare(param.Type, param.Model, param.SN);
-        public PrepareDownloadResult PrepareDownload3(PrepareDownloadParam3 param) => Prepare(param.Type, param.Model, param.Version);
+        public PrepareDownloadResult PrepareDownload(PrepareDownloadParam param)
+        {
+            return Prepare(param.Type, param.Bits, param.Version?.ToString());
+        }
+
+        public PrepareDownloadResult PrepareDownload2(PrepareDownloadParam2 param)
+        {
+            return Prepare(param.Type, param.Model, param.SN);
+        }
+
+        public PrepareDownloadResult PrepareDownload3(PrepareDownloadParam3 param)
+        {
+            return Prepare(param.Type, param.Model, param.Version?.ToString());
+        }
 
         public DownloadBlock Download()
         {
-            int n = stream?.Read(buffer, 0, buffer.Length) ?? 0;
+            int n = 0;
+            if (stream != null)
+            {
+                n = stream.Read(buffer, 0, buffer.Length);
+            }
             if (n == 0)
             {
                 FinishDownload();
                 return new DownloadBlock { IsEnd = true, Content = new byte[0] };
             }
-            return new DownloadBlock { Length = n, Content = buffer.Take(n).ToArray() };
+            byte[] content = new byte[n];
+            Array.Copy(buffer, content, n);
+            return new DownloadBlock { Length = n, Content = content };
         }
 
         public void FinishDownload()
         {
-            stream?.Dispose();
-            stream = null;
+            if (stream != null)
+            {
+                stream.Dispose();
+                stream = null;
+            }
         }
 
-        public void Dispose() => FinishDownload();
+        public void Dispose()
+        {
+            FinishDownload();
+        }
 
         // Not called by SollaDex.
-        public PrepareDownloadResult PrepareDownload4(PrepareDownloadParam4 param) => throw new NotSupportedException();
-        public PrepareDownloadResult PrepareDownload5(PrepareDownloadParam5 param) => throw new NotSupportedException();
+        public PrepareDownloadResult PrepareDownload4(PrepareDownloadParam4 param)
+        {
+            throw new NotSupportedException();
+        }
+
+        public PrepareDownloadResult PrepareDownload5(PrepareDownloadParam5 param)
+        {
+            throw new NotSupportedException();
+        }
     }
 }

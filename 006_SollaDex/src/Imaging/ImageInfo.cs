@@ -74,15 +74,8 @@ namespace SollaDex.Imaging
             {
                 image.NewXmp();
             }
-            var xmp = image.Xmp;
-            XNamespace b = JpgXmp.nsBrirerel, s = JpgXmp.nsShare;
-            void Set(XNamespace ns, string name, object value)
-            {
-                if (value != null)
-                {
-                    xmp.Set(ns, name, value.ToString());
-                }
-            }
+            XNamespace b = JpgXmp.nsBrirerel;
+            XNamespace s = JpgXmp.nsShare;
             Set(b, "GpsLatitude", pos.Latitude);
             Set(b, "GpsLongitude", pos.Longitude);
             Set(b, "AbsoluteAltitude", pos.AbsoluteAltitude);
@@ -128,6 +121,17 @@ namespace SollaDex.Imaging
                 Set(b, "DewarpData", Camera.DewarpInfo.ToBRIRERELString());
                 Set(s, "DewarpData", Camera.DewarpInfo);
                 Set(s, "ShareData", Camera.DewarpInfo);
+            }
+        }
+
+        /// <summary>
+        /// Sets the XMP value, or leaves it out when there is none.
+        /// </summary>
+        private void Set(XNamespace ns, string name, object value)
+        {
+            if (value != null)
+            {
+                jpg.Images[0].Xmp.Set(ns, name, value.ToString());
             }
         }
 

@@ -34,42 +34,67 @@ namespace SollaDex.UI.Control
         public void RefreshMap()
         {
             canvas.Children.Clear();
-            // Each layer: its points as (lat, lon), stroke, closed border, dots at the points.
-            var layers = new List<Tuple<List<Point>, Brush, bool, bool>>();
+            List<PlotLayer> layers = new List<PlotLayer>();
             foreach (var kml in KMLList)
             {
-                kml.OriginBorders.ForEach(b => layers.Add(Tuple.Create(ToLatLon(b, kml.Median), (Brush)Brushes.SteelBlue, true, false)));
-                kml.ExpandBorders.ForEach(b => layers.Add(Tuple.Create(ToLatLon(b, kml.Median), (Brush)Brushes.Goldenrod, true, false)));
+                foreach (var border in kml.OriginBorders)
+                {
+                    layers.Add(new PlotLayer { Points = ToLatLon(border, kml.Median), Stroke = Brushes.SteelBlue, Closed = true });
+                }
+                foreach (var border in kml.ExpandBorders)
+                {
+                    layers.Add(new PlotLayer { Points = ToLatLon(border, kml.Median), Stroke = Brushes.Goldenrod, Closed = true });
+                }
             }
-            ori_POSList.ForEach(l => layers.Add(Tuple.Create(ToLatLon(l), (Brush)Brushes.Gray, false, false)));
+            foreach (var list in ori_POSList)
+            {
+                layers.Add(new PlotLayer { Points = ToLatLon(list), Stroke = Brushes.Gray });
+            }
             for (int i = 0; i < POSList.Count; i++)
             {
-                layers.Add(Tuple.Create(ToLatLon(POSList[i]), colors[i % colors.Length], false, true));
+                layers.Add(new PlotLayer { Points = ToLatLon(POSList[i]), Stroke = colors[i % colors.Length], Dots = true });
             }
-            var all = layers.SelectMany(x => x.Item1).ToList();
+            List<Point> all = layers.SelectMany(x => x.Points).ToList();
             if (all.Count == 0 || ActualWidth < 20 || ActualHeight < 20)
             {
                 return;
             }
-            double minLat = all.Min(p => p.X), maxLat = all.Max(p => p.X), minLon = all.Min(p => p.Y), maxLon = all.Max(p => p.Y);
+            double minLat = all.Min(p => p.X);
+            double maxLat = all.Max(p => p.X);
+            double minLon = all.Min(p => p.Y);
+            double maxLon = all.Max(p => p.Y);
             double k = Math.Cos((minLat + maxLat) / 2 * Math.PI / 180);
-            double w = Math.Max((maxLon - minLon) * k, 1e-9), h = Math.Max(maxLat - minLat, 1e-9);
+            double w = Math.Max((maxLon - minLon) * k, 1e-9);
+            double h = Math.Max(maxLat - minLat, 1e-9);
             double scale = Math.Min((ActualWidth - 20) / w, (ActualHeight - 20) / h);
-            double offX = (ActualWidth - w * scale) / 2, offY = (ActualHeight - h * scale) / 2;
-            Func<Point, Point> toScreen = p => new Point(offX + (p.Y - minLon) * k * scale, offY + (maxLat - p.X) * scale);
+            double offX = (ActualWidth - w * scale) / 2;
+            double offY = (ActualHeight - h * scale) / 2;
 
             foreach (var layer in layers)
             {
-                var points = new PointCollection(layer.Item1.Select(toScreen));
-                Shape line = layer.Item3 ? (Shape)new Polygon { Points = points } : new Polyline { Points = points };
-                line.Stroke = layer.Item2;
+                // North up, longitude scaled to the mid latitude
+                PointCollection points = new PointCollection();
+                foreach (Point p in layer.Points)
+                {
+                    points.Add(new Point(offX + (p.Y - minLon) * k * scale, offY + (maxLat - p.X) * scale));
+                }
+                Shape line;
+                if (layer.Closed)
+                {
+                    line = new Polygon { Points = points };
+                }
+                else
+                {
+                    line = new Polyline { Points = points };
+                }
+                line.Stroke = layer.Stroke;
                 line.StrokeThickness = 1;
                 canvas.Children.Add(line);
-                if (layer.Item4)
+                if (layer.Dots)
                 {
                     foreach (var p in points)
                     {
-                        var dot = new Ellipse { Width = 4, Height = 4, Fill = layer.Item2 };
+                        var dot = new Ellipse { Width = 4, Height = 4, Fill = layer.Stroke };
                         Canvas.SetLeft(dot, p.X - 2);
                         Canvas.SetTop(dot, p.Y - 2);
                         canvas.Children.Add(dot);
@@ -91,5 +116,17 @@ namespace SollaDex.UI.Control
                 return new Point(lat, lng);
             }).ToList();
         }
+    }
+
+    /// <summary>
+    /// One line on the map: its points as (lat, lon), its colour, whether it closes into a border
+    /// and whether each point gets a dot.
+    /// </summary>
+    public class PlotLayer
+    {
+        public List<Point> Points { get; set; }
+        public Brush Stroke { get; set; }
+        public bool Closed { get; set; }
+        public bool Dots { get; set; }
     }
 }

@@ -346,13 +346,11 @@ namespace SollaDex.UI.RightFrame.Tools
         /// </summary>
         public static List<DewarpViewModel> ReadReport(string path)
         {
-            var list = new List<DewarpViewModel>();
+            List<DewarpViewModel> list = new List<DewarpViewModel>();
             string[] head = null;
-            var opt = RegexOptions.Singleline | RegexOptions.IgnoreCase;
-            foreach (Match row in Regex.Matches(File.ReadAllText(path), "<tr[^>]*>(.*?)</tr>", opt))
+            foreach (Match row in Regex.Matches(File.ReadAllText(path), "<tr[^>]*>(.*?)</tr>", RegexOptions.Singleline | RegexOptions.IgnoreCase))
             {
-                var cells = Regex.Matches(row.Groups[1].Value, "<t[hd][^>]*>(.*?)</t[hd]>", opt).Cast<Match>()
-                    .Select(c => WebUtility.HtmlDecode(Regex.Replace(c.Groups[1].Value, "<[^>]*>", "")).Trim()).ToArray();
+                string[] cells = ReadCells(row.Groups[1].Value);
                 if (cells.Contains("Camera", StringComparer.OrdinalIgnoreCase))
                 {
                     head = cells;
@@ -362,26 +360,46 @@ namespace SollaDex.UI.RightFrame.Tools
                 {
                     continue;
                 }
-                var v = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+                Dictionary<string, string> v = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
                 for (int i = 0; i < head.Length; i++)
                 {
                     v[head[i]] = cells[i];
                 }
-                double D(string key) => double.Parse(v[key], CultureInfo.InvariantCulture);
-                var info = new DewarpInfo { CameraSerial = v.TryGetValue("Serial", out var sn) ? sn : "", SensorSize = D("Sensor") };
-                info.ImageDimensions.Width = D("Width");
-                info.ImageDimensions.Height = D("Height");
-                info.FocalLength = D("F") * info.UnitSize;
-                info.PrincipalPoint.X = D("Cx");
-                info.PrincipalPoint.Y = D("Cy");
-                info.Distortion.K1 = D("K1");
-                info.Distortion.K2 = D("K2");
-                info.Distortion.K3 = D("K3");
-                info.Distortion.P1 = D("P1");
-                info.Distortion.P2 = D("P2");
+                DewarpInfo info = new DewarpInfo();
+                info.CameraSerial = v.ContainsKey("Serial") ? v["Serial"] : "";
+                info.SensorSize = ReadNumber(v, "Sensor");
+                info.ImageDimensions.Width = ReadNumber(v, "Width");
+                info.ImageDimensions.Height = ReadNumber(v, "Height");
+                info.FocalLength = ReadNumber(v, "F") * info.UnitSize;
+                info.PrincipalPoint.X = ReadNumber(v, "Cx");
+                info.PrincipalPoint.Y = ReadNumber(v, "Cy");
+                info.Distortion.K1 = ReadNumber(v, "K1");
+                info.Distortion.K2 = ReadNumber(v, "K2");
+                info.Distortion.K3 = ReadNumber(v, "K3");
+                info.Distortion.P1 = ReadNumber(v, "P1");
+                info.Distortion.P2 = ReadNumber(v, "P2");
                 list.Add(new DewarpViewModel { Model = v["Camera"], Info = info });
             }
             return list;
+        }
+
+        /// <summary>
+        /// The text of each th or td cell of a table row, tags removed.
+        /// </summary>
+        private static string[] ReadCells(string row)
+        {
+            List<string> cells = new List<string>();
+            foreach (Match cell in Regex.Matches(row, "<t[hd][^>]*>(.*?)</t[hd]>", RegexOptions.Singleline | RegexOptions.IgnoreCase))
+            {
+                string text = Regex.Replace(cell.Groups[1].Value, "<[^>]*>", "");
+                cells.Add(WebUtility.HtmlDecode(text).Trim());
+            }
+            return cells.ToArray();
+        }
+
+        private static double ReadNumber(Dictionary<string, string> values, string key)
+        {
+            return double.Parse(values[key], CultureInfo.InvariantCulture);
         }
     }
 }
