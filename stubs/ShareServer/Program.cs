@@ -236,18 +236,7 @@ namespace SollaDex.ShareServer
 
         public bool UpdateUser(UserEntity entity)
         {
-            lock (Program.FileLock)
-            {
-                List<UserEntity> users = Program.Load<List<UserEntity>>("users.xml");
-                int i = users.FindIndex(u => u.UserName == entity.UserName);
-                if (i < 0)
-                {
-                    return false;
-                }
-                users[i] = entity;
-                Program.Save("users.xml", users);
-                return true;
-            }
+            return Replace("users.xml", u => u.UserName == entity.UserName, entity);
         }
 
         public DeviceEntity SelectDevice(string sn)
@@ -260,16 +249,22 @@ namespace SollaDex.ShareServer
 
         public bool UpdateDevice(DeviceEntity entity)
         {
+            return Replace("devices.xml", d => d.SN == entity.SN, entity);
+        }
+
+        /// <summary>Puts the entity in place of the first one that matches in the list file; false when none does.</summary>
+        private static bool Replace<T>(string name, Predicate<T> match, T entity)
+        {
             lock (Program.FileLock)
             {
-                List<DeviceEntity> devices = Program.Load<List<DeviceEntity>>("devices.xml");
-                int i = devices.FindIndex(d => d.SN == entity.SN);
+                List<T> list = Program.Load<List<T>>(name);
+                int i = list.FindIndex(match);
                 if (i < 0)
                 {
                     return false;
                 }
-                devices[i] = entity;
-                Program.Save("devices.xml", devices);
+                list[i] = entity;
+                Program.Save(name, list);
                 return true;
             }
         }
