@@ -42,7 +42,7 @@ namespace SollaDex.ShareServer
             string portA = Arg(args, 1, "8881");
             Directory.CreateDirectory(Data);
             BasicHttpBinding http = (BasicHttpBinding)ServiceSetting.GetBinding();
-            // else Mono listens on every address
+            // Only the given address: else Mono listens on every address
             http.HostNameComparisonMode = HostNameComparisonMode.Exact;
             ServiceHost share = new ServiceHost(typeof(ShareService));
             share.AddServiceEndpoint(typeof(IShareService), http, $"http://{ip}:{portA}/ShareService");
