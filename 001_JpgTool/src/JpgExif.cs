@@ -395,9 +395,8 @@ namespace JpgTool
         public double GetFocalLength()
         {
             var val = GetExifValue(0x920A);
-            // The focal length is read as a ushort and divided with integer division, so any
-            // fraction is lost before the result becomes a double.
-            return TiffConvert.ToUInt16(val) / 1000;
+            // The focal length is an unsigned rational: a 4-byte numerator then a 4-byte denominator.
+            return TiffConvert.ToURational(val);
         }
 
         /// <summary>
