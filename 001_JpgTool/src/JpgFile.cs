@@ -175,16 +175,28 @@ namespace JpgTool
             }
             var a = exif.ToBytes();
             var b = xmp.ToBytes();
+            bytes = new byte[a.Length + b.Length];
             Array.Copy(a, 0, bytes, 0, a.Length);
             Array.Copy(b, 0, bytes, a.Length, b.Length);
 
-            // Only the bytes starting at exif.Position are overwritten and the file is not
-            // truncated, so the result is correct only when the new segments are as long as the
-            // old ones.
-            using (var fileStream = new FileStream(FilePath, FileMode.Open, FileAccess.Write))
+            // The bytes starting at exif.Position are rewritten, the rest of the file is moved
+            // after the new segments and the file length is adjusted.
+            using (var fileStream = new FileStream(FilePath, FileMode.Open, FileAccess.ReadWrite))
             {
+                fileStream.Position = exif.Position + len;
+                byte[] tail = new byte[fileStream.Length - fileStream.Position];
+                int read = 0;
+                while (read < tail.Length)
+                {
+                    int n = fileStream.Read(tail, read, tail.Length - read);
+                    if (n == 0)
+                        break;
+                    read += n;
+                }
                 fileStream.Position = exif.Position;
                 fileStream.Write(bytes, 0, bytes.Length);
+                fileStream.Write(tail, 0, read);
+                fileStream.SetLength(fileStream.Position);
             }
         }
 
@@ -363,6 +375,8 @@ namespace JpgTool
         public static unsafe Bitmap CopyBitmap(Bitmap source)
         {
             Bitmap dest = new Bitmap(source.Width, source.Height, source.PixelFormat);
+            if ((source.PixelFormat & PixelFormat.Indexed) != 0)
+                dest.Palette = source.Palette;
             if (!(source.Width == dest.Width && source.Height == dest.Height && source.PixelFormat == dest.PixelFormat))
                 return default;
 
