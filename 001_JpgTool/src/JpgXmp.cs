@@ -104,7 +104,7 @@ namespace JpgTool
 		public override void ParseBytes(byte[] bytes, int index)
 		{
 			base.ParseBytes(bytes, index);
-			string xmpString = System.Text.Encoding.ASCII.GetString(this.Buffer);
+			string xmpString = System.Text.Encoding.UTF8.GetString(this.Buffer);
 			int xmpIndex = xmpString.IndexOf("<x:xmpmeta");
 			int xmpEndIndex = xmpString.IndexOf("</x:xmpmeta>");
 			if (xmpIndex == -1 || xmpEndIndex == -1)

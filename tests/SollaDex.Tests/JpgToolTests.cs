@@ -25,11 +25,15 @@ namespace SollaDex.Tests
                 jpg.Images[0].Exif.SetGPS(30.5, -114.25, 21.5);
                 jpg.Images[0].NewXmp();
                 jpg.Images[0].Xmp.Set(JpgXmp.nsShare, "RelativeAltitude", "+88.8");
+                jpg.Images[0].Xmp.Set(JpgXmp.nsShare, "Name", "测区");
+                jpg.Images[0].Exif.SetFocalLength(24.5);
                 jpg.Save(dest);
             }
             using (var back = JpgFile.LoadFile(dest))
             {
                 Assert.Equal("+88.8", back.Images[0].Xmp.Get(JpgXmp.nsShare, "RelativeAltitude"));
+                Assert.Equal("测区", back.Images[0].Xmp.Get(JpgXmp.nsShare, "Name"));
+                Assert.Equal(24.5, back.Images[0].Exif.GetFocalLength());
                 var gps = back.Images[0].Exif.IFDs[0].Entrys.Find(x => x.EntryTag == 0x8825).Children[0] as JpgIFD;
                 Assert.Equal("W", System.Text.Encoding.ASCII.GetString(gps.Entrys.Find(x => x.EntryTag == 0x0003).Value).TrimEnd('\0'));
                 Assert.Equal(8, back.Images[0].Exif.GetExifHeight());
