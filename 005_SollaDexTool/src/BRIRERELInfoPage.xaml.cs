@@ -90,11 +90,19 @@ namespace SollaDex.Tool
 				return;
 			}
 			BitmapImage bitmap = new BitmapImage();
-			bitmap.BeginInit();
-			// OnLoad reads the whole file right away, so the JPG is not kept locked after loading.
-			bitmap.CacheOption = BitmapCacheOption.OnLoad;
-			bitmap.UriSource = new Uri(filename, UriKind.Absolute);
-			bitmap.EndInit();
+			try
+			{
+				bitmap.BeginInit();
+				// OnLoad reads the whole file right away, so the JPG is not kept locked after loading.
+				bitmap.CacheOption = BitmapCacheOption.OnLoad;
+				bitmap.UriSource = new Uri(filename, UriKind.Absolute);
+				bitmap.EndInit();
+			}
+			catch (Exception ex)
+			{
+				System.Windows.MessageBox.Show(ex.Message);
+				return;
+			}
 			imgTarget.Source = bitmap;
 			txtName.Text = Path.GetFileName(filename);
 			txtName.ToolTip = filename;
@@ -102,7 +110,16 @@ namespace SollaDex.Tool
 			// previous image.
 			Reset();
 
-			JpgTool.JpgXmp xmp = JpgTool.JpgFile.LoadFile(filename).Images[0].Xmp;
+			JpgTool.JpgXmp xmp = null;
+			try
+			{
+				xmp = JpgTool.JpgFile.LoadFile(filename).Images[0].Xmp;
+			}
+			catch (Exception ex)
+			{
+				System.Windows.MessageBox.Show(ex.Message);
+				return;
+			}
 			if (xmp == null)
 			{
 				txtTip.Visibility = Visibility.Visible;
