@@ -113,8 +113,20 @@ namespace SollaDex.Tool
             // element.
             end += "</x:xmpmeta>".Length;
 
-            str = str.Substring(start, end - start);
-            return XDocument.Parse(str);
+            try
+            {
+                str = Encoding.UTF8.GetString(buffer, start, end - start);
+                // Text that is not well-formed XML is treated as no XMP.
+                return XDocument.Parse(str);
+            }
+            catch (ArgumentOutOfRangeException)
+            {
+                return null;
+            }
+            catch (System.Xml.XmlException)
+            {
+                return null;
+            }
         }
     }
 }
