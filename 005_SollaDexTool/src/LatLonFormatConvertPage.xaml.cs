@@ -126,7 +126,7 @@ namespace SollaDex.Tool
                         // Cells that fail to parse are left as they are, so running a conversion
                         // twice leaves already converted text in place when the parser cannot read
                         // it.
-                        if (parser.ConvertLatLon(parser.Content[i][index], out dou))
+                        if (index < parser.Content[i].Count && parser.ConvertLatLon(parser.Content[i][index], out dou))
                         {
                             if (toDegree)
                             {
