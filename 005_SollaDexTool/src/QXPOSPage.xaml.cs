@@ -81,6 +81,12 @@ namespace SollaDex.Tool
             txtY.Text = _QXPOSHelper.qxY.ToString();
             txtZ.Text = _QXPOSHelper.qxZ.ToString();
             cboAngle.SelectedIndex = _QXPOSHelper.qxAngle;
+            qxBefore = _QXPOSHelper.qxBefore;
+            qxAfter = _QXPOSHelper.qxAfter;
+            qxX = _QXPOSHelper.qxX;
+            qxY = _QXPOSHelper.qxY;
+            qxZ = _QXPOSHelper.qxZ;
+            qAngle = _QXPOSHelper.qxAngle;
         }
 
         private void Label_MouseDown(object sender, MouseButtonEventArgs e)
@@ -376,6 +382,11 @@ namespace SollaDex.Tool
                         MessageBox.Show($"{name}出错，{error}");
                         return;
                     }
+                    if (!string.IsNullOrEmpty(error))
+                    {
+                        MessageBox.Show($"{name}出错，{error}");
+                        return;
+                    }
                 }
             }
             else
@@ -391,6 +402,11 @@ namespace SollaDex.Tool
                         POSManager.SaveQXPOSToFile(mergeResult[i], savePath, out error);
                     }
                     catch (Exception)
+                    {
+                        MessageBox.Show($"{name}出错，{error}");
+                        return;
+                    }
+                    if (!string.IsNullOrEmpty(error))
                     {
                         MessageBox.Show($"{name}出错，{error}");
                         return;
@@ -456,6 +472,11 @@ namespace SollaDex.Tool
 
         private void btnSave_Click(object sender, RoutedEventArgs e)
         {
+            if (cboCamera.SelectedIndex == -1 || cboDrone.SelectedIndex == -1)
+            {
+                System.Windows.MessageBox.Show("未选择相机型号或无人机型号");
+                return;
+            }
             var folderSelectDialog = new FolderSelectDialog
             {
                 Title = "选择保存文件夹"
@@ -473,6 +494,10 @@ namespace SollaDex.Tool
             if (supportDevice.SelectedDrone.Model == DroneModel.OTHER)
             {
                 CreateXYZ(supportDevice.SelectedDrone);
+                if (!double.TryParse(txtX.Text, out _) || !double.TryParse(txtY.Text, out _) || !double.TryParse(txtZ.Text, out _))
+                {
+                    return;
+                }
             }
 
             // The return statements inside the lambda only end the current file, so the remaining
@@ -548,6 +573,10 @@ namespace SollaDex.Tool
             if (device.SelectedDrone.Model == DroneModel.OTHER)
             {
                 CreateXYZ(device.SelectedDrone);
+                if (!double.TryParse(txtX.Text, out _) || !double.TryParse(txtY.Text, out _) || !double.TryParse(txtZ.Text, out _))
+                {
+                    return;
+                }
             }
 
             posList = posList.Select(x => POSManager.Transfer(x, x.Direction, device)).ToList();
