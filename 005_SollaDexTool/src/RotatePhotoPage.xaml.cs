@@ -111,7 +111,7 @@ namespace SollaDex.Tool
                             byte[] data;
                             lock (objLock)
                             {
-                                using (Bitmap bmp = new Bitmap(item.FilePath))
+                                using (Bitmap bmp = new Bitmap(new MemoryStream(File.ReadAllBytes(item.FilePath))))
                                 {
                                     bmp.RotateFlip(RotateFlipType.Rotate180FlipNone);
                                     using (var img = JpgFile.CopyBitmap(bmp))
