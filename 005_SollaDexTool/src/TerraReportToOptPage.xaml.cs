@@ -165,7 +165,9 @@ namespace SollaDex.Tool
                 doc.Save(file);
                 ShowMsg("创建pix4fd文件：" + file);
             }
-            if (this.chkReport.IsChecked == true)
+            if (this.chkReport.IsChecked == true && dicDewarp[CameraDirection.Down] == null)
+                ShowMsg("未选择下视镜头，跳过检校报告");
+            else if (this.chkReport.IsChecked == true)
             {
                 //复制模板
                 string tempPath = Path.Combine(Directory.GetCurrentDirectory(), "Resource", "Other", "cdr");
@@ -188,7 +190,7 @@ namespace SollaDex.Tool
                     doc.Paragraphs[2].ReplaceText("NULL", sd.Name);
                     doc.Paragraphs[3].ReplaceText("000000", txtSN.Text);
                     // The report always reads the Down lens for image size and pixel size. With no
-                    // Down selection this dereferences null, for either device type.
+                    // Down selection the report is skipped before this point, for either device type.
                     doc.Paragraphs[4].ReplaceText("6000", dicDewarp[CameraDirection.Down].Info.ImageDimensions.Width.ToString());
                     doc.Paragraphs[4].ReplaceText("4000", dicDewarp[CameraDirection.Down].Info.ImageDimensions.Height.ToString());
                     // UnitSize is scaled by 1000 and printed with one decimal. For example, 0.0039
