@@ -150,6 +150,13 @@ namespace SollaDex.Tool
         /// </summary>
         private void btnSave_Click(object sender, RoutedEventArgs e)
         {
+            //验证是否选择了相机型号和无人机型号
+            if (cboCamera.SelectedIndex == -1 || cboDrone.SelectedIndex == -1)
+            {
+                MessageBox.Show("未选择相机型号或无人机型号");
+                return;
+            }
+
             //选择保存位置
             FolderSelectDialog dialog = new FolderSelectDialog()
             {
