@@ -61,7 +61,7 @@ namespace SollaDex.CloudPPK
 		}
 		public static void streamProgressCallback(object sender, StreamTransferProgressArgs args)
 		{
-			MessageBox.Show(string.Format("ProgressCallback - Progress: {0}%, TotalBytes:{1}, TransferredBytes:{2} ",
+			Console.WriteLine(string.Format("ProgressCallback - Progress: {0}%, TotalBytes:{1}, TransferredBytes:{2} ",
 				args.TransferredBytes * 100 / args.TotalBytes,
 				args.TotalBytes, args.TransferredBytes));
 		}
@@ -74,7 +74,7 @@ namespace SollaDex.CloudPPK
 				using (var requestStream = client.GetObject(bucketName, objectName).Content)
 				{
 					byte[] buf = new byte[1024];
-					var fs = File.Open(path, FileMode.OpenOrCreate);
+					var fs = File.Open(path, FileMode.Create);
 					var len = 0;
 					while ((len = requestStream.Read(buf, 0, 1024)) != 0)
 					{
