@@ -59,6 +59,7 @@ namespace SollaDex
                 LstIP = new List<string> { "203.0.113.10" };
                 AutoUpdate = true;
                 ConnectServer = true;
+                TargetDevice = new SupportDevice() { Model = DeviceModel.DEFAULT, SelectedDrone = new SupportDrone() { Model = DroneModel.DEFAULT } };
                 return;
             }
             XElement root = XDocument.Load(filePath).Root;
@@ -155,6 +156,10 @@ namespace SollaDex
 
         public static void WriteConfig()
         {
+            if (!File.Exists(filePath))
+            {
+                return;
+            }
             XDocument xDoc = XDocument.Load(filePath);
             XElement root = xDoc.Root;
             root.Element("InitTime").Value = InitTime;
