@@ -60,6 +60,9 @@ namespace SollaDex.Device
             out uint lpBytesReturned,
             IntPtr lpOverlapped
         );
+
+        [DllImport("kernel32.dll", SetLastError = true)]
+        private static extern bool CloseHandle(IntPtr hObject);
         #endregion
 
         #region//自定义的全局
@@ -240,9 +243,10 @@ namespace SollaDex.Device
             // "\\\\.\\E:".
             string filename = "\\\\.\\" + Path.Substring(0, 2); ;
 
+            IntPtr pHandle = IntPtr.Zero;
             try
             {
-                IntPtr pHandle = CreateFile(filename,
+                pHandle = CreateFile(filename,
                         GENERIC_READ | GENERIC_WRITE,
                         FILE_SHARE_READ | FILE_SHARE_WRITE,
                         IntPtr.Zero,
@@ -301,6 +305,13 @@ namespace SollaDex.Device
                 Log.Exception(ex);
                 errMsg = ex.Message;
                 return false;
+            }
+            finally
+            {
+                if (pHandle != IntPtr.Zero && pHandle != new IntPtr(-1))
+                {
+                    CloseHandle(pHandle);
+                }
             }
         }
     }
