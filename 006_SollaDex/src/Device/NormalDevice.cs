@@ -141,6 +141,7 @@ namespace SollaDex.Device
                     {
                         FlightManager.ClearFlight();
                         BasicInfo.Reset();
+                        ShutterDic.Clear();
 
                         State = DeviceState.Disconnected;
                     }
@@ -234,10 +235,10 @@ namespace SollaDex.Device
                         }
                         //执行FORMAT D: /y /FS:exFAT /V:Share /Q
                         var safeVol = new string((vol ?? "").Where(c => "&|<>^\"%".IndexOf(c) < 0).ToArray());
-                        // Reformats with the drive's current file system and the filtered label,
+                        // Reformats with the drive's current file system and the filtered, quoted label,
                         // e.g. drive "D:\" with exFAT and label "Share" gives "FORMAT D: /y
-                        // /FS:exFAT /V:Share /Q".
-                        var cmd = "FORMAT " + name + " /y /FS:" + format + " /V:" + safeVol + " /Q";
+                        // /FS:exFAT /V:"Share" /Q".
+                        var cmd = "FORMAT " + name + " /y /FS:" + format + " /V:\"" + safeVol + "\" /Q";
                         p.StandardInput.WriteLine(cmd);
                         // Closing standard input ends the cmd session after the one command; the
                         // method does not wait for the format to finish or read its output, so
@@ -334,7 +335,7 @@ namespace SollaDex.Device
                 this.SN = info.SN;
             }
             // Entries are only added when absent, so calling this again never overwrites counts
-            // read earlier in the object's life, and never throws on a duplicate key. The P count
+            // read earlier while the device stays connected, and never throws on a duplicate key. The P count
             // is stored under None, which no camera direction reads below.
             if (info.PShutterCount != null && !ShutterDic.Keys.Contains(CameraDirection.None))
             {
