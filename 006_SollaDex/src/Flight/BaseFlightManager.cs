@@ -1051,6 +1051,7 @@ namespace SollaDex.Flight
         {
             Log.Debug("匹配图片分组与POS分组");
             dicImageGroup2.Clear();
+            RemainImageFlight.DicImage.Values.ToList().ForEach(x => x.Clear());
             // Shortcut: when every direction already has one image group per non-empty POS group,
             // the groups are reused as they are, without copying.
             if (dicImageGroup.ToList().All(x => x.Value.Count == dicPOSGroup[x.Key].Where(y => y.Count > 0).Count()))
