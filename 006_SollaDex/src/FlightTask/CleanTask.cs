@@ -144,7 +144,14 @@ namespace SollaDex.FlightTask
        {
            if (Directory.GetFiles(o).Length == 0)
            {
-               Directory.Delete(o);
+               try
+               {
+                   Directory.Delete(o);
+               }
+               catch (Exception e)
+               {
+                   Log.Error("CleanTask error, " + e.Message + "\n" + e.StackTrace);
+               }
            }
        }
    });
@@ -241,9 +248,12 @@ namespace SollaDex.FlightTask
                         // delete throws, the image stays listed and the task is aborted.
                         images.Remove(curImg);
                         string folderPath = Path.GetDirectoryName(curImg.OriginPath);
-                        if (!folderName.Contains(folderPath))
+                        lock (folderName)
                         {
-                            folderName.Add(folderPath);
+                            if (!folderName.Contains(folderPath))
+                            {
+                                folderName.Add(folderPath);
+                            }
                         }
                         CleanedCount++;
                         UpdateEvent?.Invoke();
@@ -253,6 +263,7 @@ namespace SollaDex.FlightTask
                         // Any failure raises the shared flag, which stops the other flight tasks
                         // at their next check.
                         AbortFlag = true;
+                        isCleanFlightAbort = true;
                         Log.Exception(e);
                         ExceptionEvent?.Invoke(e.Message);
                     }
