@@ -275,10 +275,9 @@ namespace SollaDex.FlightTask
                             if (!string.IsNullOrEmpty(flight.ObsbinFilePath))
                             {
                                 var obsbinOutPath = Path.Combine(escapedPPK, Path.GetFileName(flight.ObsbinFilePath));
-                                // File.Copy is called without overwrite, so it throws if the
-                                // obsbin file already exists. Nothing inside this Task.Run catches
-                                // that.
-                                System.IO.File.Copy(flight.ObsbinFilePath, obsbinOutPath);
+                                // File.Copy is called with overwrite, so an obsbin file that
+                                // already exists in the target folder is replaced.
+                                System.IO.File.Copy(flight.ObsbinFilePath, obsbinOutPath, true);
                             }
                         }
                     }
