@@ -8,6 +8,7 @@ using System.Data;
 using System.Data.Common;
 using System.Data.SQLite;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -198,7 +199,7 @@ namespace SollaDex.FlightTask
 						text = "";
 						for (int i = 0; i < originBorder.Count; i++)
 						{
-							text += $"insert into kml_point (kml_id, x, y) values ({kmlId}, {originBorder[i].X}, {originBorder[i].Y});";
+							text += $"insert into kml_point (kml_id, x, y) values ({kmlId}, {originBorder[i].X.ToString(CultureInfo.InvariantCulture)}, {originBorder[i].Y.ToString(CultureInfo.InvariantCulture)});";
 						}
 						SQLiteTransaction sQLiteTransaction = Conn.BeginTransaction();
 						_ = new SQLiteCommand(text, Conn).ExecuteNonQuery();
@@ -317,8 +318,10 @@ namespace SollaDex.FlightTask
 		{
 			SQLiteCommand sQLiteCommand = new SQLiteCommand($"select * from image where flight_id = {DicFlightID[flight]} and " + $"direction = {(int)direction} and name = @name", Conn);
 			sQLiteCommand.Parameters.AddWithValue("@name", $"{image.OriginName}");
-			SQLiteDataReader sQLiteDataReader = sQLiteCommand.ExecuteReader();
-			return sQLiteDataReader.HasRows;
+			using (SQLiteDataReader sQLiteDataReader = sQLiteCommand.ExecuteReader())
+			{
+				return sQLiteDataReader.HasRows;
+			}
 		}
 
 		/// <summary>
