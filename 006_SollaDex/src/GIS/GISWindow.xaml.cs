@@ -518,6 +518,7 @@ namespace SollaDex.GIS
         private void CleanDeawing()
         {
             drawingList.Clear();
+            isDrawing = false;
         }
     }
 }
