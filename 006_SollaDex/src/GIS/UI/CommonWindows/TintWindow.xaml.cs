@@ -16,6 +16,8 @@ namespace SollaDex.GIS.UI.CommonWindows
         /// </summary>
         public Action ConfirmBtnAction { get; set; }
 
+        private bool isModeless;
+
         public string TintMsg
         {
             get
@@ -53,7 +55,7 @@ namespace SollaDex.GIS.UI.CommonWindows
         {
             ConfirmBtnAction?.Invoke();
             // With leftBorder collapsed there is no cancel button, and DialogResult is left unset.
-            if (this.leftBorder.Visibility != Visibility.Collapsed)
+            if (!this.isModeless && this.leftBorder.Visibility != Visibility.Collapsed)
             {
                 this.DialogResult = true;
             }
@@ -75,10 +77,11 @@ namespace SollaDex.GIS.UI.CommonWindows
                 }
             }
 
-            // A hidden leftBorder still counts as not collapsed, so confirming sets DialogResult;
-            // for a window opened with Show that throws.
+            // A hidden leftBorder still counts as not collapsed, but a window opened with Show
+            // is marked modeless so confirming leaves DialogResult unset.
             var win = new TintWindow
             {
+                isModeless = true,
                 TintMsg = content,
                 leftBorder = { Visibility = Visibility.Hidden },
                 rightBtnTx = { Text = "OK" },
