@@ -455,7 +455,10 @@ namespace SollaDex.GIS.UI {
                     }
                     List<PointLatLng> points = ((GMapPolygon)polygonMarker).Points;
                     int angle = (int)sliRoNum.Value;
-                    float spacing = float.Parse(txtLineInterval.Text);
+                    float spacing;
+                    if (!float.TryParse(txtLineInterval.Text, out spacing)) {
+                        return;
+                    }
                     int index = GetNodeIndex(treeViewNode);
                     Plan.CreateFlightLine(points, angle, spacing, "", 0, index);
                     return;
