@@ -577,6 +577,10 @@ namespace SollaDex.GIS.Utilities
             foreach (var i in itemsControl.Items)
             {
                 var q = itemsControl.ItemContainerGenerator.ContainerFromItem(i) as TreeViewItem;
+                if (q == null)
+                {
+                    continue;
+                }
                 TreeViewNode cont = q.DataContext as TreeViewNode;
 
                 // Selects the first checked tree node whose layer holds the marker, then stops.
@@ -634,6 +638,10 @@ namespace SollaDex.GIS.Utilities
                 foreach (var i in itemsControl.Items)
                 {
                     var q = itemsControl.ItemContainerGenerator.ContainerFromItem(i) as TreeViewItem;
+                    if (q == null)
+                    {
+                        continue;
+                    }
                     TreeViewNode cont = q.DataContext as TreeViewNode;
                     if (cont != null && cont.Equals(node))
                     {
