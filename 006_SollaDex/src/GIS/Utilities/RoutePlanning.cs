@@ -42,11 +42,11 @@ namespace SollaDex.GIS.Utilities
             //去除首位相同点
             while (true)
             {
-                // The loop trims only trailing duplicates of the last point, such as a closing
-                // point equal to its neighbour, and it needs at least three points left to form an
+                // The loop trims trailing points that repeat their neighbour or the first point,
+                // such as a closing point, and it needs at least three points left to form an
                 // area. It modifies the caller's list.
                 if (polygon.Count < 3) return false;
-                if (polygon[polygon.Count - 1] == polygon[polygon.Count - 2]) polygon.Remove(polygon.Last());
+                if (polygon[polygon.Count - 1] == polygon[polygon.Count - 2] || polygon[polygon.Count - 1] == polygon[0]) polygon.RemoveAt(polygon.Count - 1);
                 else break;
             }
 
@@ -185,14 +185,15 @@ namespace SollaDex.GIS.Utilities
         /// <returns></returns>
        public double? calcPointInLineWithY(PointLatLng p1, PointLatLng p2, double y)
         {
-            // A horizontal edge gives dp = 0. The result is then NaN or infinite, and the range
-            // tests below never reject NaN, so the value can reach Min/Max.
+            // A horizontal edge gives dp = 0 and is skipped; its endpoints are met by the
+            // neighbouring edges.
             double dp = p1.Lat - p2.Lat;
+            if (dp == 0) return new double?();
             double result = (y - p1.Lat) * (p1.Lng - p2.Lng) / dp + p1.Lng;
-            // The value is accepted only if it falls between the edge's endpoint longitudes, which
+            // The value is accepted only if y falls between the edge's endpoint latitudes, which
             // includes the endpoints themselves.
-            if (result > p1.Lng && result > p2.Lng) return new double?();
-            if (result < p1.Lng && result < p2.Lng) return new double?();
+            if (y > p1.Lat && y > p2.Lat) return new double?();
+            if (y < p1.Lat && y < p2.Lat) return new double?();
             return new double?(result);
         }
 
