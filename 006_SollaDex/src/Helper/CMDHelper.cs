@@ -29,8 +29,9 @@ namespace SollaDex.Helper
             process.StandardInput.WriteLine(strInput + "&exit");
             process.StandardInput.AutoFlush = true;
 
-            // Standard error is redirected but never read. A command that writes a lot to stderr
-            // can fill that pipe and stall here.
+            // Standard error is redirected and drained in the background and its text discarded,
+            // so a command that writes a lot to stderr cannot fill that pipe and stall here.
+            process.BeginErrorReadLine();
             result = process.StandardOutput.ReadToEnd();
             process.WaitForExit();
             process.Close();
