@@ -26,15 +26,20 @@ namespace SollaDex.Helper
             // 获取对象的所有属性，并逐一赋值	
             foreach (PropertyInfo property in newObject.GetType().GetProperties())
             {
+                if (!property.CanWrite)
+                {
+                    continue;
+                }
                 // Nullable<T> properties are converted to their underlying type, because
                 // ChangeType cannot target Nullable<>. A null source value on such a property
-                // makes ChangeType throw for value types.
+                // is copied as null.
                 if (property.PropertyType.IsGenericType && property.PropertyType.GetGenericTypeDefinition().Equals(typeof(Nullable<>)))
                 {
                     //对Nullable类型的特殊处理	
                     NullableConverter nullableConverter = new NullableConverter(property.PropertyType);
                     //如果不转换，则默认装箱为Object类型	
-                    property.SetValue(newObject, Convert.ChangeType(property.GetValue(t), nullableConverter.UnderlyingType), null);
+                    object sourceValue = property.GetValue(t);
+                    property.SetValue(newObject, sourceValue == null ? null : Convert.ChangeType(sourceValue, nullableConverter.UnderlyingType), null);
                 }
                 else
                 {
@@ -66,12 +71,17 @@ namespace SollaDex.Helper
                 // 获取对象的所有属性，并逐一赋值	
                 foreach (PropertyInfo property in obj.GetType().GetProperties())
                 {
+                    if (!property.CanWrite)
+                    {
+                        continue;
+                    }
                     if (property.PropertyType.IsGenericType && property.PropertyType.GetGenericTypeDefinition().Equals(typeof(Nullable<>)))
                     {
                         //对Nullable类型的特殊处理	
                         NullableConverter nullableConverter = new NullableConverter(property.PropertyType);
                         //如果不转换，则默认装箱为Object类型	
-                        property.SetValue(obj, Convert.ChangeType(property.GetValue(t), nullableConverter.UnderlyingType), null);
+                        object sourceValue = property.GetValue(t);
+                        property.SetValue(obj, sourceValue == null ? null : Convert.ChangeType(sourceValue, nullableConverter.UnderlyingType), null);
                     }
                     else
                     {
