@@ -36,9 +36,8 @@ namespace SollaDex.Helper
             saveFileDialog.RestoreDirectory = true;                                 //表示对话框会还原到进程开始时的目录
             if (saveFileDialog.ShowDialog() == true)                                //按无类型保存文件
             {
-                // Opened in append mode, so saving over an existing file adds to the end instead
-                // of replacing it.
-                StreamWriter sw = new StreamWriter(saveFileDialog.FileName.ToString(), true);
+                // Opened in overwrite mode, so saving over an existing file replaces its content.
+                StreamWriter sw = new StreamWriter(saveFileDialog.FileName.ToString(), false);
                 sw.WriteLine(Json);
                 sw.Close();
             }
