@@ -2,6 +2,7 @@ using CefSharp;
 using CefSharp.Wpf;
 using Newtonsoft.Json;
 using System;
+using System.Globalization;
 using System.Windows;
 
 namespace SollaDex.Helper
@@ -110,9 +111,9 @@ namespace SollaDex.Helper
             string s = "";
             foreach (var arg in args)
             {
-                // double.ToString uses the current culture, so a decimal comma would split one
-                // number into two JS arguments, e.g. 1,5 in place of 1.5.
-                s += arg.ToString() + ",";
+                // The invariant culture keeps a decimal point, so each number stays one JS
+                // argument, e.g. 1.5 and not 1,5.
+                s += arg.ToString(CultureInfo.InvariantCulture) + ",";
             }
             s = s.Remove(s.Length - 1, 1);
             string script = string.Format("{0}({1})", fncName, s);
@@ -163,7 +164,7 @@ namespace SollaDex.Helper
             string s = "";
             foreach (var arg in args)
             {
-                s += arg.ToString() + ",";
+                s += arg.ToString(CultureInfo.InvariantCulture) + ",";
             }
             // Same empty-array and culture rules as the wbrMap double overload.
             s = s.Remove(s.Length - 1, 1);
@@ -207,7 +208,7 @@ namespace SollaDex.Helper
             string s = "";
             foreach (var arg in args)
             {
-                s += arg.ToString() + ",";
+                s += arg.ToString(CultureInfo.InvariantCulture) + ",";
             }
             s = s.Remove(s.Length - 1, 1);
             string script = string.Format("{0}({1})", fncName, s);
