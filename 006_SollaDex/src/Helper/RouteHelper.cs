@@ -170,7 +170,7 @@ namespace SollaDex.Helper
             JsSend.EvaluateScriptAsync("handleExportKml", taskId);
         }
         /// <summary>
-        /// Reads the whole file and decodes it with the system default code page before sending the
+        /// Reads the whole file and decodes it as UTF-8, without a byte order mark, before sending the
         /// text to the page; any read error is swallowed and nothing is sent.
         /// </summary>
         public static void HandleLoadKml(string path)
@@ -182,7 +182,7 @@ namespace SollaDex.Helper
                 fs.Read(bytes, 0, bytes.Length);
                 fs.Flush();
                 fs.Close();
-                string decodeStr = System.Text.Encoding.Default.GetString(bytes);
+                string decodeStr = System.Text.Encoding.UTF8.GetString(bytes).TrimStart('\uFEFF');
                 JsSend.EvaluateScriptAsyncP("handleLoadKml", decodeStr);
             }
             catch (System.Exception e)
