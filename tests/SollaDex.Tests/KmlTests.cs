@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using SollaDex.KML;
 using SollaDex.POS;
 using Xunit;
@@ -23,6 +24,13 @@ namespace SollaDex.Tests
             Assert.True(filter.ReadKML(path, out _));
             POSInfo inside = Shot(30.005, 114.005), near = Shot(30.0102, 114.005), far = Shot(30.02, 114.005);
             Assert.Equal((true, false, false), (filter.CheckInKML(inside), filter.CheckInKML(near), filter.CheckInKML(far)));
+
+            // The same border written as longitude,latitude pairs, with no altitude.
+            var flat = Path.Combine(Path.GetDirectoryName(path), "flat.kml");
+            File.WriteAllText(flat, Regex.Replace(File.ReadAllText(path), @"([-\d.]+,[-\d.]+),[-\d.]+", "$1"));
+            var pairs = new KMLFilter();
+            Assert.True(pairs.ReadKML(flat, out _));
+            Assert.Equal((true, false), (pairs.CheckInKML(inside), pairs.CheckInKML(far)));
 
             // About 22 m north of the border: inside once the region is widened by 50 m.
             Assert.True(filter.Clip(50, out _));

@@ -293,9 +293,9 @@ namespace SollaDex.KML
             points.ToList().ForEach(x =>
             {
                 var info = x.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-                // Only tuples with all three parts are kept, so a tuple without an altitude is
-                // dropped. A part that will not parse becomes 0.
-                if (info.Length != 3)
+                // Tuples with two or three parts are kept, and a missing altitude becomes 0.
+                // A part that will not parse becomes 0.
+                if (info.Length < 2 || info.Length > 3)
                     return;
 
                 double longitude;
@@ -307,7 +307,7 @@ namespace SollaDex.KML
                     latitude = 0;
 
                 double height;
-                if (!double.TryParse(info[2], out height))
+                if (info.Length < 3 || !double.TryParse(info[2], out height))
                     height = 0;
 
                 lstPOS.Add(new POSInfo
