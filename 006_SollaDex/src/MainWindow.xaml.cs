@@ -250,17 +250,29 @@ namespace SollaDex
             return IntPtr.Zero;
         }
 
+        private readonly object refreshLock = new object();
+        private int refreshQueued;
+
         private void RefreshDeviceState()
         {
+            if (Interlocked.Exchange(ref refreshQueued, 1) == 1)
+            {
+                return;
+            }
+
             Task.Run(() =>
             {
-                Device.TryConnect();
-
-                // Reset touches controls and message boxes, so it must run on the UI thread.
-                this.Dispatcher.Invoke(() =>
+                lock (refreshLock)
                 {
-                    Reset();
-                });
+                    Interlocked.Exchange(ref refreshQueued, 0);
+                    Device.TryConnect();
+
+                    // Reset touches controls and message boxes, so it must run on the UI thread.
+                    this.Dispatcher.Invoke(() =>
+                    {
+                        Reset();
+                    });
+                }
             });
         }
 
