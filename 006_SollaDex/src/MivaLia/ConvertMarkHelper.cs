@@ -2,6 +2,7 @@ using SollaDex.Model;
 using SollaDex.POS;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 
@@ -82,12 +83,12 @@ namespace SollaDex.MivaLia
                 string id = dataline[idIndex];
                 int cameraId = int.Parse(dataline[indexCameraId]);
                 string group = dataline[groupIndex];
-                double lat = double.Parse(dataline[latIndex]);
-                double lon = double.Parse(dataline[longIndex]);
-                double alt = double.Parse(dataline[altIndex]);
-                double yaw = double.Parse(dataline[yawIndex]);
-                double pitch = double.Parse(dataline[pitchIndex]);
-                double roll = double.Parse(dataline[rolllndex]);
+                double lat = double.Parse(dataline[latIndex], CultureInfo.InvariantCulture);
+                double lon = double.Parse(dataline[longIndex], CultureInfo.InvariantCulture);
+                double alt = double.Parse(dataline[altIndex], CultureInfo.InvariantCulture);
+                double yaw = double.Parse(dataline[yawIndex], CultureInfo.InvariantCulture);
+                double pitch = double.Parse(dataline[pitchIndex], CultureInfo.InvariantCulture);
+                double roll = double.Parse(dataline[rolllndex], CultureInfo.InvariantCulture);
                 string rtk = dataline[qIndex];
                 string date = dataline[dateIndex];
                 string time = dataline[timeIndex];
