@@ -46,7 +46,7 @@ namespace SollaDex.MivaLia.Project
         {
             get
             {
-                // Throws if ReadBlock failed before it created posList.
+                // ReadBlock leaves posList set, even when reading fails partway.
                 return posList.Count;
             }
         }
@@ -85,8 +85,8 @@ namespace SollaDex.MivaLia.Project
 
 
         /// <summary>
-        /// Reads the workbook right away; errors are only logged, so the lists and crsId may be
-        /// left unset.
+        /// Reads the workbook right away; errors are only logged, so the lists may be left
+        /// partly filled or empty and crsId unset.
         /// </summary>
         public BlockDetail(string id, string path)
         {
@@ -246,8 +246,12 @@ namespace SollaDex.MivaLia.Project
             catch (Exception ex)
             {
                 // Any failure stops reading partway, so lists already read stay filled and later
-                // ones may be null.
+                // ones are left empty.
                 Log.Error("读取Block出错" + ex.Message);
+                if (this.posList == null)
+                    this.posList = new List<PhotoInfo>();
+                if (this.photoGroupList == null)
+                    this.photoGroupList = new List<PhotoGroup>();
             }
         }
     }
