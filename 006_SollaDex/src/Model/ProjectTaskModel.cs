@@ -148,7 +148,7 @@ namespace SollaDex.Model
                 // kept. For example, "123.4567890123" becomes "123.456789".
                 for (int i = 10; i > 0; i--)
                 {
-                    if (_height.Length > i)
+                    if (_height != null && _height.Length >= i)
                     {
                         _height = _height.Substring(0, i);
                         break;
