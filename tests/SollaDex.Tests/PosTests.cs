@@ -64,7 +64,8 @@ namespace SollaDex.Tests
                 "H-Ell(m)", "Yaw", "Pitch", "Raw", "Q", "Timestamp(ms)", "GPSWeek", "UTMNorth(m)" };
             for (int i = 0; i < names.Length; i++) header.CreateCell(i).SetCellValue(names[i]);
             double[][] rows = { new double[] { 1, 3, 1, 30.1, 114.2, 80, 90.5, 45, -1, 2, 1, 1620296130500 },
-                                new double[] { 2, 1, 1, 30.2, 114.3, 81, 91.5, 46, -2, 3, 2, 1620296131500 } };
+                                new double[] { 2, 1, 1, 30.2, 114.3, 81, 91.5, 46, -2, 3, 2, 1620296131500 },
+                                new double[] { 3, 1, 2, 30.3, 114.4, 82, 92.5 } };
             for (int r = 0; r < rows.Length; r++)
             {
                 var row = sheet.CreateRow(3 + r);
@@ -74,13 +75,15 @@ namespace SollaDex.Tests
 
             var list = Parse(new ExcelFileParser(), path);
 
-            Assert.Equal(2, list.Count);
+            Assert.Equal(3, list.Count);
             var a = list[0];
             Assert.Equal(("1", CameraDirection.Down), (a.Id, a.Direction));
             Assert.Equal((30.1, 114.2, 90.5), (a.Latitude.Value, a.Longitude.Value, a.AbsoluteAltitude.Value));
             Assert.Equal((45.0, -1.0, 2.0, 50), (a.Yaw.Value, a.Pitch.Value, a.Roll.Value, a.RtkFlag));
             Assert.Equal(new DateTime(2021, 5, 6, 10, 15, 30, 500), a.CreateTime);
             Assert.Equal((CameraDirection.Front, 34), (list[1].Direction, list[1].RtkFlag));
+            // A row whose attitude, Q and time cells are blank keeps its position.
+            Assert.Equal((30.3, 114.4, 92.5, (double?)null), (list[2].Latitude.Value, list[2].Longitude.Value, list[2].AbsoluteAltitude.Value, list[2].Yaw));
         }
 
         [Fact]

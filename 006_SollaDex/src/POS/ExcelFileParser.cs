@@ -112,9 +112,9 @@ namespace SollaDex.POS
                     var pos = new POSInfo();
                     pos.Id = cell.NumericCellValue.ToString();
                     cell = row.GetCell(1);
-                    // Cells 1, 3, 4 and the rest are dereferenced without a null check, so a blank
-                    // cell in those columns of a row that has an Id is not handled here.
-                    if (cell.CellType == CellType.Numeric)
+                    // Cells 1, 3, 4 and the rest are null-checked, so a blank cell in those columns
+                    // of a row that has an Id leaves that field unset.
+                    if (cell != null && cell.CellType == CellType.Numeric)
                     {
                         switch (cell.NumericCellValue)
                         {
@@ -147,43 +147,43 @@ namespace SollaDex.POS
                     // Column 5 ("Altitude(m)") is skipped; the ellipsoid height in column 6 is
                     // what becomes AbsoluteAltitude.
                     cell = row.GetCell(3);
-                    if (cell.CellType == CellType.Numeric)
+                    if (cell != null && cell.CellType == CellType.Numeric)
                     {
                         pos.Latitude = cell.NumericCellValue;
                     }
                     cell = row.GetCell(4);
-                    if (cell.CellType == CellType.Numeric)
+                    if (cell != null && cell.CellType == CellType.Numeric)
                     {
                         pos.Longitude = cell.NumericCellValue;
                     }
                     cell = row.GetCell(6);
-                    if (cell.CellType == CellType.Numeric)
+                    if (cell != null && cell.CellType == CellType.Numeric)
                     {
                         pos.AbsoluteAltitude = cell.NumericCellValue;
                     }
 
                     //Yaw
                     cell = row.GetCell(7);
-                    if (cell.CellType == CellType.Numeric)
+                    if (cell != null && cell.CellType == CellType.Numeric)
                     {
                         pos.Yaw = cell.NumericCellValue;
                     }
 
                     //Pitch
                     cell = row.GetCell(8);
-                    if (cell.CellType == CellType.Numeric)
+                    if (cell != null && cell.CellType == CellType.Numeric)
                     {
                         pos.Pitch = cell.NumericCellValue;
                     }
 
                     //Roll
                     cell = row.GetCell(9);
-                    if (cell.CellType == CellType.Numeric)
+                    if (cell != null && cell.CellType == CellType.Numeric)
                     {
                         pos.Roll = cell.NumericCellValue;
                     }
                     cell = row.GetCell(10);
-                    if (cell.CellType == CellType.Numeric)
+                    if (cell != null && cell.CellType == CellType.Numeric)
                     {
                         // The Q value maps the other way round from the mark file: 1 gives 50 and
                         // 4 gives 0, so a sheet Q of 1 matches a mark status byte of 4.
@@ -211,7 +211,7 @@ namespace SollaDex.POS
 
                     //时间
                     cell = row.GetCell(11);
-                    if (cell.CellType == CellType.Numeric)
+                    if (cell != null && cell.CellType == CellType.Numeric)
                     {
                         DateTime dt = new DateTime(1970, 1, 1);
                         // Milliseconds become ticks by multiplying by 10000 (one tick is 100 ns);
