@@ -316,7 +316,8 @@ namespace SollaDex.POS
                 HasIMU = HasIMU,
                 AircraftType = AircraftType,
                 XPitch = XPitch,
-                XRoll = XRoll
+                XRoll = XRoll,
+                RelativeAltitudeValid = RelativeAltitudeValid
             };
         }
 
@@ -352,7 +353,7 @@ namespace SollaDex.POS
             // hash. For example, 30.12345678 becomes 3012345678 before the sum is cast to int.
             double? lat = 1_0000_0000 * obj.Latitude;
             double? lon = 1_0000_0000 * obj.Longitude;
-            return (int)(lat + lon);
+            return (int)(lat + lon).GetValueOrDefault();
         }
     }
 }
