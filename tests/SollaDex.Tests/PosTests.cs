@@ -120,9 +120,11 @@ namespace SollaDex.Tests
                     Assert.Equal(0, Math.Round(Math.IEEERemainder(cams[d].Yaw.Value - heading - turn, 360), 1));
                 }
 
-                // The Mivalia line: the same attitude, the lever arm turned into the local north-east-down frame.
+                // The Mivalia line: the same attitude, and the lever arm turned by the heading as on the general path.
                 var down = PosHelper.Transfer(antenna, device, CameraDirection.Down);
-                Assert.Equal(0.3, Math.Sqrt(Math.Pow(Shift(down).n, 2) + Math.Pow(Shift(down).e, 2)), 3);
+                var arm = PosHelper.GeoProjection(new LatLon { Lat = 30, Lon = 114, Alt = 100 }, new[] { 0.3 * Math.Cos(rad), 0.3 * Math.Sin(rad), 0.25 });
+                Assert.Equal(arm.Lat, down.Latitude.Value, 9);
+                Assert.Equal(arm.Lon, down.Longitude.Value, 9);
                 Assert.Equal(99.75, down.AbsoluteAltitude.Value, 6);
                 Assert.Equal(cams[CameraDirection.Down].Pitch, down.Pitch);
             }

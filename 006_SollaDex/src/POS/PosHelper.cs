@@ -159,7 +159,7 @@ namespace SollaDex.POS
         }
 
         /// <summary>
-        /// Returns {dy, dx, z}, which swaps the order into GeoProjection's north-first layout. Side
+        /// Returns {dx, dy, z} in GeoProjection's north-first layout, already turned by the yaw. Side
         /// cameras take the front gimbal's arm angle rotated by 180, 0, +90 or −90 degrees.
         /// </summary>
         private static double[] GetCameraOffset(SupportDevice device, CameraDirection direction, POSInfo pos)
@@ -212,7 +212,7 @@ namespace SollaDex.POS
                     break;
             }
             //返回摄像头的偏移值，需要转为正值。
-            return new double[] { dy, dx, Math.Abs(posEulerOffset.Z) + Math.Abs(gimbalFrontEulerOffseat.Z) };
+            return new double[] { dx, dy, Math.Abs(posEulerOffset.Z) + Math.Abs(gimbalFrontEulerOffseat.Z) };
         }
 
         /// <summary>
@@ -227,7 +227,7 @@ namespace SollaDex.POS
             if (pos.Longitude == null || pos.Latitude == null || pos.Yaw == null)
                 return ret;
 
-            double[,] dcm = GetDcmFromQuaternion(GetQuaternion(pos.Roll ?? 0, pos.Pitch ?? 0, pos.Yaw ?? 0));
+            double[,] dcm = GetDcmFromQuaternion(GetQuaternion(pos.Roll ?? 0, pos.Pitch ?? 0, 0));
             //获取POS坐标
             var posLatLon = new LatLon()
             {
