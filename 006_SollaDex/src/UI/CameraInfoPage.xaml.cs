@@ -67,6 +67,7 @@ namespace SollaDex.UI
             txtStatus3.Visibility = Visibility.Hidden;
             txtShutterR.Visibility = Visibility.Hidden;
             pnlCover.Width = 600;
+            txtAttention.Text = string.Empty;
 
             int shutterValue = 0;
             switch (MainWindow.Device.Offset.Type)
@@ -146,7 +147,7 @@ namespace SollaDex.UI
                     }
 
                     // Tips only cover these windows. Counts between 120000 and 150000, or between
-                    // 170000 and 200000, leave any earlier text in place.
+                    // 170000 and 200000, show no tip.
                     if (shutterValue >= 100000 && shutterValue <= 120000)
                     {
                         txtAttention.Text = string.Format(FindResource("shutterAttention") as string, "10", "1.2");
@@ -218,6 +219,10 @@ namespace SollaDex.UI
             if (string.IsNullOrEmpty(txtAttention.Text))
             {
                 gbTip.Visibility = Visibility.Collapsed;
+            }
+            else
+            {
+                gbTip.Visibility = Visibility.Visible;
             }
 
             // pnlCover is right-aligned and grey. Narrowing it to 600 minus the filled width
@@ -329,7 +334,7 @@ namespace SollaDex.UI
                 catch (Exception ex)
                 {
                     Log.Exception(ex); 
-                    MessageBox.Show($"{FindResource("downloadException")}\r\n{ex.Message}");
+                    Dispatcher.Invoke(() => MessageBox.Show($"{FindResource("downloadException")}\r\n{ex.Message}"));
                 }
                 finally
                 {
@@ -455,7 +460,7 @@ namespace SollaDex.UI
             }
 
             MainWindow.Device.GetDeviceDetail();
-            msg = FindResource("downloadComplete") as string;
+            msg = Dispatcher.Invoke(() => FindResource("downloadComplete") as string);
             return true;
         }
 
