@@ -51,6 +51,7 @@ namespace SollaDex.UI
         public void Reset(List<IFlight> selectedFlights)
         {
             //显示飞行名称
+            ufgFlight.Children.Clear();
             selectedFlights.Select(o => o.FlightName).ToList().ForEach(o =>
             {
                 TextBlock txt = new TextBlock()
@@ -115,6 +116,8 @@ namespace SollaDex.UI
             txtKMLDelta.Text = defaultDelta.ToString("F0");
             //轨迹图
             map.Device = Device;
+            map.POSList.Clear();
+            map.ori_POSList.Clear();
             // POSList and ori_POSList get one list per flight in the same order: transferred and
             // original POS of each image.
             CopyTask.SelectedFlights.ForEach(x =>
