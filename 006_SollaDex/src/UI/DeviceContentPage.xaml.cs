@@ -1053,6 +1053,7 @@ namespace SollaDex.UI
                 // Whether Q exists is decided once from the user's column mapping, before the
                 // per-camera files are parsed, so every file gets the same treatment.
                 var isNoRtk = posParser.GetIndex("Q") == -1;
+                var isNoCamera = posParser.GetIndex("Camera") == -1;
                 for (int j = 0; j < arr.Length; j++)
                 {
                     var fileName = arr[j];
@@ -1066,11 +1067,16 @@ namespace SollaDex.UI
                     {
                         posParser.EditContent("Q", "50");
                     }
-                    // Keeps only rows whose second column equals the slot number j+1, so the array
+                    // Keeps only rows whose camera column equals the slot number j+1, so the array
                     // order front, right, down, back, left maps those views to camera codes 1 to
-                    // 5. Reordering arr changes which rows survive from each file, and the row
-                    // filter assumes the camera value sits in column 1.
-                    var lst = posParser.Content.Where(o => o[1] == (j + 1).ToString()).ToList();
+                    // 5. Reordering arr changes which rows survive from each file; without a
+                    // camera column every row is kept and given the slot number.
+                    if (isNoCamera)
+                    {
+                        posParser.EditContent("Camera", (j + 1).ToString());
+                    }
+                    var camIndex = posParser.GetIndex("Camera");
+                    var lst = posParser.Content.Where(o => isNoCamera || (camIndex >= 0 && camIndex < o.Count && o[camIndex] == (j + 1).ToString())).ToList();
                     lstContent.AddRange(lst);
                 }
                 if (lstContent.Count == 0)
@@ -1129,6 +1135,10 @@ namespace SollaDex.UI
 
         private void ResetDataGrid()
         {
+            if (posFiles.Count == 0)
+            {
+                return;
+            }
             posParser.IgnoreLineCount = IgnoreLineCount;
             posParser.SplitChars = SplitChars.ToArray();
             // The preview is always built from the first selected file only; the other files are
@@ -1383,10 +1393,12 @@ namespace SollaDex.UI
 
             foreach (var flight in selectedFlights)
             {
-                if (nameItems.Length == 3)
+                var flightItems = flight.FlightName.Split('_');
+                if (flightItems.Length == 3)
                 {
+                    var flightEndName = flightItems[1] + "_" + flightItems[2];
                     // An empty new name drops the editable part and leaves only the suffix.
-                    flight.FlightName = string.IsNullOrEmpty(name) ? endName : name + "_" + endName;
+                    flight.FlightName = string.IsNullOrEmpty(name) ? flightEndName : name + "_" + flightEndName;
                 }
                 else
                 {
