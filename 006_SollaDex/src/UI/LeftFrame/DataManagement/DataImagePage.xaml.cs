@@ -373,10 +373,13 @@ namespace SollaDex.UI.LeftFrame.DataManagement
             int groundCount = 0;
 
             this.txtResult.Text = string.Format((string)this.FindResource("readImagePercent"), count, total);
-            // Both output actions stay disabled while photos are read, because they walk images
-            // and groups, which the worker is still changing.
+            // Both output actions, and adding or clearing photos, stay disabled while photos are
+            // read, because they walk or change images and groups, which the worker is still changing.
             this.btnCreateCCBlock.IsEnabled = false;
             this.btnStartKMLProcess.IsEnabled = false;
+            this.btnAddImage.IsEnabled = false;
+            this.btnAddDir.IsEnabled = false;
+            this.btnClearImage.IsEnabled = false;
 
             Task.Run(() =>
             {
