@@ -1371,8 +1371,9 @@ namespace SollaDex.UI.LeftFrame.DataManagement.LocalManagement
             string fn = flights.FirstOrDefault().FlightName;
             var names = fn.Split('_');
             // Names of the form "A_B_C" are treated as prefix plus "B_C": renaming to "X" gives
-            // "X_B_C", an empty name gives "B_C". The first selected flight decides the form for
-            // all of them; other names get "X_" prepended or are left as they are.
+            // "X_B_C", an empty name gives "B_C". The first selected flight sets the default
+            // prefix; each flight keeps its own "B_C" part, and other names get "X_" prepended or
+            // are left as they are.
             if (names.Length == 3)
             {
                 rename = names[0];
@@ -1390,8 +1391,10 @@ namespace SollaDex.UI.LeftFrame.DataManagement.LocalManagement
 
             foreach (var fcop in flights)
             {
-                if (names.Length == 3)
+                var ownNames = fcop.FlightName.Split('_');
+                if (ownNames.Length == 3)
                 {
+                    otherName = ownNames[1] + "_" + ownNames[2];
                     fcop.FlightName = string.IsNullOrEmpty(rename) ? otherName : rename + "_" + otherName;
                 }
                 else
