@@ -123,7 +123,14 @@ namespace SollaDex.UI.LeftFrame.DataManagement.Process
                 CleanTask.FinishedEvent -= ProcessFinished;
                 Dispatcher.Invoke(() =>
                 {
-                    CameraPage.Instance.RefreshDiskState();
+                    try
+                    {
+                        CameraPage.Instance.RefreshDiskState();
+                    }
+                    catch (Exception)
+                    {
+                        Log.Error("清理架次掉盘");
+                    }
                     imgDoing.Visibility = Visibility.Hidden;
                     imgFail.Visibility = Visibility.Visible;
                     prgClean.Foreground = new SolidColorBrush(Color.FromRgb(255, 4, 33));
