@@ -48,6 +48,10 @@ namespace SollaDex.UI.LeftFrame.DataManagement.Process
         public void Reset()
         {
             this.txtTitle.Text = "正在拷贝";           
+            lock (exceptionLock)
+            {
+                exceptionFlag = false;
+            }
             this.txtStatus.Text = "准备开始...";           
 
             btnOpenDir.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#384663"));
