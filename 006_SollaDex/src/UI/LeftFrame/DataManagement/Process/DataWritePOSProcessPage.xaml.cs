@@ -62,6 +62,11 @@ namespace SollaDex.UI.LeftFrame.DataManagement.Process
 
             txtStatus.Text = (string)this.FindResource("prepareStart");
 
+            lock (exceptionLock)
+            {
+                exceptionFlag = false;
+            }
+
             WriteTask.UpdateEvent += ProcessUpdate;
             WriteTask.ExceptionEvent += ProcessException;
             WriteTask.FinishedEvent += CopyFinished;
