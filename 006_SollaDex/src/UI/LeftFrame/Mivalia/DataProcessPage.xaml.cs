@@ -19,6 +19,9 @@ namespace SollaDex.UI.LeftFrame.Mivalia
         public string token { get; set; }
         public string projectId { get; set; }
 
+        private RequestContext requestContext;
+        private CustomWebBrowser webBrowser;
+
         /// <summary>
         /// The doubled braces leave {0} and {1} in the string, so string.Format fills in the
         /// project id and the token, in that order.
@@ -40,14 +43,14 @@ namespace SollaDex.UI.LeftFrame.Mivalia
         private void Page_Loaded(object sender, RoutedEventArgs e)
         {
             string url = string.Format(baseUrl, projectId, token);
-            // A new context is built on every Loaded. All of them share one cache folder under the
+            // The context is built on the first Loaded and reused afterwards. It uses one cache folder under the
             // program directory, where session cookies are kept across runs.
-            RequestContext rs = new RequestContext(new RequestContextSettings()
+            RequestContext rs = requestContext ?? (requestContext = new RequestContext(new RequestContextSettings()
             {
                 CachePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"CefSharp\Cache_QX"),
                 PersistSessionCookies = true,
                 PersistUserPreferences = true,
-            });
+            }));
             ICookieManager cm = rs.GetCookieManager(null);
             Dictionary<string, object> d = new Dictionary<string, object>();
             d.Add("id", projectId);
@@ -76,12 +79,18 @@ namespace SollaDex.UI.LeftFrame.Mivalia
             }
             try
             {
-                // A new browser is added to gd on every Loaded.
+                // The browser is added to gd on the first Loaded and reused afterwards.
+                if (webBrowser != null)
+                {
+                    webBrowser.Address = url;
+                    return;
+                }
                 CustomWebBrowser myWebBrowser = new CustomWebBrowser();
                 myWebBrowser.DownloadCallBackEvent += DownloadTool.DownloadFile;
                 myWebBrowser.RequestContext = rs;
                 myWebBrowser.Address = url;
                 this.gd.Children.Add(myWebBrowser);
+                webBrowser = myWebBrowser;
             }
             catch (Exception ex)
             {
