@@ -32,6 +32,7 @@ namespace SollaDex.UI.LeftFrame.Mivalia
         {
             InitializeComponent();
             projectInfoList = new List<ProjectPanel>();
+            oldProjectInfoList = new List<OldProjectPanel>();
             // 600000 ms is ten minutes.
             dt.Interval = TimeSpan.FromMilliseconds(600000);
             dt.Tick += new EventHandler(dt_Tick);
