@@ -89,8 +89,8 @@ namespace SollaDex.UI.LeftFrame.Mivalia
             flightInfo = fl;
             name = fl.name;
             Level = level * 20;
-            // fl and fl.blockDetail must both be non-null here.
-            posCount = fl.blockDetail.PosCount;
+            // fl must be non-null here; a flight without a block has no POS count.
+            posCount = fl.blockDetail?.PosCount;
             PhotoCount = fl.PhotoCount;
             CreateTime = fl.FlightTime;
             // Bytes to GiB with two decimals, e.g. 1610612736 gives "1.50 G".

@@ -345,7 +345,7 @@ namespace SollaDex.UI.LeftFrame.Mivalia
                 });
                 var posFail = "";
                 // POS data is sent once per flight, from each flight's blockDetail.
-                foreach (BlockDetail detail in _projectInfo.flightInfos.Select(o => o.blockDetail))
+                foreach (BlockDetail detail in _projectInfo.flightInfos.Select(o => o.blockDetail).Where(o => o != null))
                 {
                     BaseReturn result3 = APIHelper.Instance.POSUpload(detail.posInfo);
                     if (result3 == null)
@@ -615,7 +615,7 @@ namespace SollaDex.UI.LeftFrame.Mivalia
                     txtStatus.Text = "上传照片完成，正在上传POS信息...";
                 });
                 var posFail = "";
-                foreach (BlockDetail detail in _projectInfo.flightInfos.Select(o => o.blockDetail))
+                foreach (BlockDetail detail in _projectInfo.flightInfos.Select(o => o.blockDetail).Where(o => o != null))
                 {
                     BaseReturn result4 = APIHelper.Instance.POSUpload(detail.posInfo);
                     if (result4 == null)
