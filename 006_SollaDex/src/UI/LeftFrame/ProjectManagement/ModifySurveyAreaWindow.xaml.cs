@@ -172,6 +172,7 @@ namespace SollaDex.UI.LeftFrame.ProjectManagement
                     node.DisplayName = txtAreaName.Text;
                     node.OperateWorker = cboOperateWorker.Text;
                     node.DeviceSn = cboCameraSn.Text;
+                    node.OperateTime = dpTime.SelectedDate.Value;
                 }
                 var node1 = ViewModelLocator.LocatorInstance().ProjectTask.FindNodeById(node.RelatedSurveyAreaId, 2);
                 if (node1 != null)
@@ -179,6 +180,7 @@ namespace SollaDex.UI.LeftFrame.ProjectManagement
                     node1.DisplayName = txtAreaName.Text;
                     node1.OperateWorker = cboOperateWorker.Text;
                     node1.DeviceSn = cboCameraSn.Text;
+                    node1.OperateTime = dpTime.SelectedDate.Value;
                 }
                 
             }
