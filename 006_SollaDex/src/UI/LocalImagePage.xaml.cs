@@ -433,10 +433,10 @@ namespace SollaDex.UI
                 newImages.ForEach(x =>
                 {
                     //转换为POS
-                    var file = JpgFile.LoadFile(x.FilePath);
+                    var file = TryGet(() => JpgFile.LoadFile(x.FilePath));
                     // Only the first image in the JPEG is read. A photo with no XMP block is
                     // counted as lacking coordinates.
-                    var xmp = file.Images[0].Xmp;
+                    var xmp = file == null ? null : TryGet(() => file.Images[0].Xmp);
                     if (xmp == null)
                     {
                         excount++; //没有坐标信息
@@ -527,6 +527,18 @@ namespace SollaDex.UI
                     KMLListChanged();
                 }
             });
+        }
+
+        private static T TryGet<T>(Func<T> get) where T : class
+        {
+            try
+            {
+                return get();
+            }
+            catch
+            {
+                return null;
+            }
         }
 
         private void txtKMLDelta_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
