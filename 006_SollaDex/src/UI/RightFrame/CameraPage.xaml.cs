@@ -1021,7 +1021,7 @@ namespace SollaDex.UI.RightFrame
                         Device.State = DeviceState.Connected;
                         return;
                     }
-                    File.Copy(filePath, filePath2);
+                    File.Copy(filePath, filePath2, true);
                     System.Threading.Thread.Sleep(500);
                     UpgradeSuccess();
                 }
@@ -1466,6 +1466,7 @@ namespace SollaDex.UI.RightFrame
             catch (Exception ex)
             {
                 Log.Error($"btnRepairCamera_MouseDown error, {ex.Message}\n{ex.StackTrace}");
+                res = (Config.Language == SollaDex.Language.Chinese ? "修复失败" : "Repair Failed") + ", " + ex.Message;
             }
             finally
             {
