@@ -165,13 +165,13 @@ namespace SollaDex.UI.RightFrame.Tools
         }
 
         /// <summary>
-        /// Decodes the whole file as ASCII, one character per byte, and cuts out the text from the
+        /// Decodes the whole file as UTF-8 and cuts out the text from the
         /// first "&lt;x:xmpmeta" to the first "&lt;/x:xmpmeta&gt;". Returns null when either tag is
-        /// missing.
+        /// missing or the cut-out text cannot be parsed.
         /// </summary>
         private XDocument GetXMP(byte[] buffer)
         {
-            string bufferString = Encoding.ASCII.GetString(buffer);
+            string bufferString = Encoding.UTF8.GetString(buffer);
             int s = bufferString.IndexOf("<x:xmpmeta");
             int e = bufferString.IndexOf("</x:xmpmeta>");
 
@@ -184,10 +184,21 @@ namespace SollaDex.UI.RightFrame.Tools
             // a tag found at 500 gives e = 500 + 12 = 512.
             e += ("</x:xmpmeta>").Length;
 
-            bufferString = bufferString.Substring(s, e - s);
+            try
+            {
+                bufferString = bufferString.Substring(s, e - s);
 
-            // Parse throws on text that is not well-formed XML; nothing here catches that.
-            return XDocument.Parse(bufferString);
+                // Parse throws on text that is not well-formed XML; that is treated as no XMP.
+                return XDocument.Parse(bufferString);
+            }
+            catch (ArgumentOutOfRangeException)
+            {
+                return null;
+            }
+            catch (System.Xml.XmlException)
+            {
+                return null;
+            }
         }
 
         private void Label_MouseDown(object sender, MouseButtonEventArgs e)
