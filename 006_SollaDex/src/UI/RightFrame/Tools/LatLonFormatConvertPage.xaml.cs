@@ -168,6 +168,11 @@ namespace SollaDex.UI.RightFrame.Tools
                 {
                     foreach (var key in posColumn.Keys)
                     {
+                        if (key >= pFileParser.Content[i].Count)
+                        {
+                            continue;
+                        }
+
                         // Cells that ConvertLatLon cannot read are left as they are.
                         if (pFileParser.ConvertLatLon(pFileParser.Content[i][key], out var v))
                         {
