@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
@@ -74,6 +75,7 @@ namespace SollaDex.UI.RightFrame.Tools
                 isWorking = true;
                 var total = lstImage.Count;
                 var posList = new List<POSInfo>();
+                var groupAdded = false;
                 try
                 {
      
@@ -94,12 +96,13 @@ namespace SollaDex.UI.RightFrame.Tools
                             var width = exif.GetExifWidth();
                             var sensorSize = 35.9;
                             var xmp = jpg.Images[0].Xmp;
-                            // Without XMP the lambda returns at once. That ends the whole run, not
-                            // just this image: no files are written and the buttons stay disabled.
+                            // Without XMP this image is marked as failed and the loop moves on to
+                            // the next one.
                             if (xmp == null)
                             {
                                 model.Status = "信息提取失败";
-                                return;
+                                i++;
+                                continue;
                             }
                             POSInfo pos = new POSInfo();
                             // The id is the last '_'-separated token of the name before the first
@@ -114,19 +117,18 @@ namespace SollaDex.UI.RightFrame.Tools
                                 id = 0 + id;
                             pos.Id = id;
                             pos.Direction = CameraDirection.Down;
-                            // Every tag is parsed with double.Parse and the current culture. A
-                            // missing tag or a comma-decimal locale throws, and the photo is
-                            // skipped by the empty catch.
-                            pos.Latitude = double.Parse(xmp.Get(JpgXmp.nsBrirerel, "GpsLatitude"));
-                            pos.Longitude = double.Parse(xmp.Get(JpgXmp.nsBrirerel, "GpsLongitude"));
-                            pos.AbsoluteAltitude = double.Parse(xmp.Get(JpgXmp.nsBrirerel, "AbsoluteAltitude"));
-                            pos.RelativeAltitude = double.Parse(xmp.Get(JpgXmp.nsBrirerel, "RelativeAltitude"));
-                            pos.Pitch = double.Parse(xmp.Get(JpgXmp.nsBrirerel, "GimbalPitchDegree"));
-                            pos.Roll = double.Parse(xmp.Get(JpgXmp.nsBrirerel, "GimbalRollDegree"));
-                            pos.Yaw = double.Parse(xmp.Get(JpgXmp.nsBrirerel, "GimbalYawDegree"));
-                            pos.RtkStdLon = double.Parse(xmp.Get(JpgXmp.nsBrirerel, "RtkStdLon"));
-                            pos.RtkStdLat = double.Parse(xmp.Get(JpgXmp.nsBrirerel, "RtkStdLat"));
-                            pos.RtkStdHgt = double.Parse(xmp.Get(JpgXmp.nsBrirerel, "RtkStdHgt"));
+                            // Every tag is parsed with double.Parse and the invariant culture. A
+                            // missing tag throws, and the photo is marked as failed by the catch.
+                            pos.Latitude = double.Parse(xmp.Get(JpgXmp.nsBrirerel, "GpsLatitude"), CultureInfo.InvariantCulture);
+                            pos.Longitude = double.Parse(xmp.Get(JpgXmp.nsBrirerel, "GpsLongitude"), CultureInfo.InvariantCulture);
+                            pos.AbsoluteAltitude = double.Parse(xmp.Get(JpgXmp.nsBrirerel, "AbsoluteAltitude"), CultureInfo.InvariantCulture);
+                            pos.RelativeAltitude = double.Parse(xmp.Get(JpgXmp.nsBrirerel, "RelativeAltitude"), CultureInfo.InvariantCulture);
+                            pos.Pitch = double.Parse(xmp.Get(JpgXmp.nsBrirerel, "GimbalPitchDegree"), CultureInfo.InvariantCulture);
+                            pos.Roll = double.Parse(xmp.Get(JpgXmp.nsBrirerel, "GimbalRollDegree"), CultureInfo.InvariantCulture);
+                            pos.Yaw = double.Parse(xmp.Get(JpgXmp.nsBrirerel, "GimbalYawDegree"), CultureInfo.InvariantCulture);
+                            pos.RtkStdLon = double.Parse(xmp.Get(JpgXmp.nsBrirerel, "RtkStdLon"), CultureInfo.InvariantCulture);
+                            pos.RtkStdLat = double.Parse(xmp.Get(JpgXmp.nsBrirerel, "RtkStdLat"), CultureInfo.InvariantCulture);
+                            pos.RtkStdHgt = double.Parse(xmp.Get(JpgXmp.nsBrirerel, "RtkStdHgt"), CultureInfo.InvariantCulture);
                             pos.RtkFlag = int.Parse(xmp.Get(JpgXmp.nsBrirerel, "RtkFlag"));
                             pos.HasIMU = true;
 
@@ -147,12 +149,12 @@ namespace SollaDex.UI.RightFrame.Tools
                             dewarpInfo.FocalLength = focalLength;
                             dewarpInfo.SensorSize = sensorSize;
                             dewarpInfo.ReadBRIRERELString(dewarpData);
-                            // Only one group is created, built from the camera data of index 0. If
-                            // the first image failed before this point, no group is ever added for
-                            // the later photos.
-                            if (i == 0)
+                            // Only one group is created, built from the camera data of the first
+                            // image that reaches this point.
+                            if (!groupAdded)
                             {
                             	ccExcelMaker.AddGroup("x", dewarpInfo);
+                            	groupAdded = true;
                             }
                             ccExcelMaker.AddPhoto("x", model.FilePath, pos);
                             
@@ -162,8 +164,10 @@ namespace SollaDex.UI.RightFrame.Tools
                             // the one at the moment of posting.
                             Dispatcher.Invoke(() => txtMsg.Text = $"{i}/{total}");
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            lstImage[i].Status = "信息提取失败";
+                            Log.Error("信息提取失败\r\n" + lstImage[i].FilePath + "\r\n" + ex.Message);
                         }
                         i++;
                     }
@@ -196,8 +200,8 @@ namespace SollaDex.UI.RightFrame.Tools
 
                         var ss = string.Format("BlockImport_{0:yyyy_MM_dd_HH_mm_ss}.xlsx", DateTime.Now);
                         var file2 = System.IO.Path.Combine(dir, ss);
-                        // Returning here, or in the POS check above, leaves both buttons disabled
-                        // until the page is reloaded.
+                        // Returning here, or in the POS check above, still re-enables both
+                        // buttons in the finally block.
                         if (File.Exists(file2))
                         {
                             Dispatcher.Invoke(new System.Action(() =>
@@ -220,6 +224,14 @@ namespace SollaDex.UI.RightFrame.Tools
                         Dispatcher.Invoke(new System.Action(() =>
                         {
                             txtMsg.Text = Config.Language == SollaDex.Language.English ? "p1:Failed to generate CC file" : "P1:生成CC失败";
+                        }));
+                    }
+                    finally
+                    {
+                        Dispatcher.Invoke(new System.Action(() =>
+                        {
+                            btnAddDir.IsEnabled = true;
+                            btnRotate.IsEnabled = true;
                         }));
                     }
                 }
