@@ -56,9 +56,11 @@ namespace SollaDex.UI.RightFrame.Tools
             {
                 var folder = ofg.SelectedPath;
                 _mrkFiles.Clear();
+                var files = new List<string>(_files);
+                var mrkFiles = new List<string>();
                 await Task.Run(() => 
                 {
-                    foreach (var file in _files)
+                    foreach (var file in files)
                     {
                         try
                         {
@@ -72,7 +74,7 @@ namespace SollaDex.UI.RightFrame.Tools
                             {
                                 // Added from the worker thread; the list is bound to the view only
                                 // after the await.
-                                _mrkFiles.Add(markReg);
+                                mrkFiles.Add(markReg);
                             }
                         }
                         catch (Exception ex)
@@ -84,12 +86,13 @@ namespace SollaDex.UI.RightFrame.Tools
                 
                 });
 
+                _mrkFiles = mrkFiles;
                 lvMrkFiles.ItemsSource = null;
                 lvMrkFiles.ItemsSource = _mrkFiles;
                 var text = Config.Language == SollaDex.Language.Chinese ? "已完成:" : "Completed:";
                 // The count shows successes out of inputs. A file that throws or returns false is
                 // logged or dropped, not listed.
-                txtStatus.Text = $"{text} {_mrkFiles.Count}/{_files.Count}"; 
+                txtStatus.Text = $"{text} {_mrkFiles.Count}/{files.Count}"; 
                 }
         }
 
