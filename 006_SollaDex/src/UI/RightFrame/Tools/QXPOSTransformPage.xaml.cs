@@ -86,6 +86,12 @@ namespace SollaDex.UI.RightFrame.Tools
             // An out-of-range saved index throws, and -1 clears the selection, which the merge
             // handler then rejects.
             cboAngle.SelectedIndex = _QXPOSHelper.qxAngle;
+            qxBefore = _QXPOSHelper.qxBefore;
+            qxAfter = _QXPOSHelper.qxAfter;
+            qxX = _QXPOSHelper.qxX;
+            qxY = _QXPOSHelper.qxY;
+            qxZ = _QXPOSHelper.qxZ;
+            qAngle = _QXPOSHelper.qxAngle;
         }
      
         private void Label_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
@@ -375,8 +381,13 @@ namespace SollaDex.UI.RightFrame.Tools
                     }
                     catch
                     {
-                        // Only an exception ends the loop; the returned errMsg value is not
-                        // checked. Files written before the failure remain.
+                        // An exception or a returned error text ends the loop. Files written
+                        // before the failure remain.
+                        MyMessageBox.Show($"{name}出错，{errMsg}", "提示");
+                        return;
+                    }
+                    if (!string.IsNullOrEmpty(errMsg))
+                    {
                         MyMessageBox.Show($"{name}出错，{errMsg}", "提示");
                         return;
                     }
@@ -396,6 +407,11 @@ namespace SollaDex.UI.RightFrame.Tools
                         POSManager.SaveQXPOSToFile(fileList[i], path, out errMsg);
                     }
                     catch
+                    {
+                        MyMessageBox.Show($"{name}出错，{errMsg}", "提示");
+                        return;
+                    }
+                    if (!string.IsNullOrEmpty(errMsg))
                     {
                         MyMessageBox.Show($"{name}出错，{errMsg}", "提示");
                         return;
@@ -484,12 +500,20 @@ namespace SollaDex.UI.RightFrame.Tools
             string dir = dialog1.FileName;
 
             SupportDevice device = cboCamera.SelectedItem as SupportDevice;
+            if (device == null || !(cboDrone.SelectedItem is SupportDrone))
+            {
+                MyMessageBox.Show("未选择相机型号或无人机型号", "提示");
+                return;
+            }
             device.SelectedDrone = cboDrone.SelectedItem as SupportDrone;
-            // The null-cast device or drone is not guarded here, unlike the checks in
-            // btnConvert_Click.
+            // A missing device or drone selection is reported above, as in btnConvert_Click.
             if (device.SelectedDrone.Model == DroneModel.OTHER)
             {
                 CreateXYZ(device.SelectedDrone);
+                if (!double.TryParse(txtX.Text, out _) || !double.TryParse(txtY.Text, out _) || !double.TryParse(txtZ.Text, out _))
+                {
+                    return;
+                }
             }
 
             lstPath.ForEach(x =>
@@ -583,6 +607,10 @@ namespace SollaDex.UI.RightFrame.Tools
             if (device.SelectedDrone.Model == DroneModel.OTHER)
             {
                 CreateXYZ(device.SelectedDrone);
+                if (!double.TryParse(txtX.Text, out _) || !double.TryParse(txtY.Text, out _) || !double.TryParse(txtZ.Text, out _))
+                {
+                    return;
+                }
             }
             list = list.Select(x => POSManager.Transfer(x, x.Direction, device)).ToList();
             dgTransformed.ItemsSource = list;
