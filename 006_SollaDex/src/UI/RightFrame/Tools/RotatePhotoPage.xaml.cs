@@ -94,6 +94,8 @@ namespace SollaDex.UI.RightFrame.Tools
         /// </summary>
         private void RotateImg(JpgTool.RotateType rType = JpgTool.RotateType.Rotate90)
         {
+            if (isWorking) return;
+            isWorking = true;
             txtMsg.Text = "开始旋转照片";
             btnAddDir.IsEnabled = false;
             btnRotate.IsEnabled = false;
@@ -122,7 +124,7 @@ namespace SollaDex.UI.RightFrame.Tools
                                 var imgBytes= new byte[0];
                                 lock (objLock)
                                 {
-                                    using (var bitmap = new Bitmap(viewModel.FilePath))
+                                    using (var bitmap = new Bitmap(new MemoryStream(System.IO.File.ReadAllBytes(viewModel.FilePath))))
                                     {
                                         bitmap.RotateFlip(RotateFlipType.Rotate180FlipNone);
                                         using (var bitmapCopy = JpgTool.JpgFile.CopyBitmap(bitmap))
@@ -203,6 +205,8 @@ namespace SollaDex.UI.RightFrame.Tools
         /// </summary>
         private async void btnRotateImageAuto_Click(object sender, RoutedEventArgs e)
         {
+            if (isWorking) return;
+            isWorking = true;
             txtMsg.Text = (Config.Language == SollaDex.Language.Chinese) ? "开始旋转照片" : "Start rotating the photo";
             btnAddDir.IsEnabled = false;
             btnRotate.IsEnabled = false;
@@ -251,11 +255,12 @@ namespace SollaDex.UI.RightFrame.Tools
         {
             try
             {
-                Bitmap img = new Bitmap(filePath);
+                using (Bitmap img = new Bitmap(filePath))
+                {
 
                 #region  jpeg中的flag
 
-                if (img.PropertyIdList.Contains(OrientationPropertyId))
+                if (img.PropertyIdList.Contains(OrientationPropertyId) && BitConverter.ToInt16(img.GetPropertyItem(OrientationPropertyId).Value, 0) != 1)
                 {
                     PropertyItem item = img.GetPropertyItem(OrientationPropertyId);
 
@@ -315,11 +320,12 @@ namespace SollaDex.UI.RightFrame.Tools
                 }
                 else
                 {
-                    // With no orientation tag the file is left as it is, and the caller shows
+                    // With no orientation tag, or one already at 1, the file is left as it is, and the caller shows
                     // Skip.
                     return false;
                 }
                 #endregion
+                }
             }
             catch (Exception ex)
             {
@@ -355,6 +361,8 @@ namespace SollaDex.UI.RightFrame.Tools
         /// </summary>
         private async void btnCameraRotateCorrect_Click(object sender, RoutedEventArgs e)
         {
+            if (isWorking) return;
+            isWorking = true;
             txtMsg.Text = (Config.Language == SollaDex.Language.Chinese) ? "开始旋转照片" : "Start rotating the photo";
             btnAddDir.IsEnabled = false;
             btnRotate.IsEnabled = false;
