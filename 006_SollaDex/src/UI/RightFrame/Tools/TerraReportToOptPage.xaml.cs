@@ -224,7 +224,11 @@ namespace SollaDex.UI.RightFrame.Tools
                 ShowMsg("创建pix4fd文件：" + filePath);
             }
 
-            if (chkReport.IsChecked == true)
+            if (chkReport.IsChecked == true && dicDewarp[CameraDirection.Down]?.Info == null)
+            {
+                ShowMsg("生成检校报告需要选择下视相机的检校数据");
+            }
+            else if (chkReport.IsChecked == true)
             {
                 var cltFile = Path.Combine(Directory.GetCurrentDirectory(), @"Resource\Other\cdr");
                 if (device.Type == DeviceType.SingleCamera)
@@ -247,9 +251,8 @@ namespace SollaDex.UI.RightFrame.Tools
                     doc.Paragraphs[1].ReplaceText("2020-01-01", DateTime.Now.ToString("yyyy-MM-dd"));
                     doc.Paragraphs[2].ReplaceText("NULL", device.Name);
                     doc.Paragraphs[3].ReplaceText("000000", txtSN.Text);
-                    // The report header always uses the Down lens; if no calibration is picked for
-                    // Down this line throws a NullReferenceException after the output folder and
-                    // any OPT and Pix4D files were already written.
+                    // The report header always uses the Down lens; without its calibration the
+                    // report is skipped above.
                     doc.Paragraphs[4].ReplaceText("6000", dicDewarp[CameraDirection.Down].Info.ImageDimensions.Width.ToString());
                     doc.Paragraphs[4].ReplaceText("4000", dicDewarp[CameraDirection.Down].Info.ImageDimensions.Height.ToString());
                     // UnitSize times 1000 gives the pixel size shown in the report, for example
