@@ -280,7 +280,7 @@ namespace SollaDex.UI.RightFrame
                 MyMessageBox.Show("两次输入的密码不一致", "提示");
                 return;
             }
-            if (this._RegCaptcha != Captcha)
+            if (this._RegCaptcha != Captcha || this._RegCaptchaUser != User)
             {
                 MyMessageBox.Show("验证码不一致", "提示");
                 return;
@@ -308,6 +308,7 @@ namespace SollaDex.UI.RightFrame
         }
 
         private string _RegCaptcha;
+        private string _RegCaptchaUser;
         private void BtnRegister_Captcha_Click(object sender, RoutedEventArgs e)
         {
             string User = this.txtRegister_User.Text;
@@ -326,6 +327,7 @@ namespace SollaDex.UI.RightFrame
                 MyMessageBox.Show(statusCode, "提示");
 
                 this._RegCaptcha = captcha;
+                this._RegCaptchaUser = User;
             }
             else
             {
@@ -382,7 +384,7 @@ namespace SollaDex.UI.RightFrame
                 MyMessageBox.Show("两次输入的密码不一致", "提示");
                 return;
             }
-            if (_FogCaptcha != Captcha)
+            if (_FogCaptcha != Captcha || _FogCaptchaUser != User)
             {
                 MyMessageBox.Show("验证码不一致", "提示");
                 return;
@@ -398,6 +400,7 @@ namespace SollaDex.UI.RightFrame
 
             if (ShareDBHelper.ModifiyPW(User, PW))
             {
+                this._FogCaptcha = null;
                 MyMessageBox.Show("重置成功", "提示");
 
                 this.InitTxtBox();
@@ -410,6 +413,7 @@ namespace SollaDex.UI.RightFrame
         }
 
         private string _FogCaptcha;
+        private string _FogCaptchaUser;
         private void BtnForgot_Captcha_Click(object sender, RoutedEventArgs e)
         {
             string User = this.txtForgot_User.Text;
@@ -428,6 +432,7 @@ namespace SollaDex.UI.RightFrame
                 MyMessageBox.Show(statusCode, "提示");
 
                 this._FogCaptcha = captcha;
+                this._FogCaptchaUser = User;
             }
             else
             {
