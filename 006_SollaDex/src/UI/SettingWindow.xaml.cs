@@ -20,6 +20,7 @@ namespace SollaDex.UI
         public bool Changed { get; set; }
         public string CameraName { get; set; }
         public List<SupportDevice> lstDevice { get; set; } = SupportDevice.GetSupportDeviceList();
+        private Language originalLanguage;
         public SettingWindow()
         {
             Log.Info("进行软件设置");
@@ -28,6 +29,7 @@ namespace SollaDex.UI
             // cboLanguage_SelectionChanged, which calls ResetDevice and reads CameraName.
             AutoGetCamera();
             cboLanguage.ItemsSource = new List<Language>() { SollaDex.Language.Chinese, SollaDex.Language.English };
+            originalLanguage = Config.Language;
             cboLanguage.SelectedItem = Config.Language;
 
             // Fills the lists even if the saved language is not in the list and no selection event
@@ -119,20 +121,23 @@ namespace SollaDex.UI
                 Config.TargetDevice = supportDevice;
             }
             var language = (Language)cboLanguage.SelectedItem;
-            Changed = Changed || Config.Language != language;
+            Changed = Changed || originalLanguage != language;
             Config.Language = language;
             Log.Info($"设置:{supportDevice.Model},{pro.Model},{language}");
             DialogResult = true;
         }
         private void btnClose_Click(object sender, RoutedEventArgs e)
         {
+            Config.Language = originalLanguage;
+            Config.SetLanguage(originalLanguage);
             DialogResult = false;
         }
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)
         {
             //还原本机语言环境
-            Config.SetLanguage(Config.Language);
+            Config.Language = originalLanguage;
+            Config.SetLanguage(originalLanguage);
             DialogResult = false;
         }
 
