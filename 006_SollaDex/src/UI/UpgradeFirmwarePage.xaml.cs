@@ -111,7 +111,7 @@ namespace SollaDex.UI {
                         return;
                     }
 
-                    File.Copy(localFile, targetFile);
+                    File.Copy(localFile, targetFile, true);
                     Thread.Sleep(500);
                     UpgradeSuccess();
                 } catch (Exception ex) {
