@@ -64,6 +64,10 @@ namespace SollaDex.UI
         {
             //设置写POS任务参数
             prg.Maximum = WriteTask.TotalCount;
+            lock (exceptionLock)
+            {
+                exceptionFlag = false;
+            }
             prg.Value = 0;
             txtStatus.Text = FindResource("prepareStart").ToString();
 
