@@ -573,6 +573,7 @@ namespace SollaDex.ViewModel
                         {
                             var parent = FindNodeById((model as SurveyAreaTreeNodeModel).ParentId, 2);
                             parent.Children.Remove(model);
+                            ShareMapHelper.Instance.MapControl.RemoveShape(String.Format("{0}_{1}", ShapeEnum.Polygon, id));
                             ShareMapHelper.Instance.MapControl.RemoveShape(String.Format("{0}_{1}", ShapeEnum.Route, id));
                             ShareMapHelper.Instance.MapControl.RemoveShape(String.Format("{0}_{1}", ShapeEnum.Marker, id));
                         }
