@@ -193,19 +193,6 @@ namespace SollaDex.ViewModel
 					TaskName = winNewTask.TaskName,
 					TaskType = style
 				};
-				// Around and ground tasks reset the shared setter panel's defaults: camera angle
-				// and head overlap (-45 and 50 for around, 0 and 80 for ground). This happens
-				// before the item becomes current.
-				if (routeTask.TaskType == RouteType.AroundRoute)
-				{
-					RouteSetterVM.AroundAngle = -45.0;
-					RouteSetterVM.HeadOverlapText = "50";
-				}
-				else if (routeTask.TaskType == RouteType.GroundRoute)
-				{
-					RouteSetterVM.GroundAngle = 0.0;
-					RouteSetterVM.HeadOverlapText = "80";
-				}
 				RouteItem r = new RouteItem();
 				r.BindModel(routeTask);
 				// When RouteHandle is set, the click was already handled by the item itself. The
@@ -244,6 +231,19 @@ namespace SollaDex.ViewModel
 				// Selecting the new item first saves the previous item's settings through the
 				// currentItem setter.
 				currentItem = r;
+				// Around and ground tasks reset the shared setter panel's defaults: camera angle
+				// and head overlap (-45 and 50 for around, 0 and 80 for ground). This happens
+				// after the item becomes current.
+				if (routeTask.TaskType == RouteType.AroundRoute)
+				{
+					RouteSetterVM.AroundAngle = -45.0;
+					RouteSetterVM.HeadOverlapText = "50";
+				}
+				else if (routeTask.TaskType == RouteType.GroundRoute)
+				{
+					RouteSetterVM.GroundAngle = 0.0;
+					RouteSetterVM.HeadOverlapText = "80";
+				}
 				r.brdBg.BorderThickness = new Thickness(1.0);
 				// Only the first item in the list gets this margin.
 				if (RouteItems.Count < 1)
@@ -344,9 +344,9 @@ namespace SollaDex.ViewModel
 			else
 			{
 				// Each full chunk takes chunkSize points starting at i * chunkSize. For non-around
-				// routes the remainder chunk starts i points earlier and takes Count - i *
-				// chunkSize points. For example, 650 ground points give chunks 0–299, 300–599 and
-				// 598–647. For 500 around points the chunks are 0–239, 240–479 and 480–499.
+				// routes the remainder chunk starts i points earlier and runs to the last point.
+				// For example, 650 ground points give chunks 0–299, 300–599 and
+				// 598–649. For 500 around points the chunks are 0–239, 240–479 and 480–499.
 				for (int i = 0; i * chunkSize <= points.Count; i++)
 				{
 					if (points.Count - i * chunkSize >= chunkSize)
@@ -354,12 +354,17 @@ namespace SollaDex.ViewModel
 						chunks.Add(points.Skip(i * chunkSize).Take(chunkSize).ToList());
 						continue;
 					}
+					if (points.Count == i * chunkSize)
+					{
+						break;
+					}
 					RouteType? lastType = GetCurrentType;
 					RouteType lastAroundType = RouteType.AroundRoute;
 					// The start of the remainder chunk moves back by i only when the type is not
-					// AroundRoute. Its length is always Count - i * chunkSize, so the shift
-					// changes which points it covers but not how many.
-					chunks.Add(points.Skip(i * chunkSize - ((lastType.GetValueOrDefault() != lastAroundType || !lastType.HasValue) ? i : 0)).Take(points.Count - i * chunkSize).ToList());
+					// AroundRoute. Its length grows by the same shift, so it still ends at the
+					// last point.
+					int shift = (lastType.GetValueOrDefault() != lastAroundType || !lastType.HasValue) ? i : 0;
+					chunks.Add(points.Skip(i * chunkSize - shift).Take(points.Count - i * chunkSize + shift).ToList());
 				}
 			}
 			try
