@@ -806,7 +806,7 @@ namespace SollaDex.ViewModel
             {
                 FlightHeight = (focalLength * resolution / unitSize);
                 double sideOverlap;
-                if (double.TryParse(SideOverlapText, out sideOverlap))
+                if (SelectedCamera != null && double.TryParse(SideOverlapText, out sideOverlap))
                 {
                     // Side spacing is the ground width of the image (pixels × m/pixel) reduced by
                     // the overlap. Example: 5472 × 0.015 × 0.3 ≈ 24.6 m.
@@ -826,7 +826,7 @@ namespace SollaDex.ViewModel
                     int phtNumSecond = (int)Math.Ceiling(focalLength * 1000) + 2;
                     ShootInterval = (2 * Math.PI) * FlightHeight / phtNumSecond;
                 }
-                else
+                else if (SelectedCamera != null)
                 {
                     // Forward spacing uses the image height in pixels. Example: 3648 × 0.015 × 0.2
                     // ≈ 10.9 m.
@@ -1034,19 +1034,19 @@ namespace SollaDex.ViewModel
                 }
             }
             double flightDistance;
-            // Division by speed assumes the distance is in the same unit as the speed; a speed of
-            // 0 gives infinity, not an error.
+            // The distance is converted from kilometres to metres before division by speed; a
+            // speed of 0 gives infinity, not an error.
             if (double.TryParse(FlightSpeedText, out flightSpeed) && double.TryParse(RouteDistanceText.Replace("千米", ""), out flightDistance))
             {
                 // A zero or negative distance leaves the previous time and photo texts unchanged.
                 // Only a failed parse resets the time to 0.
                 if (flightDistance > 0)
                 {
-                    FlightTime = flightDistance / flightSpeed;
+                    FlightTime = flightDistance * 1000 / flightSpeed;
                     FlightTimeText = (FlightTime / 60).ToString("f2") + "分钟";
                     // If ShootInterval is still 0, the division yields infinity and that is what
                     // gets displayed.
-                    PhotoimeText = Math.Ceiling(flightDistance / ShootInterval).ToString() + "张";
+                    PhotoimeText = Math.Ceiling(flightDistance * 1000 / ShootInterval).ToString() + "张";
                 }
             }
             else
