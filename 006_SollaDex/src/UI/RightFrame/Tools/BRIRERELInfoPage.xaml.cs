@@ -82,12 +82,20 @@ namespace SollaDex.UI.RightFrame.Tools
       }
       //读取图片，并更新图象框
       var bi3 = new BitmapImage();
-      bi3.BeginInit();
-      // OnLoad reads the whole file during EndInit, so the preview holds no open handle on the JPG
-      // after loading.
-      bi3.CacheOption = BitmapCacheOption.OnLoad;
-      bi3.UriSource = new Uri(file, UriKind.Absolute);
-      bi3.EndInit();
+      try
+      {
+        bi3.BeginInit();
+        // OnLoad reads the whole file during EndInit, so the preview holds no open handle on the JPG
+        // after loading.
+        bi3.CacheOption = BitmapCacheOption.OnLoad;
+        bi3.UriSource = new Uri(file, UriKind.Absolute);
+        bi3.EndInit();
+      }
+      catch (Exception ex)
+      {
+        UI.Control.MyMessageBox.Show(ex.Message, "提示");
+        return;
+      }
       imgTarget.Source = bi3;
       // 更新图片名
       txtName.Text = Path.GetFileName(file);
@@ -96,9 +104,18 @@ namespace SollaDex.UI.RightFrame.Tools
       // the dewarp object and the export button go back to their empty state.
       Reset();
       // 解析图片内容
-      var jpg = JpgTool.JpgFile.LoadFile(file);
-      jpg.Images[0].Exif.GetFocalLength();
-      var xmp = jpg.Images[0].Xmp;
+      JpgTool.JpgXmp xmp;
+      try
+      {
+        var jpg = JpgTool.JpgFile.LoadFile(file);
+        jpg.Images[0].Exif.GetFocalLength();
+        xmp = jpg.Images[0].Xmp;
+      }
+      catch (Exception ex)
+      {
+        UI.Control.MyMessageBox.Show(ex.Message, "提示");
+        return;
+      }
       if (xmp == null)
       {
         txtTip.Visibility = Visibility.Visible;
