@@ -118,6 +118,11 @@ namespace SollaDex.UI.RightFrame.Tools
 
         private void btnSave_Click(object sender, RoutedEventArgs e)
         {
+            if (this.cboCamera.SelectedIndex == -1 || this.cboDrone.SelectedIndex == -1)
+            {
+                MyMessageBox.Show("未选择相机型号或无人机型号", "提示");
+                return;
+            }
             FolderSelectDialog dialog = new FolderSelectDialog
             {
                 Title = "选择保存文件夹"
