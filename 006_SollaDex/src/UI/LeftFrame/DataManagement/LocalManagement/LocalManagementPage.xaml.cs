@@ -1248,6 +1248,7 @@ namespace SollaDex.UI.LeftFrame.DataManagement.LocalManagement
 
                 // Decided once from the mapping, so every per-camera file gets the same Q default.
                 bool isNoQ = posParser.GetIndex("Q") == -1;
+                bool isNoCamera = posParser.GetIndex("Camera") == -1;
                 for (int i = 0; i < cboFiles.Length; i++)
                 {
                     var file = cboFiles[i];
@@ -1263,9 +1264,15 @@ namespace SollaDex.UI.LeftFrame.DataManagement.LocalManagement
                         posParser.EditContent("Q", "50");
                     }
 
-                    // Only rows whose column 1 equals this file's slot number (1 to 5) are kept,
-                    // so a file mapped to the front slot contributes only rows marked "1".
-                    var lstLine = posParser.Content.Where(o => o[1] == (i + 1).ToString()).ToList();
+                    // Only rows whose camera column equals this file's slot number (1 to 5) are
+                    // kept, so a file mapped to the front slot contributes only rows marked "1";
+                    // without a camera column every row is kept and given the slot number.
+                    if (isNoCamera)
+                    {
+                        posParser.EditContent("Camera", (i + 1).ToString());
+                    }
+                    var camIndex = posParser.GetIndex("Camera");
+                    var lstLine = posParser.Content.Where(o => isNoCamera || (camIndex >= 0 && camIndex < o.Count && o[camIndex] == (i + 1).ToString())).ToList();
                     lstContent.AddRange(lstLine);
                 }
 
