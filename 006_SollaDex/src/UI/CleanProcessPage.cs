@@ -154,7 +154,14 @@ namespace SollaDex.UI
                 CleanTask.FinishedEvent -= this.ProcessFinished;
                 this.Dispatcher.Invoke(() =>
                 {
-                    MainWindow.Instance.RefreshDiskState();
+                    try
+                    {
+                        MainWindow.Instance.RefreshDiskState();
+                    }
+                    catch (Exception)
+                    {
+                        Log.Error(string.Format("清理架次掉盘"));
+                    }
                     //文字描述
                     imgDoing.Visibility = Visibility.Hidden;
                     imgFail.Visibility = Visibility.Visible;
