@@ -70,6 +70,7 @@ namespace SollaDex.UI
         /// </summary>
         public void Reset()
         {
+            exceptionFlag = false;
             txtTitle.Text = FindResource("copying") as string;
             txtStatus.Text = FindResource("prepareStart") as string;
             // The open-folder button keeps the second style until the copy finishes and is

@@ -59,6 +59,7 @@ namespace SollaDex.UI.LeftFrame.DataManagement.Process
         /// </summary>
         public void Reset()
         {
+            exceptionFlag = false;
             this.txtTitle.Text = (string)this.FindResource("copying");
             this.txtStatus.Text = (string)this.FindResource("prepareStart");
             
