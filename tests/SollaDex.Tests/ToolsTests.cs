@@ -31,11 +31,11 @@ namespace SollaDex.Tests
             Assert.Equal((3, 2, 120.5, 0.1, -0.2, 0.3, 1), (back.qxBefore, back.qxAfter, back.qxHeight, back.qxX, back.qxY, back.qxZ, back.qxAngle));
         }
 
-        /// <summary>Every camera the flight calculators (006's, and 005's started from SollaDex.exe's folder) look up by
+        /// <summary>Every camera the flight calculators (SollaDex's, and SollaDex.Tool's started from SollaDex.exe's folder) look up by
         /// name stands in the table they read; a missing one leaves the previous camera's figures on screen.</summary>
         [Theory]
-        [InlineData("006_SollaDex/src/UI/RightFrame/Tools/FlightCalculatePage.xaml.cs", "other/tools/cameras.xml")]
-        [InlineData("005_SollaDexTool/src/FlightCalculatePage.xaml.cs", "other/cameras.xml")]
+        [InlineData("SollaDex/src/UI/RightFrame/Tools/FlightCalculatePage.xaml.cs", "other/tools/cameras.xml")]
+        [InlineData("SollaDex.Tool/src/FlightCalculatePage.xaml.cs", "other/cameras.xml")]
         public void FlightCalculatorFindsEveryCameraItOffers(string page, string table)
         {
             string bin = AppDomain.CurrentDomain.BaseDirectory;

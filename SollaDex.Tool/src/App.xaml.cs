@@ -9,7 +9,7 @@ namespace SollaDex.Tool
     {
         /// <summary>
         /// App.xaml sets no StartupUri, so this handler is what opens the main window. The pages
-        /// read 006's Config (VersionLine, Language), so it is loaded first.
+        /// read SollaDex's Config (VersionLine, Language), so it is loaded first.
         /// </summary>
         private void Application_Startup(object sender, StartupEventArgs e)
         {
