@@ -140,12 +140,12 @@ namespace SollaDex.FlightTask
 			sQLiteCommand.Parameters.AddWithValue("@create_time", $"{DateTime.Now:yyyy-MM-dd HH:mm:ss}");
 			sQLiteCommand.Parameters.AddWithValue("@config_xml", configXml);
 			sQLiteCommand.Parameters.AddWithValue("@offset_xml", offsetXml);
-			sQLiteCommand.Parameters.AddWithValue("@dewarp_f", $"{cameras.Single((ICamera x) => x.Direction == CameraDirection.Front).DewarpInfo}");
-			sQLiteCommand.Parameters.AddWithValue("@dewarp_b", $"{cameras.Single((ICamera x) => x.Direction == CameraDirection.Back).DewarpInfo}");
-			sQLiteCommand.Parameters.AddWithValue("@dewarp_l", $"{cameras.Single((ICamera x) => x.Direction == CameraDirection.Left).DewarpInfo}");
-			sQLiteCommand.Parameters.AddWithValue("@dewarp_r", $"{cameras.Single((ICamera x) => x.Direction == CameraDirection.Right).DewarpInfo}");
-			sQLiteCommand.Parameters.AddWithValue("@dewarp_d", $"{cameras.Single((ICamera x) => x.Direction == CameraDirection.Down).DewarpInfo}");
-			_ = sQLiteCommand.ExecuteReader();
+			sQLiteCommand.Parameters.AddWithValue("@dewarp_f", $"{cameras.Single(x => x.Direction == CameraDirection.Front).DewarpInfo}");
+			sQLiteCommand.Parameters.AddWithValue("@dewarp_b", $"{cameras.Single(x => x.Direction == CameraDirection.Back).DewarpInfo}");
+			sQLiteCommand.Parameters.AddWithValue("@dewarp_l", $"{cameras.Single(x => x.Direction == CameraDirection.Left).DewarpInfo}");
+			sQLiteCommand.Parameters.AddWithValue("@dewarp_r", $"{cameras.Single(x => x.Direction == CameraDirection.Right).DewarpInfo}");
+			sQLiteCommand.Parameters.AddWithValue("@dewarp_d", $"{cameras.Single(x => x.Direction == CameraDirection.Down).DewarpInfo}");
+			sQLiteCommand.ExecuteReader();
 		}
 
 		/// <summary>
@@ -187,7 +187,7 @@ namespace SollaDex.FlightTask
 						text = $"insert into kml (name, median) values (@name, {kML.Median})";
 						SQLiteCommand insertCommand = new SQLiteCommand(text, Conn);
 						insertCommand.Parameters.AddWithValue("@name", name);
-						_ = insertCommand.ExecuteNonQuery();
+						insertCommand.ExecuteNonQuery();
 						text = "select * from kml where name = @name";
 						SQLiteCommand selectCommand = new SQLiteCommand(text, Conn);
 						selectCommand.Parameters.AddWithValue("@name", name);
@@ -202,7 +202,7 @@ namespace SollaDex.FlightTask
 							text += $"insert into kml_point (kml_id, x, y) values ({kmlId}, {originBorder[i].X.ToString(CultureInfo.InvariantCulture)}, {originBorder[i].Y.ToString(CultureInfo.InvariantCulture)});";
 						}
 						SQLiteTransaction sQLiteTransaction = Conn.BeginTransaction();
-						_ = new SQLiteCommand(text, Conn).ExecuteNonQuery();
+						new SQLiteCommand(text, Conn).ExecuteNonQuery();
 						sQLiteTransaction.Commit();
 					}
 				}
@@ -288,7 +288,7 @@ namespace SollaDex.FlightTask
 				string hash = sQLiteDataReader.GetString(2);
 				string origName = sQLiteDataReader.GetString(3);
 				string newContent = sQLiteDataReader.GetString(4);
-				IEnumerable<IFlight> source = device.Flights.Where((IFlight x) => x.OrigFlightName == origName && x.Hash == hash);
+				IEnumerable<IFlight> source = device.Flights.Where(x => x.OrigFlightName == origName && x.Hash == hash);
 				if (source.Count() == 1)
 				{
 					DicFlightID[source.Single()] = flightId;
@@ -390,7 +390,7 @@ namespace SollaDex.FlightTask
 		/// </summary>
 		public void UpdateTaskState(CopyState state)
 		{
-			_ = new SQLiteCommand($"update config set state = {(int)state}", Conn).ExecuteNonQuery();
+			new SQLiteCommand($"update config set state = {(int)state}", Conn).ExecuteNonQuery();
 			ShareDB.UpdateTaskState(ID, state);
 		}
 	}

@@ -40,7 +40,7 @@ namespace SollaDex.FlightTask
 		/// </summary>
 		public void Init()
 		{
-			Images = SelectedFlights.SelectMany((IFlight x) => x.DicImage.Values).SelectMany((List<ImageInfo> x) => x).ToList();
+			Images = SelectedFlights.SelectMany(x => x.DicImage.Values).SelectMany(x => x).ToList();
 			TotalCount = Images.Count;
 			WritedCount = 0;
 		}
@@ -130,7 +130,7 @@ namespace SollaDex.FlightTask
 						break;
 					}
 				}
-				while (!tasks.All((Task x) => x.IsCompleted));
+				while (!tasks.All(x => x.IsCompleted));
 				this.FinishedEvent?.Invoke();
 				MainWindow.Instance.IsWorking = false;
                 Device.State = DeviceState.Connected;

@@ -280,7 +280,7 @@ namespace SollaDex.ViewModel
 		{
 			if (MyMessageBox.ShowYesNo("确认是否删除该任务，将会删除对应的区域和航线", "提示"))
 			{
-				RouteItem routeItem = RouteItems.Find((RouteItem r) => r.routeTask.TaskId.Equals(task.TaskId));
+				RouteItem routeItem = RouteItems.Find(r => r.routeTask.TaskId.Equals(task.TaskId));
 				if (routeItem != null)
 				{
 					pnlTasks.Children.Remove(routeItem);
@@ -312,7 +312,7 @@ namespace SollaDex.ViewModel
 		/// </summary>
 		public void OutputTask(RouteTask task)
 		{
-			List<PointLatLngEx> points = RouteItems.FirstOrDefault((RouteItem r) => r.routeTask.TaskId.Equals(task.TaskId))?.routeTask?.RouteSetter?.points;
+			List<PointLatLngEx> points = RouteItems.FirstOrDefault(r => r.routeTask.TaskId.Equals(task.TaskId))?.routeTask?.RouteSetter?.points;
 			// Export needs at least three generated points for the task. Fewer points, or a
 			// missing setter, stops it with a prompt.
 			if (points == null || points.Count < 3)
@@ -381,7 +381,6 @@ namespace SollaDex.ViewModel
 				{
 					return;
 				}
-				_ = new DoubleConverter();
 				for (int j = 0; j < chunks.Count; j++)
 				{
 					int kmzIndex = j;
