@@ -491,13 +491,9 @@ namespace SollaDex.Tool
             supportDevice.SelectedDrone = cboDrone.SelectedItem as SupportDrone;
             // Only the OTHER drone takes the X/Y/Z offsets typed in by hand. It is written into
             // the selected drone before the transfer.
-            if (supportDevice.SelectedDrone.Model == DroneModel.OTHER)
+            if (supportDevice.SelectedDrone.Model == DroneModel.OTHER && !CreateXYZ(supportDevice.SelectedDrone))
             {
-                CreateXYZ(supportDevice.SelectedDrone);
-                if (!double.TryParse(txtX.Text, out _) || !double.TryParse(txtY.Text, out _) || !double.TryParse(txtZ.Text, out _))
-                {
-                    return;
-                }
+                return;
             }
 
             // The return statements inside the lambda only end the current file, so the remaining
@@ -570,13 +566,9 @@ namespace SollaDex.Tool
             //转换
             SupportDevice device = cboCamera.SelectedItem as SupportDevice;
             device.SelectedDrone = cboDrone.SelectedItem as SupportDrone;
-            if (device.SelectedDrone.Model == DroneModel.OTHER)
+            if (device.SelectedDrone.Model == DroneModel.OTHER && !CreateXYZ(device.SelectedDrone))
             {
-                CreateXYZ(device.SelectedDrone);
-                if (!double.TryParse(txtX.Text, out _) || !double.TryParse(txtY.Text, out _) || !double.TryParse(txtZ.Text, out _))
-                {
-                    return;
-                }
+                return;
             }
 
             posList = posList.Select(x => POSManager.Transfer(x, x.Direction, device)).ToList();
@@ -609,15 +601,15 @@ namespace SollaDex.Tool
         }
 
         /// <summary>
-        /// When parsing fails, the drone offsets are left unchanged but the caller still carries on
-        /// with the transfer.
+        /// When parsing fails, the drone offsets are left unchanged and false is returned, so the
+        /// caller stops before the transfer.
         /// </summary>
-        private void CreateXYZ(SupportDrone supportDrone)
+        private bool CreateXYZ(SupportDrone supportDrone)
         {
             if (!double.TryParse(txtX.Text, out qxX) || !double.TryParse(txtY.Text, out qxY) || !double.TryParse(txtZ.Text, out qxZ))
             {
                 MessageBox.Show("X,Y,Z请填写正确的数值!");
-                return;
+                return false;
             }
             supportDrone.CameraToPOS.X = qxX;
             supportDrone.CameraToPOS.Y = qxY;
@@ -631,6 +623,7 @@ namespace SollaDex.Tool
 
             // Stores the current offsets along with the last merge values held in the page fields.
             _QXPOSHelper.SaveFile(qxBefore, qxAfter, qxX, qxY, qxZ, qAngle);
+            return true;
 
         }
         #endregion

@@ -507,13 +507,9 @@ namespace SollaDex.UI.RightFrame.Tools
             }
             device.SelectedDrone = cboDrone.SelectedItem as SupportDrone;
             // A missing device or drone selection is reported above, as in btnConvert_Click.
-            if (device.SelectedDrone.Model == DroneModel.OTHER)
+            if (device.SelectedDrone.Model == DroneModel.OTHER && !CreateXYZ(device.SelectedDrone))
             {
-                CreateXYZ(device.SelectedDrone);
-                if (!double.TryParse(txtX.Text, out _) || !double.TryParse(txtY.Text, out _) || !double.TryParse(txtZ.Text, out _))
-                {
-                    return;
-                }
+                return;
             }
 
             lstPath.ForEach(x =>
@@ -604,25 +600,21 @@ namespace SollaDex.UI.RightFrame.Tools
 
             SupportDevice device = cboCamera.SelectedItem as SupportDevice;
             device.SelectedDrone = cboDrone.SelectedItem as SupportDrone;
-            if (device.SelectedDrone.Model == DroneModel.OTHER)
+            if (device.SelectedDrone.Model == DroneModel.OTHER && !CreateXYZ(device.SelectedDrone))
             {
-                CreateXYZ(device.SelectedDrone);
-                if (!double.TryParse(txtX.Text, out _) || !double.TryParse(txtY.Text, out _) || !double.TryParse(txtZ.Text, out _))
-                {
-                    return;
-                }
+                return;
             }
             list = list.Select(x => POSManager.Transfer(x, x.Direction, device)).ToList();
             dgTransformed.ItemsSource = list;
             btnSave.IsEnabled = true;
         }
        
-        private void CreateXYZ(SupportDrone supportDrone)
+        private bool CreateXYZ(SupportDrone supportDrone)
         {
             if (!double.TryParse(txtX.Text, out qxX) || !double.TryParse(txtY.Text, out qxY) || !double.TryParse(txtZ.Text, out qxZ))
             {
                 MyMessageBox.Show("X,Y,Z请填写正确的数值!", "提示");
-                return;
+                return false;
             }
             // If parsing fails above, the method returns before this point and the drone keeps its
             // previous offsets.
@@ -638,6 +630,7 @@ namespace SollaDex.UI.RightFrame.Tools
             // Saves the X/Y/Z values together with whatever qxBefore, qxAfter and qAngle the last
             // merge set.
             _QXPOSHelper.SaveFile(qxBefore, qxAfter, qxX, qxY, qxZ, qAngle);
+            return true;
         }
     
 
