@@ -433,10 +433,17 @@ namespace SollaDex.UI
                 newImages.ForEach(x =>
                 {
                     //转换为POS
-                    var file = TryGet(() => JpgFile.LoadFile(x.FilePath));
-                    // Only the first image in the JPEG is read. A photo with no XMP block is
-                    // counted as lacking coordinates.
-                    var xmp = file == null ? null : TryGet(() => file.Images[0].Xmp);
+                    // Only the first image in the JPEG is read. A photo with no XMP block, or one
+                    // that cannot be read, is counted as lacking coordinates.
+                    JpgXmp xmp;
+                    try
+                    {
+                        xmp = JpgFile.LoadFile(x.FilePath).Images[0].Xmp;
+                    }
+                    catch
+                    {
+                        xmp = null;
+                    }
                     if (xmp == null)
                     {
                         excount++; //没有坐标信息
@@ -527,18 +534,6 @@ namespace SollaDex.UI
                     KMLListChanged();
                 }
             });
-        }
-
-        private static T TryGet<T>(Func<T> get) where T : class
-        {
-            try
-            {
-                return get();
-            }
-            catch
-            {
-                return null;
-            }
         }
 
         private void txtKMLDelta_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)

@@ -213,8 +213,6 @@ namespace SollaDex.UI.RightFrame.Tools
                         ccExcelMaker.Save2(file2);
                         Dispatcher.Invoke(new System.Action(() =>
                         {
-                            btnAddDir.IsEnabled = true;
-                            btnRotate.IsEnabled = true;
                             txtMsg.Text = Config.Language == SollaDex.Language.English ? "The data conversion was successful" : "数据转换成功";
                         }));
                     }
