@@ -104,16 +104,18 @@ namespace SollaDex.Tool
                         }
                         catch (Exception)
                         {
-                            // Fallback used when JpgTool throws. It always turns the image by 180
-                            // degrees, whatever rType was requested, re-encodes it as JPEG and
-                            // rewrites the file. If this path throws too, the outer catch ends the
-                            // whole run and the remaining files are left untouched.
+                            // Fallback used when JpgTool throws. It turns the pixels as rType
+                            // asks, re-encodes them as JPEG and rewrites the file. If this path
+                            // throws too, the outer catch ends the whole run and the remaining
+                            // files are left untouched.
                             byte[] data;
                             lock (objLock)
                             {
                                 using (Bitmap bmp = new Bitmap(new MemoryStream(File.ReadAllBytes(item.FilePath))))
                                 {
-                                    bmp.RotateFlip(RotateFlipType.Rotate180FlipNone);
+                                    bmp.RotateFlip(rType == JpgTool.RotateType.Rotate90 ? RotateFlipType.Rotate90FlipNone
+                                            : rType == JpgTool.RotateType.Rotate270 ? RotateFlipType.Rotate270FlipNone
+                                            : rType == JpgTool.RotateType.Rotate180 ? RotateFlipType.Rotate180FlipNone : RotateFlipType.RotateNoneFlipNone);
                                     using (var img = JpgFile.CopyBitmap(bmp))
                                     using (MemoryStream ms = new MemoryStream())
                                     {

@@ -34,12 +34,14 @@ namespace SollaDex.Tests
                 "Station,CameraNumber,PhotoNumber,Latitude(deg),Longitude(deg),H-ELL(m),Relative hight,P,R,Y,RtkFlag,Data,time",
                 "6,1,2,30.5,114.25,88.5,60.25,1.5,-2.5,90,1,2021.05.06,10.15.30.500000",
                 "8,3,2,30°15″36′,114°15″0′,88.5,60.25,1.5,-2.5,90,34,2021.05.06,10.15.31.000000",
+                // An empty cell keeps its column.
+                "9,1,3,30.5,114.25,88.5,,1.5,-2.5,90,1,2021.05.06,10.15.32.000000",
             });
             var parser = new POSFileParser();
             var list = Parse(parser, path);
 
             Assert.True(parser.HasDirection);
-            Assert.Equal(2, list.Count);
+            Assert.Equal(3, list.Count);
             var a = list[0];
             Assert.Equal(("6", CameraDirection.Front, 2), (a.Id, a.Direction, a.Group));
             Assert.Equal((30.5, 114.25, 88.5, 60.25), (a.Latitude.Value, a.Longitude.Value, a.AbsoluteAltitude.Value, a.RelativeAltitude.Value));
@@ -51,6 +53,7 @@ namespace SollaDex.Tests
             Assert.Equal(30.26, b.Latitude.Value, 9);
             Assert.Equal(114.25, b.Longitude.Value, 9);
             Assert.Equal(34, b.RtkFlag);
+            Assert.Equal((null, 1.5, 90.0, 50), (list[2].RelativeAltitude, list[2].Pitch, list[2].Yaw, list[2].RtkFlag));
         }
 
         [Fact]

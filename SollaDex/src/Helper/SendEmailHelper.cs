@@ -10,7 +10,7 @@ namespace SollaDex.Helper
 {
     /// <summary>
     /// Builds one HTML mail at construction time and sends it over SMTP; every step logs exceptions
-    /// to the console instead of throwing.
+    /// to the console, and a failed send is thrown on to the caller.
     /// </summary>
     class SendEmailHelper
     {
@@ -127,6 +127,7 @@ namespace SollaDex.Helper
             catch (Exception e)
             {
                 Console.WriteLine(e.ToString());
+                throw;
             }
 
         }

@@ -123,10 +123,7 @@ namespace SollaDex.Model
         {
             get
             {
-                // Longitude is parsed as float, which keeps about seven significant digits. For a
-                // three-digit longitude, the sixth decimal can therefore differ from the stored
-                // text.
-                if (float.TryParse(_longitude, out float result))
+                if (double.TryParse(_longitude, out double result))
                     return result.ToString("0.######");
                 return _longitude;
             }

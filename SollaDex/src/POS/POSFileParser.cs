@@ -21,6 +21,9 @@ namespace SollaDex.POS
         public int IgnoreLineCount { get; set; } = 1;
         public bool AutoParseHead { get; set; } = true;
         public char[] SplitChars { get; set; } = { ',' };
+        // Runs of spaces or tabs make one separator; between commas or semicolons alone an empty
+        // cell keeps its column.
+        StringSplitOptions SplitOptions => SplitChars.Any(char.IsWhiteSpace) ? StringSplitOptions.RemoveEmptyEntries : StringSplitOptions.None;
         public bool IsEncryptPOS { get; set; }
         public bool OnlyGetNumber { get; set; }
         public List<PropertyInfo> Properties { get; set; } = new List<PropertyInfo>();
@@ -118,7 +121,7 @@ namespace SollaDex.POS
                                 line += s2[length - i - 1];
                             }
                         }
-                        var arrayStr = line.Split(SplitChars, StringSplitOptions.RemoveEmptyEntries);
+                        var arrayStr = line.Split(SplitChars, SplitOptions);
 
                         if(OnlyGetNumber)
                         {
@@ -192,9 +195,7 @@ namespace SollaDex.POS
             if (String.IsNullOrWhiteSpace(line))
                 return ;
 
-            // Empty cells are removed before indices are assigned, so header positions only line
-            // up with rows that also have no empty cells.
-            var arrayStr = line.Split(SplitChars, StringSplitOptions.RemoveEmptyEntries).Select(x => x.Trim()).ToArray();
+            var arrayStr = line.Split(SplitChars, SplitOptions).Select(x => x.Trim()).ToArray();
 
             for (int i = 0; i < arrayStr.Length; i++)
             {
@@ -248,7 +249,7 @@ namespace SollaDex.POS
 
         public POSInfo GetPOS(String line)
         {
-            var arrayStr = line.Split(SplitChars, StringSplitOptions.RemoveEmptyEntries);
+            var arrayStr = line.Split(SplitChars, SplitOptions);
             return GetPOS(arrayStr);
         }
 

@@ -323,15 +323,14 @@ namespace SollaDex.ViewModel
 			RouteType? currentType;
 			RouteType aroundType;
 			int chunkSize;
-			// Facade routes cannot be exported. This check uses the selected item's type, not the
-			// type of the task argument.
-			if (GetCurrentType == RouteType.FacadeRoute)
+			// Facade routes cannot be exported.
+			if (task.TaskType == RouteType.FacadeRoute)
 			{
 				MyMessageBox.Show("暂不支持立面航线的导出功能", "提示");
 				return;
 			}
 			List<List<PointLatLngEx>> chunks = new List<List<PointLatLngEx>>();
-			currentType = GetCurrentType;
+			currentType = task.TaskType;
 			aroundType = RouteType.AroundRoute;
 			// Around routes are split into chunks of 240 points and every other type into chunks
 			// of 300. Around export writes waypoints in groups of five, and 240 is a multiple of
@@ -358,7 +357,7 @@ namespace SollaDex.ViewModel
 					{
 						break;
 					}
-					RouteType? lastType = GetCurrentType;
+					RouteType? lastType = task.TaskType;
 					RouteType lastAroundType = RouteType.AroundRoute;
 					// The start of the remainder chunk moves back by i only when the type is not
 					// AroundRoute. Its length grows by the same shift, so it still ends at the
@@ -421,17 +420,16 @@ namespace SollaDex.ViewModel
 					folder.Add(new XElement(wpmlNs + "waylineId", kmzIndex));
 					folder.Add(new XElement(wpmlNs + "transitionalSpeed", 7));
 					folder.Add(new XElement(wpmlNs + "globalWaypointTurnMode", "toPointAndPassWithContinuityCurvature"));
-					// Straight-line use and the choice of export branch follow
-					// RouteSetterVM.currentRT. The chunk size follows the selected item's type.
-					// Neither comes from the task passed in.
-					folder.Add(new XElement(wpmlNs + "globalUseStraightLine", (RouteSetterVM.currentRT == RouteType.AroundRoute) ? 0 : 1));
+					// Straight-line use, the choice of export branch and the chunk size follow the
+					// task's own type.
+					folder.Add(new XElement(wpmlNs + "globalUseStraightLine", (task.TaskType == RouteType.AroundRoute) ? 0 : 1));
 					folder.Add(new XElement(wpmlNs + "gimbalPitchMode", "usePointSetting"));
 					XElement coordinateSysParam = new XElement(wpmlNs + "waylineCoordinateSysParam");
 					coordinateSysParam.Add(new XElement(wpmlNs + "coordinateMode", "WGS84"));
 					coordinateSysParam.Add(new XElement(wpmlNs + "heightMode", "EGM96"));
 					coordinateSysParam.Add(new XElement(wpmlNs + "positioningType", "GPS"));
 					folder.Add(coordinateSysParam);
-					if (RouteSetterVM.currentRT == RouteType.AroundRoute)
+					if (task.TaskType == RouteType.AroundRoute)
 					{
 						if (task.RouteSetter is AroundRouteSetter aroundRouteSetter)
 						{
@@ -475,7 +473,7 @@ namespace SollaDex.ViewModel
 								turnParam0.Add(new XElement(wpmlNs + "waypointTurnMode", "toPointAndStopWithDiscontinuityCurvature"));
 								turnParam0.Add(new XElement(wpmlNs + "waypointTurnDampingDist", "0"));
 								placemark0.Add(turnParam0);
-								placemark0.Add(new XElement(wpmlNs + "useStraightLine", (RouteSetterVM.currentRT == RouteType.AroundRoute) ? 0 : 1));
+								placemark0.Add(new XElement(wpmlNs + "useStraightLine", (task.TaskType == RouteType.AroundRoute) ? 0 : 1));
 								placemark0.Add(new XElement(wpmlNs + "gimbalPitchAngle", -45));
 								// The first point of each group hovers for half a second, then
 								// turns the gimbal. Yaw is set to -90 relative to the aircraft,
@@ -723,7 +721,7 @@ namespace SollaDex.ViewModel
 							return;
 						}
 					}
-					else if (RouteSetterVM.currentRT == RouteType.GroundRoute && task.RouteSetter is GroundRouteSetter groundRouteSetter)
+					else if (task.TaskType == RouteType.GroundRoute && task.RouteSetter is GroundRouteSetter groundRouteSetter)
 					{
 						coordinateSysParam.Add(new XElement(wpmlNs + "globalHeight", groundRouteSetter.FlightHeight.ToString("f2")));
 						// A ground route writes one placemark per point, with the gimbal pointing

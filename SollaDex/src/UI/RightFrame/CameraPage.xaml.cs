@@ -1170,7 +1170,7 @@ namespace SollaDex.UI.RightFrame
                         }
                         //Yaw固件
                         model += "-YAW";
-                        if (!string.IsNullOrEmpty(Device.Version))
+                        if (!string.IsNullOrEmpty(Device.Version) && Device.BasicInfo.Model == DeviceModel.PSDK102SV3)
                         {
                             model = model + "-" + Device.Version;
                         }

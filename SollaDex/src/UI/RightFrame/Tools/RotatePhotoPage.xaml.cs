@@ -118,15 +118,17 @@ namespace SollaDex.UI.RightFrame.Tools
                             }
                             catch (Exception)
                             {
-                                // When JpgTool throws, the photo is decoded with GDI+, turned 180
-                                // degrees and re-encoded at JPEG quality 95 over the original
+                                // When JpgTool throws, the photo is decoded with GDI+, turned as
+                                // rType asks and re-encoded at JPEG quality 95 over the original
                                 // file.
                                 var imgBytes= new byte[0];
                                 lock (objLock)
                                 {
                                     using (var bitmap = new Bitmap(new MemoryStream(System.IO.File.ReadAllBytes(viewModel.FilePath))))
                                     {
-                                        bitmap.RotateFlip(RotateFlipType.Rotate180FlipNone);
+                                        bitmap.RotateFlip(rType == JpgTool.RotateType.Rotate90 ? RotateFlipType.Rotate90FlipNone
+                                            : rType == JpgTool.RotateType.Rotate270 ? RotateFlipType.Rotate270FlipNone
+                                            : rType == JpgTool.RotateType.Rotate180 ? RotateFlipType.Rotate180FlipNone : RotateFlipType.RotateNoneFlipNone);
                                         using (var bitmapCopy = JpgTool.JpgFile.CopyBitmap(bitmap))
                                         {
                                             using (var ms = new MemoryStream())
